@@ -1,0 +1,133 @@
+using System;
+using System.Net.Http;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using RendaNix.CustomRender;
+using Newtonsoft.Json;
+using System.Xml.Serialization;
+
+namespace RendaNix.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AddNewTankAccess : ContentPage
+    {
+        private string clientID;
+        private string siteIDToSave;
+        private string tankIDToSave;
+        private string Username { get; set; }
+        public AddNewTankAccess(UserList userID)
+        {
+
+            Username = userID.UserName;
+            InitializeComponent();
+            GetSite();
+        }
+
+        public void Pickerrr_SelectedIndexChanged(object sender, EventArgs e) 
+        {
+            if (getSitePicker.SelectedIndex == -1)
+            {
+                DisplayAlert("Hey", "-1", "OKKK");
+                return;
+            }
+            if (getSitePicker.Items[getSitePicker.SelectedIndex] == "All")
+            {
+                getTankPicker.Title = "All";
+                GetTank("All");
+                siteIDToSave = "*";
+                return;
+            }
+            var SiteID = this.clientID + getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
+            siteIDToSave = getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
+            GetTank(SiteID);
+        }
+        private async void GetSite()
+        {
+            HttpClient getsitelistclient = new HttpClient();
+            string userName = "";
+            string password = "";
+            if (Application.Current.Properties.ContainsKey("userName"))
+            {
+                userName = Application.Current.Properties["userName"].ToString();
+                password = Application.Current.Properties["password"].ToString();
+                var newIUriii = "http://portal.example/GetClientIDAPI.aspx?username=" + userName;
+                var responseeee = await new HttpClient().GetStringAsync(newIUriii);
+                List<GetClientIDModel> clientIDList = JsonConvert.DeserializeObject<List<GetClientIDModel>>(responseeee).ToList();
+                this.clientID = clientIDList[0].ClientID.ToString();
+            }
+                        var newIUri = "http://portal.example/SitesAPI.aspx?username=" + userName + "&password=" + password;
+            var respon = await getsitelistclient.GetAsync(newIUri);
+            var responseString = await respon.Content.ReadAsStringAsync();
+            SiteListInfo getSiteListInfoResponce;
+            using (var stringReader = new System.IO.StringReader(responseString))
+            {
+                XmlSerializer LocationListSerializer = new XmlSerializer(typeof(SiteListInfo));
+                getSiteListInfoResponce = (SiteListInfo)LocationListSerializer.Deserialize(stringReader);
+            }
+
+            // custom all to lsit 
+            Sites ss = new Sites();
+            ss.Column1 = "All";
+            getSiteListInfoResponce.Column1.Insert(0, ss);
+
+            getSiteListInfoResponce.Column1.RemoveAll(x => x.Column1 == null);
+
+            getSitePicker.ItemsSource = getSiteListInfoResponce.Column1;
+        }
+
+        private async void GetTank(String SiteID)
+        {
+            if (SiteID == "All") {
+                SiteModel All = new SiteModel();
+                All.TankID = "All";
+
+                var asd = new List<SiteModel>();
+
+                asd.Add(All);
+                getTankPicker.ItemsSource = asd;
+                tankIDToSave = "*";
+            }
+            else {
+
+                var iPickerData = new HttpClient();
+                var newIUri = "http://portal.example/gettankapi.aspx?SiteID=" + SiteID;
+                var response = await iPickerData.GetStringAsync(newIUri);
+                List<SiteModel> test = JsonConvert.DeserializeObject<List<SiteModel>>(response).ToList();
+                if (!test.Any())
+                {
+                    getTankPicker.Title = "No Tank For This Site";
+                }
+                else
+                {
+                    getTankPicker.Title = "Tank";
+
+                    SiteModel All = new SiteModel();
+                    All.TankID = "All";
+
+                    test.Insert(0, All);
+                    getTankPicker.ItemsSource = test;
+                }
+            }
+        }
+         public void PickerTank_SelectedIndexChanged(object sender, EventArgs e) {
+            if (getTankPicker.SelectedIndex != -1) {
+                if (getTankPicker.Items[getTankPicker.SelectedIndex] == "All")
+                {
+                    tankIDToSave = "*";
+                    return;
+                }
+                tankIDToSave = getTankPicker.Items[getTankPicker.SelectedIndex].Substring(0, 2);
+            }
+        }
+
+        private async void Handle_Clicked(object sender, System.EventArgs e) 
+        {
+            var TWCard = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
+            var us = Username;
+            await new HttpClient().GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + us + "&tankwildcard=" + TWCard);
+            await Navigation.PopAsync();
+        }
+    }
+}

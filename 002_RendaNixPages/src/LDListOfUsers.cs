@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RendaNix.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LDListOfUsers : ContentPage
+    {
+        HttpClient client = new HttpClient();
+        public LDListOfUsers()
+        {
+            InitializeComponent();
+            Title = "Manage Users";
+           
+            if (Xamarin.Forms.Application.Current.Properties["700"].ToString() == "false")
+            {
+                manageUserLV.IsVisible = false;
+                AddUserRef.IsEnabled = false;
+                return;
+            }
+
+            GetUserInfo("username");
+
+            manageUserLV.ItemSelected += (sender, e) => {
+
+                if (manageUserLV.SelectedItem == null)
+                {
+                    return;
+                }
+               LDUserInfo listinfo = e.SelectedItem as LDUserInfo;
+               Navigation.PushAsync(new LDAddEditUsers(listinfo));
+                
+            };
+
+            
+        }
+
+        public async void GetUserInfo(string sortorder)
+        {
+            var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
+            var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
+            var responded = await client.GetStringAsync(url);
+            var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
+            var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
+
+            var url1 = "http://users.api.example/MultipleAPIs.aspx?code=GetListOfUsers&clientid=" + myclientid + "&sort=" + sortorder;
+            var responded1 = await client.GetStringAsync(url1);
+            var message1 = JsonConvert.DeserializeObject<List<LDUserInfo>>(responded1).ToList();
+
+            manageUserLV.ItemsSource = message1;
+
+        }
+
+        async void Handle_Clicked5(object sender, System.EventArgs e)
+        {
+            var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
+            var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
+            var responded = await client.GetStringAsync(url);
+            var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
+            var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
+            await Navigation.PushAsync(new LDAddNewUser(myclientid));
+
+            
+        }
+
+        void SortRef_Clicked(object sender, System.EventArgs e)
+        {
+            sortSL.IsVisible = true;
+        }
+
+        void s1_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        {
+            if (s1.IsToggled)
+            {
+                s2.IsToggled = false;
+                s3.IsToggled = false;
+                GetUserInfo("username");
+            }
+        }
+
+        void s2_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        {
+            if (s2.IsToggled)
+            {
+                s1.IsToggled = false;
+                s3.IsToggled = false;
+                GetUserInfo("firstname");
+            }
+        }
+
+        void s3_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        {
+            if (s3.IsToggled)
+            {
+                s2.IsToggled = false;
+                s1.IsToggled = false;
+                GetUserInfo("lastname");
+            }
+        }
+
+      
+    }
+}

@@ -1,0 +1,13 @@
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RendaNix.Pages
+{
+    public partial class RCAddNewUsers : ContentPage
+    {
+        public RCAddNewUsers()
+        {
+        }
+    }
+}

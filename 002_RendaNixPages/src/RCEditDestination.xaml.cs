@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RendaNix.Pages
+{
+    public partial class RCEditDestination : ContentPage
+    {
+        string ActionEmailID = "";
+        string actionType = "";
+        HttpClient client = new HttpClient();
+
+        public RCEditDestination(string ActionEmailIDRef,string actionTypeRef)
+        {
+            ActionEmailID = ActionEmailIDRef;
+            actionType = actionTypeRef;
+
+            InitializeComponent();
+            Title = "Edit Recipient Info";
+
+            if (actionType == "textemail")
+            {
+                textemailEDIT.IsVisible = true;
+                voiceEDIT.IsVisible = false;
+                getDestinationInfoForEdit();
+            }
+            else
+            {
+                textemailEDIT.IsVisible = false;
+                voiceEDIT.IsVisible = true;
+                getDestinationInfoForEditVoice();
+            }
+            
+        }
+        
+
+        public async void getDestinationInfoForEdit()
+        {
+
+            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=textemail");
+            List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
+
+            nameEntry.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+            cellEntry.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+            carrierEntry.Text = "@" + poItems.Select(x => x.Carrier).FirstOrDefault();
+
+
+        }
+
+        public async void getDestinationInfoForEditVoice()
+        {
+
+            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=voice");
+            List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
+
+            nameEntryVoice.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+            cellEntryVoice.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+            
+
+
+        }
+
+
+
+        async void saveBtn_Clicked(object sender, EventArgs e)
+        {
+
+            if (actionType == "textemail")
+            {
+                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd().TrimEnd() + carrierEntry.Text.TrimEnd().TrimEnd()) + "&actiontype=textemail"); 
+                if (result.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
+                    await Navigation.PopAsync();
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                }
+            }
+            else
+            {
+                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntryVoice.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntryVoice.Text.TrimEnd().TrimEnd()) + "&actiontype=voice");
+                if (result.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
+                    await Navigation.PopAsync();
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                }
+            }
+
+        }
+
+
+        async void cancelBtn_Clicked(object sender, EventArgs e)
+        {
+
+
+            await Navigation.PopAsync();
+          
+        }
+
+
+
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RendaNix.Pages
+{
+    public partial class RCManageDestinationVoice : ContentPage
+    {
+        HttpClient client = new HttpClient();
+        string clientid = "";
+        string alarmid = "";
+        string secondalarmid = "";
+      
+
+        public RCManageDestinationVoice(string ClientIDRef,string alarmidref,string secondalarmidref)
+        {
+            clientid = ClientIDRef;
+            alarmid = alarmidref;
+            secondalarmid = secondalarmidref;
+         
+            InitializeComponent();
+
+         
+
+            Title = "Manage Recipient Info (Voice)";
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            GetUserDestinationList();
+        }
+
+
+        public async void GetUserDestinationList()
+        {
+
+            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
+            List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
+
+            var filteredList = poItems.ToList();
+           
+            DestinationList.ItemsSource = filteredList;
+
+        }
+
+        void addnewDestinationBtn_Clicked(object sender, EventArgs e)
+        {
+            Navigation.PushAsync(new RCAddNewDestination(clientid,"voice"));
+
+            
+        }
+
+
+        async void editBtn_Clicked(object sender, EventArgs e)
+        {
+
+            string destinationinfo = (sender as Button).ClassId.ToString();
+            
+            await Navigation.PushAsync(new RCEditDestination(destinationinfo,"voice")); 
+        }
+
+
+        async void deleteBtn_Clicked(object sender, EventArgs e)
+        {
+
+
+            Button buttonInfo = (Button)sender;
+            string destinationinfo = (buttonInfo as Button).ClassId.ToString();
+
+            bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
+
+            if (answer == true)
+            {
+              
+                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteDestinationVoice&ActionVoiceID=" + destinationinfo);
+                if (result.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "This recipient info is deleted.", "OK");
+                    OnAppearing();
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to delete this recipient info. Please try again.", "OK");
+                }
+
+            }
+
+
+        }
+
+
+        async void selectBtn_Clicked(object sender, EventArgs e)
+        {
+        }
+
+
+
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Linq;
+
+namespace RendaNix.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RCPeopleListPage : ContentView
+    {
+        HttpClient client = new HttpClient();
+        string clientid = "";
+        public RCPeopleListPage()
+        {
+            InitializeComponent();
+
+            GetRecipientList();
+        }
+
+        public async void GetRecipientList()
+        {
+            var MyData = JsonConvert.DeserializeObject<List<RCRecipientListModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetListOfRecipients&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
+            DestinationList.ItemsSource = MyData.ToList();
+        }
+    }
+}

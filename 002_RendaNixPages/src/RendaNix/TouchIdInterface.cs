@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace RendaNix
+{
+    public interface TouchIdInterface
+    {
+        Task<Boolean> touchIdValidation();
+    }
+}

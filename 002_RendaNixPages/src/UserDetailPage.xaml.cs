@@ -1,0 +1,138 @@
+using System;
+using System.Net.Http;
+using System.Xml.Serialization;
+using RendaNix.CustomRender;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RendaNix.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UserDetailPage : ContentPage
+    {
+        public UserDetailPage(UserList userID)
+        {
+            InitializeComponent();
+            userDetailView.BindingContext = userID;
+            contactNameRef.IsEnabled = false;
+            userNameRef.IsEnabled = false;
+            cellRef.IsEnabled = false;
+            contactEmailRef.IsEnabled = false;
+            userRollRef.IsEnabled = false;
+
+            editRef.Clicked += (sender, e) =>
+            {
+                Navigation.PushAsync(new Pages.EditManageUserPage(userID));
+            };
+
+            accessRef.Clicked += (sender, e) =>
+            {
+                Navigation.PushAsync(new Pages.UserTankAccess(userID));
+            };
+
+            userPingSiteRef.Clicked += (sender, e) =>
+            {
+                Navigation.PushAsync(new Pages.UserSitePing(userID.UserName));
+            };
+
+            deleteRef.Clicked += async (sender, e) => 
+            {
+                if (userID.UserRoll == "Admin")
+                {
+                    await DisplayAlert("WARNING", "Admin cannot be deleted. Please contact RendaNix customer support at (555) 010-0100.", "OK");
+                    return;
+                }
+                else
+                {
+                    var Confirm = await DisplayAlert("Do you want to delete this user?", userID.ContactName, "OK", "Cancel");
+                    if (Confirm)
+                    {
+                        DeleteManageUserData(userID);
+                    }
+                }
+            };
+        }
+
+        public async void DeleteManageUserData(UserList deleteUserData) {
+            // activity indicator 
+            activityIndicatorLayout.IsVisible = true;
+
+            HttpClient userHttpClient = new HttpClient();
+            userHttpClient.MaxResponseContentBufferSize = 2147483648;
+
+            var userNamee = Application.Current.Properties["userName"].ToString();
+            var passwordd = Application.Current.Properties["password"].ToString();
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=46&username="+userNamee+"&Password="+passwordd+"&LoginName="+deleteUserData.UserName+"&UserRoll="+deleteUserData.UserRoll);
+            try
+            {
+                HttpResponseMessage response = await userHttpClient.GetAsync(userInfoDataURL);
+                if (response.IsSuccessStatusCode)
+                {
+                    var responeeeeee = await response.Content.ReadAsStringAsync();
+                    activityIndicatorLayout.IsVisible = false;
+                    if (!string.IsNullOrWhiteSpace(responeeeeee))
+                    {
+                        XmlSerializer userSerializer = new XmlSerializer(typeof(ManageUsersResponceModel));
+                        var userResponceObject = (ManageUsersResponceModel)userSerializer.Deserialize(new System.IO.StringReader(responeeeeee));
+                        GetManageUserData();
+                        await Navigation.PushAsync(new ManageUsers());
+                    }
+                    else
+                    {
+                        activityIndicatorLayout.IsVisible = false;
+                        await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                activityIndicatorLayout.IsVisible = false;
+                await DisplayAlert("OOPS", ex.ToString(), "OK");
+            }
+        }
+
+        public async void GetManageUserData()
+        {
+            // activity indicator 
+            activityIndicatorLayout.IsVisible = true;
+
+            HttpClient userHttpClient = new HttpClient();
+            userHttpClient.MaxResponseContentBufferSize = 2147483648;
+
+            var userNamee = Application.Current.Properties["userName"].ToString();
+            var passwordd = Application.Current.Properties["password"].ToString();
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=40&username="+userNamee+"&Password="+passwordd);
+            try
+            {
+
+                HttpResponseMessage response = await userHttpClient.GetAsync(userInfoDataURL);
+                if (response.IsSuccessStatusCode)
+                {
+                    var reponse = await response.Content.ReadAsStringAsync();
+                    // hidden indicator
+                    activityIndicatorLayout.IsVisible = false;
+                    if (!string.IsNullOrWhiteSpace(reponse))
+                    {
+                        XmlSerializer userSerializer = new XmlSerializer(typeof(ManageUsersResponceModel));
+                        var userResponceObject = (ManageUsersResponceModel)userSerializer.Deserialize(new System.IO.StringReader(reponse));
+                        if (userResponceObject != null)
+                        {
+                            userDetailView.BindingContext = userResponceObject.UserList;
+                        }
+                    }
+                    else
+                    {
+                        activityIndicatorLayout.IsVisible = false;
+                        await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                activityIndicatorLayout.IsVisible = false;
+                await DisplayAlert("OOPS", ex.ToString(), "OK");
+            }
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Net.Http;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Newtonsoft.Json;
+using RendaNix.CustomRender;
+namespace RendaNix.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UserTankAccess : ContentPage
+    {   
+        string userNameGlobal;
+        public UserTankAccess(UserList userID)
+        {
+            InitializeComponent();
+            userNameGlobal = userID.UserName;
+            var usernameee = userID.UserName;
+            gridRef.BindingContext = userID;
+            GetTankWildCard(usernameee);
+
+            addAccessRef.Clicked += (sender, e) =>
+            {
+                Navigation.PushAsync(new Pages.AddNewTankAccess(userID));
+            };
+
+            TWCardRef.ItemSelected += (sender, e) =>
+            {
+                if (((ListView)sender).SelectedItem == null)
+                    return;
+
+                var TankWildCard = (e.SelectedItem as TankWildCardModel).TankWildCard;
+
+                DeleteNotiButton(TankWildCard);
+
+            };
+        }
+        public async void DeleteNotiButton(string TankWildCardd)
+        {
+            var Confirm = await DisplayAlert("Notification", "Do you want to delete this access permission?", "Yes", "Cancel");
+            if (Confirm)
+            {
+                HttpClient DettachDeviceClient = new HttpClient();
+
+                await DettachDeviceClient.GetStringAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + userNameGlobal + "&tankwildcard=" + TankWildCardd);
+
+                await DisplayAlert("Notification", "This permission is successfully deleted", "Ok");
+                await Navigation.PopAsync();
+            }
+        }
+
+        public async void GetTankWildCard(String UN)
+        {
+            // activity indicator 
+            activityIndicatorLayout.IsVisible = true;
+
+            var iPickerData = new HttpClient();
+
+            var response = await iPickerData.GetStringAsync("http://portal.example/GetTWCardAPI.aspx?username="+UN);
+            List<TankWildCardModel> test = JsonConvert.DeserializeObject<List<TankWildCardModel>>(response).ToList();
+            if(!test.Any())
+            {
+                await DisplayAlert("REMINDER", "This user has no access permission. Please assign.", "OK");
+            }
+            else
+            {
+                TWCardRef.ItemsSource = test;
+            }
+            activityIndicatorLayout.IsVisible = false;
+        }
+    }
+
+}
