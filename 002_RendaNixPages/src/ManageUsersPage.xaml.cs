@@ -64,7 +64,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483648;
+            client.MaxResponseContentBufferSize = 2147483647;
 
             string userName = Application.Current.Properties["userName"].ToString();
             string password = Application.Current.Properties["password"].ToString();

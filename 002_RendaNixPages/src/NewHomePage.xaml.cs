@@ -216,7 +216,7 @@ namespace RendaNix.Pages
 
 
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 1024L * 1024 * 1024 * 2;
+            client.MaxResponseContentBufferSize = 2147483647;
 
             string UserName = "";
             string PassWord = "";

@@ -134,7 +134,7 @@ namespace RendaNix.Pages
 
             IsLoadingVisible = true;
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483648;
+            client.MaxResponseContentBufferSize = 2147483647;
 
             var uri = new Uri("http://api.tankportal.example/TanksApi.aspx?Username=" + userName + "&Password=" + password);
 

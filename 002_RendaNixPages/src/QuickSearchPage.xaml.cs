@@ -62,7 +62,7 @@ namespace RendaNix.Pages
 		private async void NavigateToSearchResults(string baseUrl)
 		{
 			HttpClient httpclient = new HttpClient();
-			httpclient.MaxResponseContentBufferSize = 2147483648L;
+			httpclient.MaxResponseContentBufferSize = 2147483647;
 
 			Uri uri = new Uri(baseUrl);
 

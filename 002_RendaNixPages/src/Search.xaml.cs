@@ -121,7 +121,7 @@ namespace RendaNix.Pages
 		async void NavigateToSearchResults(string baseUrl, string searchTitle)
 		{
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483648;
+			client.MaxResponseContentBufferSize = 2147483647;
 
 
 
@@ -224,7 +224,7 @@ namespace RendaNix.Pages
 		{
 
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483648;
+			client.MaxResponseContentBufferSize = 2147483647;
 
 			string userName = "", password = "";
 			if (Application.Current.Properties.ContainsKey("userName"))
@@ -318,7 +318,7 @@ namespace RendaNix.Pages
 		async void NavigateToSearchResults(bool isSaveClicked)
 		{
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483648;
+			client.MaxResponseContentBufferSize = 2147483647;
 
 			string userName = "", password = "";
 			if (Application.Current.Properties.ContainsKey("userName"))
@@ -515,7 +515,7 @@ namespace RendaNix.Pages
 			if (validations())
 			{
 				HttpClient client = new HttpClient();
-				client.MaxResponseContentBufferSize = 2147483648;
+				client.MaxResponseContentBufferSize = 2147483647;
 
 				string userName = "", password = "";
 				if (Application.Current.Properties.ContainsKey("userName"))

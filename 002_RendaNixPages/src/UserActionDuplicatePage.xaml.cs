@@ -86,7 +86,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient httpclient = new HttpClient();
-            httpclient.MaxResponseContentBufferSize = 2147483648L;
+            httpclient.MaxResponseContentBufferSize = 2147483647;
 
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();

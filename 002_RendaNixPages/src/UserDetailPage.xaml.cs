@@ -59,7 +59,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient userHttpClient = new HttpClient();
-            userHttpClient.MaxResponseContentBufferSize = 2147483648;
+            userHttpClient.MaxResponseContentBufferSize = 2147483647;
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
@@ -98,7 +98,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient userHttpClient = new HttpClient();
-            userHttpClient.MaxResponseContentBufferSize = 2147483648;
+            userHttpClient.MaxResponseContentBufferSize = 2147483647;
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
