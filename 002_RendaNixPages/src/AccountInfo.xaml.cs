@@ -63,8 +63,8 @@ namespace RendaNix.Pages
 
                             if (!string.IsNullOrWhiteSpace(content))
                             {
-                                XmlSerializer serializer = new XmlSerializer(typeof(UserInfo));
-                                UserInfo infoContent = (UserInfo)serializer.Deserialize(new System.IO.StringReader(content));
+                                XmlSerializer serializer = new XmlSerializer(typeof(ManageUsersResponceModel));
+                                ManageUsersResponceModel infoContent = (ManageUsersResponceModel)serializer.Deserialize(new System.IO.StringReader(content));
 
                                 if (infoContent != null)
                                 {
@@ -160,8 +160,8 @@ namespace RendaNix.Pages
 
                     if (!string.IsNullOrWhiteSpace(content))
                     {
-                        XmlSerializer serializer = new XmlSerializer(typeof(UserInfo));
-                        UserInfo infoContent = (UserInfo)serializer.Deserialize(new System.IO.StringReader(content));
+                        XmlSerializer serializer = new XmlSerializer(typeof(ManageUsersResponceModel));
+                        ManageUsersResponceModel infoContent = (ManageUsersResponceModel)serializer.Deserialize(new System.IO.StringReader(content));
 
                         if (infoContent != null)
                         {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using RendaNix.ServiceStack;
 
 namespace RendaNix.Pages
 {

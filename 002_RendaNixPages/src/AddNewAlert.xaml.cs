@@ -1,4 +1,3 @@
-using RendaNix.ServiceStack;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -35,7 +34,7 @@ namespace RendaNix.Pages
                 username = Application.Current.Properties["userName"].ToString();
                 string password = Application.Current.Properties["password"].ToString();
                 var json = await client.GetStringAsync("http://tankportal.example/GetClientIDAPI.aspx?username=" + QueryValue(username));
-                var Profile = JsonConvert.DeserializeObject<List<GetClientIDModel>>(json).ToList();
+                var Profile = JsonConvert.DeserializeObject<List<ClientIDInfo>>(json).ToList();
                 clientID = Profile[0].ClientID.ToString();
             }
         }

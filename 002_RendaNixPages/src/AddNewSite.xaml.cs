@@ -83,7 +83,7 @@ namespace RendaNix.Pages
                 string inputPassword = Xamarin.Forms.Application.Current.Properties["password"].ToString();
 
                 string clientIDContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetClientIDAPI.aspx?username={inputUsername}");
-                var getClientIDObject = JsonConvert.DeserializeObject<List<GetClientIDModel>>(clientIDContent);
+                var getClientIDObject = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);
                 var AuthenticateUserAPIObject = getClientIDObject.ToList();
                 clientID = AuthenticateUserAPIObject[0].ClientID.ToString();
             }

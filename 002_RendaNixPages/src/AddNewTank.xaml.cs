@@ -47,7 +47,7 @@ namespace RendaNix.Pages
 
 				var clientUri = "http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + userName;
 				string siteInfo = await new System.Net.Http.HttpClient().GetStringAsync(clientUri);
-				var GetSiteClientID = JsonConvert.DeserializeObject<List<GetClientIDModel>>(siteInfo).ToList();
+				var GetSiteClientID = JsonConvert.DeserializeObject<List<ClientIDInfo>>(siteInfo).ToList();
 				clientID = GetSiteClientID[0].ClientID.ToString();
 			}
 

@@ -54,7 +54,7 @@ namespace RendaNix.Pages
                 password = Application.Current.Properties["password"].ToString();
                 var newIUriii = "http://portal.example/GetClientIDAPI.aspx?username=" + userName;
                 var responseeee = await new HttpClient().GetStringAsync(newIUriii);
-                List<GetClientIDModel> clientIDList = JsonConvert.DeserializeObject<List<GetClientIDModel>>(responseeee).ToList();
+                List<ClientIDInfo> clientIDList = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responseeee).ToList();
                 this.clientID = clientIDList[0].ClientID.ToString();
             }
                         var newIUri = "http://portal.example/SitesAPI.aspx?username=" + userName + "&password=" + password;

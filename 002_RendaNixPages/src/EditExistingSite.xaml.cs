@@ -33,8 +33,8 @@ namespace RendaNix.Pages
                 userName = Application.Current.Properties["userName"].ToString();
                 password = Application.Current.Properties["password"].ToString();
                 var GetClientIDString = await httpClient.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + userName);
-                var allClientIDs = JsonConvert.DeserializeObject<List<GetClientIDModel>>(GetClientIDString);
-                List<GetClientIDModel> thisCompanysClientIDs = allClientIDs.ToList();
+                var allClientIDs = JsonConvert.DeserializeObject<List<ClientIDInfo>>(GetClientIDString);
+                List<ClientIDInfo> thisCompanysClientIDs = allClientIDs.ToList();
                 clientID = thisCompanysClientIDs[0].ClientID.ToString();
             }
             var sAPIUrlString = "http://monitor.example/SitesAPI.aspx?username=" + userName + "&password=" + password;

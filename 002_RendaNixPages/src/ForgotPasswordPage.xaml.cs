@@ -66,7 +66,7 @@ namespace RendaNix.Pages
                             activityIndicatorLayout.IsVisible = false;
                             if (!string.IsNullOrWhiteSpace(content))
                             {
-                                UserInfo userResult = (UserInfo)new XmlSerializer(typeof(UserInfo)).Deserialize(new StringReader(content));
+                                ManageUsersResponceModel userResult = (ManageUsersResponceModel)new XmlSerializer(typeof(ManageUsersResponceModel)).Deserialize(new StringReader(content));
 
                                 if (userResult!=null && !string.IsNullOrEmpty(userResult.Contact.ContactCellPhoneNumber) && !string.IsNullOrEmpty(userResult.Contact.ContactEMail))
                                 {
@@ -191,7 +191,7 @@ namespace RendaNix.Pages
                             activityIndicatorLayout.IsVisible = false;
                             if (!string.IsNullOrWhiteSpace(content))
                             {
-                                UserInfo userResult = (UserInfo)new XmlSerializer(typeof(UserInfo)).Deserialize(new StringReader(content));
+                                ManageUsersResponceModel userResult = (ManageUsersResponceModel)new XmlSerializer(typeof(ManageUsersResponceModel)).Deserialize(new StringReader(content));
 
                                 if (userResult != null)
                                 {
@@ -256,7 +256,7 @@ namespace RendaNix.Pages
                             activityIndicatorLayout.IsVisible = false;
                             if (!string.IsNullOrWhiteSpace(content))
                             {
-                                UserInfo userResult = (UserInfo)new XmlSerializer(typeof(UserInfo)).Deserialize(new StringReader(content));
+                                ManageUsersResponceModel userResult = (ManageUsersResponceModel)new XmlSerializer(typeof(ManageUsersResponceModel)).Deserialize(new StringReader(content));
 
                                 if (userResult != null && userResult.Contact.ResponseCode == "31")
                                 {

@@ -84,7 +84,7 @@ namespace RendaNix.Pages
 				password = Application.Current.Properties ["password"].ToString();
 
 				var jsonVar = await new System.Net.Http.HttpClient().GetStringAsync("http://portal.example/GetClientIDAPI.aspx?username=" + userName);
-				var clientIDInfo = JsonConvert.DeserializeObject<List<GetClientIDModel>>(jsonVar).ToList ();
+				var clientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(jsonVar).ToList ();
 
 				clientID = clientIDInfo [0].ClientID.ToString ();
 			}

@@ -190,7 +190,7 @@ namespace RendaNix.Pages
 
                             /* UserName and Permission level */
                             var OriginalPermissionLevelAsync = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
-                            var RCTask = JsonConvert.DeserializeObject<List<RCTaskNumberModel>>(OriginalPermissionLevelAsync);
+                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(OriginalPermissionLevelAsync);
 
                             var newRCTask = RCTask.ToList();
                             string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();
@@ -212,7 +212,7 @@ namespace RendaNix.Pages
                             Application.Current.Properties.Add("password", passwordRef.Text);
 
                             var OriginalPermissionLevelAsync = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
-                            var RCTask = JsonConvert.DeserializeObject<List<RCTaskNumberModel>>(OriginalPermissionLevelAsync);
+                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(OriginalPermissionLevelAsync);
 
                             var newRCTask = RCTask.ToList();
                             string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();

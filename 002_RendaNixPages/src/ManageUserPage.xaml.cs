@@ -19,7 +19,6 @@ namespace RendaNix.Pages
 
 	}
 
-	[XamlFilePath("Pages\\ManageUsers.xaml")]
 	public partial class ManageUsers : ContentPage
 	{
 		List<UserList> UserList;

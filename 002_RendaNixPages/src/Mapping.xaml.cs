@@ -31,7 +31,7 @@ namespace RendaNix.Pages
             var client = new HttpClient();
             var uri = "http://api.tanklevels.example/GetClientIDAPI.aspx?username=" + username;
             var response = await client.GetStringAsync(uri);
-            var result = JsonConvert.DeserializeObject<List<GetClientIDModel>>(response);
+            var result = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response);
             var cid = result.ToList();
             clientID = cid[0].ClientID.ToString();
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
-using RendaNix.Classes;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;

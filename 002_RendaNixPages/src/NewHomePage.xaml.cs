@@ -8,8 +8,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms.Maps;
 using System.Collections.ObjectModel;
 using Syncfusion.SfDataGrid.XForms;
-using Syncfusion.DataSource.Extensions;
-using Syncfusion.Data.Extensions;
 using Xamarin.Forms.DataGrid;
 
 namespace RendaNix.Pages
@@ -241,9 +239,9 @@ namespace RendaNix.Pages
 
                     if (!string.IsNullOrWhiteSpace(content))
                     {
-                        XmlSerializer ser = new XmlSerializer(typeof(UserInfo));
+                        XmlSerializer ser = new XmlSerializer(typeof(ManageUsersResponceModel));
 
-                        UserInfo responceData = (UserInfo)ser.Deserialize(new StringReader(content));
+                        ManageUsersResponceModel responceData = (ManageUsersResponceModel)ser.Deserialize(new StringReader(content));
 
                         if (responceData != null)
                         {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static RendaNix.Pages.RCBoard.RCBoardRead;
 
 namespace RendaNix.Pages
 {

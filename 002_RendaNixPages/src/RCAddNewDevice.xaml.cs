@@ -42,8 +42,8 @@ namespace RendaNix.Pages
                 string password1 = Application.Current.Properties["password"].ToString();
                 HttpClient client = new HttpClient();
                 var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + username + "");
-                var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GetClientIDModel>>(httpResponse);
-                List<GetClientIDModel> ID = json.ToList<GetClientIDModel>();
+                var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(httpResponse);
+                List<ClientIDInfo> ID = json.ToList<ClientIDInfo>();
                 clientID = ID[0].ClientID.ToString();
             }
             GetListofSerialNumber();

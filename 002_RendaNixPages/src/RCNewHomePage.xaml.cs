@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using System.Collections.ObjectModel;
 using Syncfusion.SfDataGrid.XForms;
 
-using System.Windows;
 
 
 namespace RendaNix.Pages
@@ -80,7 +79,7 @@ namespace RendaNix.Pages
                 string userName = Application.Current.Properties["userName"].ToString();
            
                 var content1 = await client.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName));
-                var content11 = JsonConvert.DeserializeObject<System.Collections.Generic.List<GetClientIDModel>>(content1);
+                var content11 = JsonConvert.DeserializeObject<System.Collections.Generic.List<ClientIDInfo>>(content1);
                 var clientID = content11.ToList()[0].ClientID.ToString();
 
                 var content = await client.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=RemoteContactorHomePage&ClientID=" + clientID + "&TimeFormat=" + timeformat);

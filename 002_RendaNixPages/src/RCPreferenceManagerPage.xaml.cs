@@ -155,7 +155,7 @@ namespace RendaNix.Pages
             addnewclientStackLayout.IsVisible = true;
 
             HttpClient getnextclientid = new HttpClient();
-            List<GetClientIDModel> getnextclientidlist = JsonConvert.DeserializeObject<List<GetClientIDModel>>(await getnextclientid.GetStringAsync("http://api.monitoring.example/MultipleAPIs.aspx?code=RCGetTheNextClientIDForNewClientAdd"));
+            List<ClientIDInfo> getnextclientidlist = JsonConvert.DeserializeObject<List<ClientIDInfo>>(await getnextclientid.GetStringAsync("http://api.monitoring.example/MultipleAPIs.aspx?code=RCGetTheNextClientIDForNewClientAdd"));
             int getnextclientidresult = getnextclientidlist.Select(x => x.ClientID).ToList().First();
             clientidentry.Text = (getnextclientidresult + 1).ToString();
         }
@@ -168,8 +168,8 @@ namespace RendaNix.Pages
                 password = Application.Current.Properties["password"].ToString();
 
                 HttpClient getclientid = new HttpClient();
-                List<GetClientIDModel> GetClientIDListResult = JsonConvert.DeserializeObject<List<GetClientIDModel>>(await getclientid.GetStringAsync("http://api.monitoring.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName)));
-                List<GetClientIDModel> GetClientIDList = GetClientIDListResult.ToList();
+                List<ClientIDInfo> GetClientIDListResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(await getclientid.GetStringAsync("http://api.monitoring.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName)));
+                List<ClientIDInfo> GetClientIDList = GetClientIDListResult.ToList();
                 ResellerID = GetClientIDList[0].ClientID.ToString();
                 Application.Current.Properties["GlobalClientID"] = ResellerID;
             }

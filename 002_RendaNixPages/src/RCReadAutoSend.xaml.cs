@@ -52,7 +52,7 @@ namespace RendaNix.Pages
         protected async void CheckIfAutoSendExists()
         {
             String autosends = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAutoSend&SiteID=" + Uri.EscapeDataString(DeviceID ?? ""));
-            List<RCReadAutoSendModel> itemsAutoSend = JsonConvert.DeserializeObject<List<RCReadAutoSendModel>>(autosends).ToList();
+            List<RCAutoSendModel> itemsAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(autosends).ToList();
             if (!itemsAutoSend.Any())
             {
                 await

@@ -94,7 +94,7 @@ namespace RendaNix.Pages
                 string userName_password = inputUserName;
                 var httpClient1 = new HttpClient();
                 string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + userName_password);
-                List<GetClientIDModel> getClientIDQueryResult = JsonConvert.DeserializeObject<List<GetClientIDModel>>(clientID2);//result of ClientID
+                List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
                 clientID = getClientIDQueryResult[0].ClientID.ToString();
 
                 var httpClient2 = new HttpClient();
@@ -190,7 +190,7 @@ namespace RendaNix.Pages
                 string userName_password = inputUserName;
                 var httpClient1 = new HttpClient();
                 string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + userName_password);
-                List<GetClientIDModel> getClientIDQueryResult = JsonConvert.DeserializeObject<List<GetClientIDModel>>(clientID2);//result of ClientID
+                List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
                 clientID = getClientIDQueryResult[0].ClientID.ToString();
 
                 string s2 = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);

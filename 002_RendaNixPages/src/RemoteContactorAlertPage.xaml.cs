@@ -67,7 +67,7 @@ namespace RendaNix.Pages
                 var HttpClient = new HttpClient();
                 var HttpRequestURI = "http://api.tankwatch.example/GetClientIDAPI.aspx?username=" + userName;
                 var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
-                var GetClientIDInfo = JsonConvert.DeserializeObject<List<GetClientIDModel>>(HttpRequest);
+                var GetClientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(HttpRequest);
 
                 var GCID = GetClientIDInfo.ToList();
                 ClientID = GCID[0].ClientID.ToString();

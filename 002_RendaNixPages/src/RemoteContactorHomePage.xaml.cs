@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net.Http;
 using Xamarin.Forms.DataGrid;
 using RendaNix.Pages;
-using RendaNix.GLOBALS;
 using Newtonsoft.Json;
 using System.ComponentModel;
 
@@ -89,7 +88,7 @@ namespace RendaNix.Pages
                     var uri = "http://service.example/GetClientIDAPI.aspx?username=" + UserName;
                     var httpClient = new HttpClient();
                     var response = await httpClient.GetStringAsync(uri);
-                    var clientIDData = JsonConvert.DeserializeObject<List<GetClientIDModel>>(response).ToList();
+                    var clientIDData = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response).ToList();
                     ClientID = clientIDData[0].ClientID.ToString();
                     Application.Current.Properties["ClientID"] = clientIDData[0].ClientID.ToString();
             }
@@ -101,7 +100,7 @@ namespace RendaNix.Pages
             var httpClient = new HttpClient();
             var response = await httpClient.GetStringAsync(uri);
 
-            var contactorData = JsonConvert.DeserializeObject<List<RCTaskNumberModel>>(response).ToList();
+            var contactorData = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(response).ToList();
             var TaskNumbers = contactorData.Select(x => x.TaskNumber).ToList();
             string TaskNumber = TaskNumbers.First().ToString();
             Application.Current.Properties["PermissionLevel"] = TaskNumber;

@@ -8,7 +8,6 @@ using OxyPlot.Forms;
 using OxyPlot.Series;
 
 using System.Collections.Generic;
-using RendaNix.Models;
 
 
 

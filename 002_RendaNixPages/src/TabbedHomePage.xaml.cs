@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using RendaNix.CustomRender;
-using RendaNix.KeyboardHelper;
 
 namespace RendaNix.Pages
 {

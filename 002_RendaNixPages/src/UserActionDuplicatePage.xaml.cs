@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using RendaNix.Models;
 using Xamarin.Forms;
 using RendaNix.CustomRender;
 

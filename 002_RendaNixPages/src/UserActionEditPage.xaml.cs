@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Xml.Serialization;
-using RendaNix.Models;
 using Xamarin.Forms;
 using RendaNix.CustomRender;
 

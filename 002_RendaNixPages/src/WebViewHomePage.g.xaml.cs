@@ -127,7 +127,7 @@ namespace RendaNix.Pages
                 string name = Application.Current.Properties["userName"].ToString();
                 url = "http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(name);
                 string json = await client.GetStringAsync(url);
-                var clientIDInfo = (List<GetClientIDModel>)Newtonsoft.Json.JsonConvert.DeserializeObject<List<GetClientIDModel>>(json);
+                var clientIDInfo = (List<ClientIDInfo>)Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(json);
                 Application.Current.Properties["ID"] = clientIDInfo[0].ClientID.ToString();
                 url = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=RendaNixHomePage&clientid=" + Application.Current.Properties["ID"].ToString() + "&timeformat=" + timeformat + "&username=" + Uri.EscapeDataString(name);
 
