@@ -1,11 +1,6 @@
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.OS;
-using Android.Util;
-using Android.Views;
-using Android.Widget;
 using AndroidX.Fragment.App;
 using Java.Lang;
 using Java.Util;
@@ -125,9 +120,7 @@ namespace Subsystems.CustomMapViewDroid.Internal
         {
             _googleMap = googleMap;
 
-            // The marker manager gets an empty key because it builds its geocode URL from its own
-            // base field, so marker lookups go out without a key.
-            _markerManager = new CMPMarkerManager(Map, _hostActivity, string.Empty);
+            _markerManager = new CMPMarkerManager(Map, _hostActivity, _apiProviderKeyString);
             _directionManager = new CMPDirectionManager(Map, _hostActivity, _apiProviderKeyString);
             _distanceManager = new CMPDistanceManager(Map, _hostActivity, _apiProviderKeyString);
             _placeManager = new CMPPlaceManager(Map, _hostActivity, _apiProviderKeyString);

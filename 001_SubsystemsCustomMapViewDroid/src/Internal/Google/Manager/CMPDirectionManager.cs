@@ -1,8 +1,6 @@
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.Widget;
 using Java.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,13 +1,7 @@
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.OS;
-using Android.Util;
-using Android.Views;
-using Android.Widget;
 using Java.Lang;
-using Java.Net;
 using Java.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,8 +1,6 @@
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.Widget;
 using Newtonsoft.Json.Linq;
 using Subsystems.HttpConnection.External;
 using System;

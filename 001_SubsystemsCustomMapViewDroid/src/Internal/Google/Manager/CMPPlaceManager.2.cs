@@ -96,21 +96,18 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			connectionProxy.URL(downloadURLString).Build();
 
 			//Executing async GET method from http connection 
-			CMPHttpResponse connectionResponse = await connectionProxy.GetAsync();
+			CMPHttpResponse connectionResponse = await connectionProxy.GetPhotoAsync();
 			if (connectionResponse == null)
 			{
 				return null;
 			}
 
 			//Checking if response contains any result data
-			string responseString = connectionResponse.ResponseString;
-			if (string.IsNullOrEmpty(responseString))
+			byte[] imageBytes = connectionResponse.ResponseBytes;
+			if (imageBytes == null || imageBytes.Length == 0)
 			{
 				return null;
 			}
-
-			//Parse string to bytes and return
-			byte[] imageBytes = Encoding.UTF8.GetBytes(responseString);
 			return imageBytes;
 		}
 
