@@ -31,34 +31,8 @@ namespace RendaNix.Pages
         }
         public WebViewHomePage()
         {
-            GetPermissions();
             InitializeComponent();
-
-
-            if (Application.Current.Properties["100"].ToString() == "false")
-            {
-                this.dataGrid.IsVisible = false;
-            }
-            else
-            {
-                if (Settings.isTimeStame24)
-                {
-                    GetHomePageInfo("24");
-                }
-                else
-                {
-                    GetHomePageInfo("AMPM");
-                }
-                this.history.HeaderText = "Tank\nHistory";
-                this.currentamount.HeaderText = "Current\nAmount";
-                this.availstorage.HeaderText = "Available\nStorage";
-                this.sitehealth.HeaderText = "Site\nHealth";
-                this.lastdate.HeaderText = "Last Date";             
-                this.lastinch.HeaderText = "Last\nInch";
-
-                dataGrid.AllowGroupExpandCollapse = true;
-            }
-
+            GetPermissions();
         }
 
         public async void GetPermissions()
@@ -114,6 +88,30 @@ namespace RendaNix.Pages
                     Application.Current.Properties["720"] = "true";
                 else
                     Application.Current.Properties["720"] = "false";
+
+                if (Application.Current.Properties["100"].ToString() == "false")
+                {
+                    this.dataGrid.IsVisible = false;
+                }
+                else
+                {
+                    if (Settings.isTimeStame24)
+                    {
+                        GetHomePageInfo("24");
+                    }
+                    else
+                    {
+                        GetHomePageInfo("AMPM");
+                    }
+                    this.history.HeaderText = "Tank\nHistory";
+                    this.currentamount.HeaderText = "Current\nAmount";
+                    this.availstorage.HeaderText = "Available\nStorage";
+                    this.sitehealth.HeaderText = "Site\nHealth";
+                    this.lastdate.HeaderText = "Last Date";             
+                    this.lastinch.HeaderText = "Last\nInch";
+
+                    dataGrid.AllowGroupExpandCollapse = true;
+                }
 
 
             }

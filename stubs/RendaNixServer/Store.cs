@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace RendaNix.Server;
 
-public class Store
+public partial class Store
 {
     public List<Client> Clients { get; set; } = new();
     public List<User> Users { get; set; } = new();
@@ -23,13 +23,13 @@ public class Store
     public IEnumerable<Tank> TanksOf(User u) => Tanks.Where(t => u.Tanks.Contains(t.TankID)).OrderBy(t => t.TankID);
 }
 
-public class Client
+public partial class Client
 {
     public int ClientID { get; set; }
     public string Name { get; set; }
 }
 
-public class User
+public partial class User
 {
     public string UserName { get; set; }
     public string Password { get; set; }
@@ -48,7 +48,7 @@ public class User
     public bool PinVerified { get; set; }
 }
 
-public class Site
+public partial class Site
 {
     /// <summary>ClientID and a 4-digit site number, e.g. "10010001".</summary>
     public string SiteID { get; set; }
@@ -62,7 +62,7 @@ public class Site
     public DateTime? PingRequested { get; set; }
 }
 
-public class Tank
+public partial class Tank
 {
     /// <summary>SiteID and a 2-digit tank number, e.g. "1001000101".</summary>
     public string TankID { get; set; }
