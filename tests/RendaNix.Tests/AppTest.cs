@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using RendaNix.Server;
+using RendaNixHost;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RendaNix.Tests
+{
+    /* Each test: the backend replacement on a loopback port (the app reaches it as its proxy), and the app started
+       on the phone stand-in with empty Properties; the test's finger is the user's. */
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly BackendServer Server = BackendServer.Start();
+        protected readonly List<string> Sent = new List<string>();
+        readonly string properties = Path.Combine(Path.GetTempPath(), "rendanix-test-" + Guid.NewGuid() + ".json");
+        protected Phone Phone;
+
+        protected AppTest()
+        {
+            Server.Log = Sent.Add;
+            HttpClient.DefaultProxy = new WebProxy(Server.ProxyUri);
+            Phone = Phone.Start(() => new App(), properties);
+        }
+
+        protected void Restart()
+        {
+            Phone.Stop();
+            Phone = Phone.Start(() => new App(), properties);
+        }
+
+        protected void LogIn(string user, string password, bool remember = false)
+        {
+            Phone.Type("userNameRef", user);
+            Phone.Type("passwordRef", password);
+            if (remember) Phone.Toggle("rememberButtonRef");
+            Phone.Tap("signInRef");
+        }
+
+        public void Dispose()
+        {
+            Phone.Stop();
+            Server.Dispose();
+            File.Delete(properties);
+        }
+    }
+}
