@@ -72,6 +72,7 @@ namespace RendaNix.Pages
                                     phoneNumRef.Text = infoContent.Contact.ContactCellPhoneNumber;
                                     contactEmailRef.Text = infoContent.Contact.ContactEMail;
                                     RollRef.Text = infoContent.Contact.UserRoll;
+                                    Application.Current.Properties["password"] = infoContent.Contact.Password;
                                     await DisplayAlert("RendaNix", "Contact Details Updated Successfuly", "OK");
                                     await Navigation.PopAsync();
                                 }
@@ -102,7 +103,7 @@ namespace RendaNix.Pages
         public bool ValidateEmail(string emailText)
         {
             Regex validateGuidRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
-            if (validateGuidRegex.Match(emailText).Success)
+            if (validateGuidRegex.Match(emailText ?? "").Success)
             {
                 return true;
             }

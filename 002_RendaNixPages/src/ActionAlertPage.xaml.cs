@@ -69,6 +69,7 @@ namespace RendaNix.Pages
             if (actions.Any() == false)
             {
                 await DisplayAlert("REMINDER", "This alert has no action yet. Please set up!", "OK");
+                ActionListView.ItemsSource = actions;
                 actIndicator.IsVisible = false;
             }
             else

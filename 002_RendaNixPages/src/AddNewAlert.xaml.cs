@@ -109,6 +109,7 @@ namespace RendaNix.Pages
                 alertNameLabel.IsVisible = false;
                 alertNameEntry.IsVisible = false;
                 SaveButtonAlert.IsVisible = false;
+                AlarmTypeID = "42";
 
             }
         }

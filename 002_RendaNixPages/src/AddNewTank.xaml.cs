@@ -1047,7 +1047,7 @@ namespace RendaNix.Pages
 				var tankUri = "&TankID=" + EnterNewTankIDEntry.Text;
 				var tankTypeUri = "&TankTypeID=" + TankTypeID;
 				var TransmittalID = "&TransmittalID=" + TransmittalIDEntry.Text;
-				var tankNameUri = "&TankName=" + EnterNewTankNameEntry.Text;
+				var tankNameUri = "&TankName=" + EnterNewTankNameEntry.Text + "&ProductName=" + EnterProductNameEntry.Text;
 				var heightUri = "&Height=" + HeightEntry.Text;
 				var diameterUri = "&Diameter=" + DiameterEntry.Text;
 				var topDiameterUri = "&TopDiameter=" + TopDiameterEntry.Text;

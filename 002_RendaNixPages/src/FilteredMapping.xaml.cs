@@ -27,7 +27,7 @@ namespace RendaNix.Pages
         {
             var currentMap = new Map(
                 MapSpan.FromCenterAndRadius(
-                    new Position(37.6569046292386, -97.3744025260552),Distance.FromMiles(500)))
+                    new Position(currentLat, currentLong),Distance.FromMiles(500)))
             {
                 HasZoomEnabled = true,
                 IsShowingUser = true,

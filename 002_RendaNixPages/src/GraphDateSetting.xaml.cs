@@ -9,7 +9,7 @@ namespace RendaNix.Pages
         void Handle_Save(object sender, EventArgs e)
         {
             DateChangeRef.Title = CustomDayRef.Text;
-            if (selectedDateValue == "Custom Days")
+            if ((string)DateChangeRef.SelectedItem == "Custom Days")
             {
                 if (string.IsNullOrEmpty(CustomDayRef.Text))
                 {
@@ -39,11 +39,11 @@ namespace RendaNix.Pages
             DateChangeRef.SelectedIndexChanged += (sender, e) =>
             {
                 Picker picker = (Picker)sender;
-                selectedDateValue = picker.Items[picker.SelectedIndex];
-                if (selectedDateValue == "Custom Days")
+                if (picker.Items[picker.SelectedIndex] == "Custom Days")
                 {
                     CustomDayStack.IsVisible = true;
                 }
+                else selectedDateValue = picker.Items[picker.SelectedIndex];
             };
             Title = "Graph/Date Settings";
             DateChangeRef.Title = selectedDateValue;

@@ -24,8 +24,6 @@ namespace RendaNix.Pages
                 return;
             }
 
-            GetUserInfo("username");
-
             manageUserLV.ItemSelected += (sender, e) => {
 
                 if (manageUserLV.SelectedItem == null)
@@ -33,11 +31,18 @@ namespace RendaNix.Pages
                     return;
                 }
                LDUserInfo listinfo = e.SelectedItem as LDUserInfo;
+               manageUserLV.SelectedItem = null;
                Navigation.PushAsync(new LDAddEditUsers(listinfo));
                 
             };
 
             
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (manageUserLV.IsVisible) GetUserInfo(s2.IsToggled ? "firstname" : s3.IsToggled ? "lastname" : "username");
         }
 
         public async void GetUserInfo(string sortorder)

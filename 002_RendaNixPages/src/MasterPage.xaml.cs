@@ -37,6 +37,66 @@ namespace RendaNix.Pages
             });
             masterPageItems.Add(new MasterPageItem
             {
+                Title = "User Accounts",
+                IconSource = "Preferences.png",
+                TargetType = typeof(ManageUsers)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Add New Site",
+                IconSource = "Preferences.png",
+                TargetType = typeof(AddNewSite)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Add New Tank",
+                IconSource = "Preferences.png",
+                TargetType = typeof(AddNewTank)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Manage Contacts",
+                IconSource = "Preferences.png",
+                TargetType = typeof(UserActionList)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Edit Actions",
+                IconSource = "Preferences.png",
+                TargetType = typeof(EditUserActionPage)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Quick Search",
+                IconSource = "Preferences.png",
+                TargetType = typeof(QuickSearchPage)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Remote Contactor Manager",
+                IconSource = "Preferences.png",
+                TargetType = typeof(RCPreferenceManagerPage)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Remote Contactor Preferences",
+                IconSource = "Preferences.png",
+                TargetType = typeof(RCPreferencePage)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Remote Contactors",
+                IconSource = "Home.png",
+                TargetType = typeof(RemoteContactorHomePage)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
+                Title = "Add Remote Contactor",
+                IconSource = "Preferences.png",
+                TargetType = typeof(RCAddNewDevice)
+            });
+            masterPageItems.Add(new MasterPageItem
+            {
                 Title = "Logout",
                 IconSource = "Logout.png"
             });

@@ -59,7 +59,7 @@ namespace RendaNix.Pages
             popUpScrren.GestureRecognizers.Add(cancelMapInfoTapGesture);
             cancelMapInfoTapGesture.NumberOfTapsRequired = 1;
             SearchTanks.Unfocused += (object sender, FocusEventArgs e) => {
-                homeListView.ItemsSource = SortedResponceData;
+                homeListView.ItemsSource = userGroupPageViewModel.ListeviewItemSource;
             };
             SearchTanks.TextChanged += (object sender, Xamarin.Forms.TextChangedEventArgs e) =>
             {
@@ -155,6 +155,7 @@ namespace RendaNix.Pages
                 selectedTankInfo = e.SelectedItem as Tanks;
                 
                 ((ListView)sender).SelectedItem = null;
+                popUpScrren.IsVisible = true;
 
                 if (FilterLayout.IsVisible)
                 {

@@ -38,8 +38,8 @@ namespace RendaNix.Pages
         }
 
         /// <summary>
-        /// The first choice is only added. Later choices overwrite it and rebuild the home page so
-        /// the new order takes effect.
+        /// The first choice is added, later choices overwrite it; each rebuilds the home page so the
+        /// new order takes effect.
         /// </summary>
         void Handle_SelectedIndexChanged(object sender, System.EventArgs e)
         {
@@ -60,8 +60,14 @@ namespace RendaNix.Pages
             else
             {
                 Application.Current.Properties.Add(emailcheck, picker.SelectedItem.ToString());
+                (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new NewHomePage());
 
             }
+        }
+
+        void Handle_Toggled(object sender, ToggledEventArgs e)
+        {
+            Settings.isListOrGridVisible = e.Value;
         }
 
         void Handle_Clicked3(object sender, System.EventArgs e)

@@ -204,7 +204,9 @@ namespace RendaNix.Pages
 
         private void Button_Clicked_AddNewAction(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new RCManageDestination(ClientID, AlarmID, SecondAlarmID, "Send text"));
+            AddStackLayOut.IsVisible = true;
+            ActionListView.IsVisible = false;
+            addnewactionbuttonTopofPage.IsVisible = false;
         }
         private void CancelAddActionButton_Clicked(object sender, EventArgs e)
         {

@@ -96,6 +96,17 @@ namespace RendaNix.Pages
 
         async void selectBtn_Clicked(object sender, EventArgs e)
         {
+            string destinationinfo = (sender as Button).ClassId.ToString();
+            var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + destinationinfo + "&ActionType=voice");
+            if (result.IsSuccessStatusCode)
+            {
+                await DisplayAlert("Notification", "This recipient is added successfully to receive alert.", "OK");
+                await Navigation.PopAsync();
+            }
+            else
+            {
+                await DisplayAlert("Warning", "Failed to add this recipient. Please try again.", "OK");
+            }
         }
 
 

@@ -9,10 +9,10 @@ namespace RendaNix.Pages
     {
         private string userName = "";
         /// <summary>
-        /// Static, so the 24-hour choice outlives this page and is shared by every instance, but it
-        /// is not written to Properties and resets when the app restarts.
+        /// Static, so the 24-hour choice outlives this page and is shared by every instance and with
+        /// RCPreferenceManagerPage's, but it is not written to Properties and resets when the app restarts.
         /// </summary>
-        public static bool is24;
+        public static bool is24 { get => RCPreferenceManagerPage.is24; set => RCPreferenceManagerPage.is24 = value; }
         public RCPreferencePage()
         {
             InitializeComponent();

@@ -207,7 +207,7 @@ namespace RendaNix.Pages
                 string sAC = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAlertStatus&SiteID=" + DeviceID);
                 List<RCAlertStatusModel> ACDetection = JsonConvert.DeserializeObject<List<RCAlertStatusModel>>(sAC);
                 var StatusACDetection = ACDetection.Where(x => x.InputIdentifier == "01").Select(x => x.Enabled).FirstOrDefault();
-                if (StatusACDetection == true)
+                if (StatusACDetection == false)
                 {
                     ACDetectionEditPicker.SelectedIndex = 1;
                 }

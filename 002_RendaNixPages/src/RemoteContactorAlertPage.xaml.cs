@@ -88,6 +88,7 @@ namespace RendaNix.Pages
         // Edit alert button
         private void Button_Clicked(object sender, EventArgs e)
         {
+            GetAlertForEdit(GlobalselectedTankID, RCPreferenceManagerPage.is24 ? "24" : "AMPM");
             AlertStackLayOut.IsVisible = false;
             EditAlertStackLayOut.IsVisible = true;
         }
@@ -188,6 +189,12 @@ namespace RendaNix.Pages
             var getPageClassID = ((Button)sender).ClassId;
             string AlarmID = getPageClassID.ToString();
             await Navigation.PushAsync(new RCAddNewRecipient(ClientID, AlarmID, GlobalselectedTankID));
+        }
+
+        // Actions button
+        private async void actionsBtn_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new RCActionPage(((Button)sender).ClassId, ClientID, GlobalselectedTankID, GlobalselectedLocation));
         }
 
     }

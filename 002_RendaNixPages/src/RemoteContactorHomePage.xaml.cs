@@ -17,7 +17,7 @@ namespace RendaNix.Pages
         string userName = "";
         string password = "";
         string alertStatus = "Active";
-         string ClientID = Application.Current.Properties["ClientID"].ToString(); 
+         string ClientID = Application.Current.Properties.ContainsKey("ClientID") ? Application.Current.Properties["ClientID"].ToString() : ""; 
 
         public RemoteContactorHomePage()
         {
@@ -77,7 +77,7 @@ namespace RendaNix.Pages
             }
         }
 
-        public async void GetClientID()
+        public async System.Threading.Tasks.Task GetClientID()
         {
             string UserName = "";
             string Password = "";
@@ -108,6 +108,7 @@ namespace RendaNix.Pages
 
         public async void GetHomePageInfo(string timeformat, string alertStatuss)
         {
+            await GetClientID();
              var uri = "http://service.example/MultipleAPIs.aspx?code=RemoteContactorHomePage&ClientID='" + ClientID + "'&TimeFormat=" + timeformat;
 
             var httpClient = new HttpClient();

@@ -222,6 +222,8 @@ namespace RendaNix.Pages
 		}
 		public async System.Threading.Tasks.Task getPickerDetails()
 		{
+			if (ProductPicker.Items.Count > 0)
+				return;
 
 			HttpClient client = new HttpClient();
 			client.MaxResponseContentBufferSize = 2147483647;

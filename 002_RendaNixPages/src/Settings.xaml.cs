@@ -54,7 +54,7 @@ namespace RendaNix.Pages
             {
                 Navigation.PushAsync(new PreferencesPage());
             };
-
+            SortOrderRef.GestureRecognizers.Add(SortOrderTap);
             SortOrderTap.NumberOfTapsRequired = 1;
            
         }

@@ -54,6 +54,14 @@ namespace RendaNix.Pages
             };
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            var shown = userDetailView.BindingContext;
+            userDetailView.BindingContext = null;
+            userDetailView.BindingContext = shown;
+        }
+
         public async void DeleteManageUserData(UserList deleteUserData) {
             // activity indicator 
             activityIndicatorLayout.IsVisible = true;
@@ -76,7 +84,7 @@ namespace RendaNix.Pages
                         XmlSerializer userSerializer = new XmlSerializer(typeof(ManageUsersResponceModel));
                         var userResponceObject = (ManageUsersResponceModel)userSerializer.Deserialize(new System.IO.StringReader(responeeeeee));
                         GetManageUserData();
-                        await Navigation.PushAsync(new ManageUsers());
+                        await Navigation.PopAsync();
                     }
                     else
                     {

@@ -18,7 +18,6 @@ namespace RendaNix.Pages
             userNameGlobal = userID.UserName;
             var usernameee = userID.UserName;
             gridRef.BindingContext = userID;
-            GetTankWildCard(usernameee);
 
             addAccessRef.Clicked += (sender, e) =>
             {
@@ -36,6 +35,12 @@ namespace RendaNix.Pages
 
             };
         }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            GetTankWildCard(userNameGlobal);
+        }
+
         public async void DeleteNotiButton(string TankWildCardd)
         {
             var Confirm = await DisplayAlert("Notification", "Do you want to delete this access permission?", "Yes", "Cancel");

@@ -8,9 +8,9 @@ static class LoginApi
 {
     internal static XElement E(string name, object value) => value == null ? null : new XElement(name, value);
 
-    /// <summary>The user's tanks as NewDataSet/Tanks rows; an empty body for wrong credentials or a disabled account.</summary>
+    /// <summary>The user's tanks as NewDataSet/Tanks rows (with TankID: that tank, SearchApi); an empty body for wrong credentials or a disabled account.</summary>
     [Api("TanksApi.aspx")]
-    static object Tanks(Req r) => r.S.Login(r["Username"], r["Password"]) is { } u
+    static object Tanks(Req r) => r["TankID"] != null ? SearchApi.TankDetails(r) : r.S.Login(r["Username"], r["Password"]) is { } u
         ? new XElement("NewDataSet", r.S.TanksOf(u).Select(TankRow)) : "";
 
     static XElement TankRow(Tank t)

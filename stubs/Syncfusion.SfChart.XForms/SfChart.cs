@@ -21,5 +21,9 @@ namespace Syncfusion.SfChart.XForms
             get { return itemsSource; }
             set { itemsSource = value; OnPropertyChanged(); }
         }
+
+        /* The item properties that give a point's x and y. */
+        public string XBindingPath { get; set; }
+        public string YBindingPath { get; set; }
     }
 }

@@ -82,7 +82,6 @@ namespace RendaNix.Pages
     {
         public string ActionEmailID { get; set; }
         public string DisplayNamee { get; set; }
-        public string DisplayNameee { get; set; }
     }
 
     public class RCActionEditModel
