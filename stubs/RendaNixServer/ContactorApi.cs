@@ -8,7 +8,8 @@ namespace RendaNix.Server;
 static class ContactorApi
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    static string Time(DateTime t, string format) => t.ToString(format == "24" ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy hh:mm:ss tt", Inv);
+    /// <summary>A date and time as the pages show it: timeformat "24", else AM/PM.</summary>
+    internal static string Time(DateTime t, string format) => t.ToString(format == "24" ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy hh:mm:ss tt", Inv);
     static bool Yes(string s) => bool.TryParse(s, out bool b) && b;
     static string Volts(ContactorReport r) => r?.BatteryVoltage.ToString("0.00", Inv) ?? "";
 

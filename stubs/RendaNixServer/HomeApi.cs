@@ -13,7 +13,6 @@ static class HomeApi
     {
         var u = r.User;
         if (u == null) return Array.Empty<object>();
-        string dateFormat = r["timeformat"] == "24" ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy hh:mm:ss tt";
         return r.S.TanksOf(u).Select(t => (t, site: r.S.Site(t.SiteID))).Where(x => x.site?.ClientID.ToString() == r["clientid"]).Select(x =>
         {
             var (t, site) = x;
@@ -26,7 +25,7 @@ static class HomeApi
                 LastInch = last?.Inches ?? 0, GallonVolume = Math.Round(gallons), GallonUllege = Math.Round(Math.Max(0, t.MaxFillGallons - gallons)),
                 MaxCapacityGallons = Math.Round(t.CapacityGallons), Percentage = t.CapacityGallons > 0 ? Math.Round(100 * gallons / t.CapacityGallons) : 0,
                 ZoneStatusFiltered = zone, RowColor = zone switch { "Critical" => "#FF0000", "Low" => "#FFA500", "High" => "#0000FF", _ => "#008000" },
-                LastDate = last?.Time.ToString(dateFormat, System.Globalization.CultureInfo.InvariantCulture) ?? "",
+                LastDate = last == null ? "" : ContactorApi.Time(last.Time, r["timeformat"]),
                 PingEnabled = site.PingRequested == null,
             };
         }).ToList();

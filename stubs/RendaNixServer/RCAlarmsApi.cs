@@ -2,7 +2,6 @@
 // a device's alarm): a device input's alarm and its edit, the client's recipients and their destinations, and the
 // actions that pass an alarm on to them, computed from and written to the Store. A save refused is a 400, an unknown
 // record a 404, an action already set up a 409.
-using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace RendaNix.Server;
@@ -31,7 +30,7 @@ static class RCAlarmsApi
         return (c?.Inputs ?? new()).Where(i => c.SiteID + i.InputIdentifier == r["InputIdentifier"]).Select(i =>
         {
             var bad = c.Reports.Where(p => i.Answer(p) == "No").MaxBy(p => p.Time);
-            string last = bad == null ? "" : c.Local(bad.Time).ToString(r["timeformat"] == "24" ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
+            string last = bad == null ? "" : ContactorApi.Time(c.Local(bad.Time), r["timeformat"]);
             return new { i.AlarmID, i.AlarmName, Status = i.Answer(c.Latest), i.SetPoint, LastSetDate = last, i.Enabled };
         }).ToList();
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using RendaNix.Pages;
 using RendaNix.Server;
 using RendaNixHost;
 using Xunit;
@@ -22,6 +23,7 @@ namespace RendaNix.Tests
 
         protected AppTest()
         {
+            ResetStatics();
             Server.Log = Sent.Add;
             HttpClient.DefaultProxy = new WebProxy(Server.ProxyUri);
             Phone = Phone.Start(() => new App(), properties);
@@ -41,11 +43,24 @@ namespace RendaNix.Tests
             Phone.Tap("signInRef");
         }
 
+        /* The app keeps some choices in statics and the GPS stand-in its position: each test starts as a fresh phone
+           would, and leaves them so. */
+        static void ResetStatics()
+        {
+            Settings.isTimeStame24 = false;
+            Settings.isListOrGridVisible = false;
+            GraphDateSettings.selectedDateValue = "60";
+            Search.ListViewEnabled = false;
+            RCPreferenceManagerPage.is24 = false;
+            Xamarin.Essentials.Geolocation.Position = null;
+        }
+
         public void Dispose()
         {
             Phone.Stop();
             Server.Dispose();
             File.Delete(properties);
+            ResetStatics();
         }
     }
 }

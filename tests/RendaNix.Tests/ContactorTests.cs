@@ -10,8 +10,6 @@ namespace RendaNix.Tests
        and 0102 North Gate (Eastern time, AC detection off); Relay Resale (reseller) holds the spare serial numbers. */
     public class ContactorTests : AppTest
     {
-        public ContactorTests() => RCPreferenceManagerPage.is24 = false;
-
         void Open(string user, string password, string item)
         {
             LogIn(user, password);

@@ -10,8 +10,6 @@ namespace RendaNix.Tests
        and email on 9001 and 9002), Gate Crew (text via T-Mobile), Night Watch (voice, off, on 9003 and 9004). */
     public class RecipientTests : AppTest
     {
-        public RecipientTests() => RCPreferenceManagerPage.is24 = false;
-
         /* The alarm page of a row (by its question) of the device grid. */
         void Alarm(string question)
         {

@@ -10,24 +10,8 @@ namespace RendaNix.Tests
 {
     /* Jobs 10-13: the sort order and the list/grid home (from Settings), a tank's tabs, search with saved filters,
        and the maps of tanks. */
-    public class SearchTests : AppTest, IDisposable
+    public class SearchTests : AppTest
     {
-        public SearchTests() => ResetSettings();
-
-        /* The app keeps these choices in statics, the GPS its position: each test starts as a fresh phone would, and leaves them so. */
-        void ResetSettings()
-        {
-            Settings.isListOrGridVisible = false;
-            Search.ListViewEnabled = false;
-            Phone.Gps(null, null);
-        }
-
-        public new void Dispose()
-        {
-            ResetSettings();
-            base.Dispose();
-        }
-
         /* Logs in and opens the home of PreferencesPage through Settings' sort order, choosing sort (and the list view). */
         void OpenHome(string user, string password, string sort, bool list = false)
         {

@@ -6,23 +6,8 @@ namespace RendaNix.Tests
 {
     /* Jobs 5-9: a tank's history and plot, a site's health (the home grid's row buttons); Settings (24-hour time,
        the history range, sort order) and account info (from the menu's Preferences/Manager). */
-    public class TankPagesTests : AppTest, IDisposable
+    public class TankPagesTests : AppTest
     {
-        public TankPagesTests() => ResetSettings();
-
-        /* The app keeps these settings in statics: each test starts as a fresh app would, and leaves them so. */
-        static void ResetSettings()
-        {
-            Settings.isTimeStame24 = false;
-            GraphDateSettings.selectedDateValue = "60";
-        }
-
-        public new void Dispose()
-        {
-            ResetSettings();
-            base.Dispose();
-        }
-
         void History(string row, string from, string to)
         {
             Phone.TapInRow("dataGrid", row, "History");
