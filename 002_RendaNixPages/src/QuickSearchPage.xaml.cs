@@ -27,6 +27,7 @@ namespace RendaNix.Pages
 					if (selectedObj.searchTitle == tempObj[i].searchTitle) 
 					{
 						tempObj.Remove(tempObj[i]);
+						i--;
 					}
 				}
 

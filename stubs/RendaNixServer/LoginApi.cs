@@ -8,18 +8,25 @@ static class LoginApi
 {
     internal static XElement E(string name, object value) => value == null ? null : new XElement(name, value);
 
-    /// <summary>The user's tanks as NewDataSet/Tanks rows (with TankID: that tank, SearchApi); an empty body for wrong credentials or a disabled account.</summary>
+    /// <summary>The user's tanks as NewDataSet/Tanks rows (with TankID: that tank, SearchApi); an empty body for wrong credentials or a disabled account.
+    /// This is the sign-in, so it sets the user's last log-on.</summary>
     [Api("TanksApi.aspx")]
-    static object Tanks(Req r) => r["TankID"] != null ? SearchApi.TankDetails(r) : r.S.Login(r["Username"], r["Password"]) is { } u
-        ? new XElement("NewDataSet", r.S.TanksOf(u).Select(TankRow)) : "";
+    static object Tanks(Req r)
+    {
+        if (r["TankID"] != null) return SearchApi.TankDetails(r);
+        if (r.S.Login(r["Username"], r["Password"]) is not { } u) return "";
+        u.LastLogOn = DateTime.Now;
+        return new XElement("NewDataSet", r.S.TanksOf(u).Select(TankRow));
+    }
 
+    /// <summary>A tank with no reading yet has today as its last date, as in its details: the home grid reads a date from every row.</summary>
     static XElement TankRow(Tank t)
     {
         var last = t.Latest;
         double gallons = last == null ? 0 : t.Volume(last.Inches);
         return new XElement("Tanks", E("TankID", t.TankID), E("TankNumber", t.Number), E("Name", t.Name), E("SiteID", t.SiteID),
             E("ProductName", t.ProductName), E("LastInch", last?.Inches ?? 0), E("GallonVolume", Math.Round(gallons)), E("Units", t.Units),
-            E("LastDate", last?.Time.ToString("s")), E("ZoneStatus", t.Zone(gallons)));
+            E("LastDate", (last?.Time ?? DateTime.Today).ToString("s")), E("ZoneStatus", t.Zone(gallons)));
     }
 
     /// <summary>The user's task numbers, highest first (so a remote-contactor role 5000-5003 comes first).</summary>

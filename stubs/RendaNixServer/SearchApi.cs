@@ -23,13 +23,14 @@ public partial class Tank
 
 static class SearchApi
 {
-    /// <summary>One of the user's tanks as NewDataSet/SelectedTank; an empty data set for a tank the user may not see.</summary>
+    /// <summary>One of the user's tanks as NewDataSet/SelectedTank, with the battery and signal of its transmitter; an empty data set for a tank the user may not see.</summary>
     internal static object TankDetails(Req r)
     {
         if (r.S.Login(r["Username"], r["Password"]) is not { } u) return "";
         var t = r.S.TanksOf(u).FirstOrDefault(x => x.TankID == r["TankID"]);
         if (t == null) return new XElement("NewDataSet");
         var site = r.S.Site(t.SiteID);
+        var d = r.S.TransmitterOf(t);
         var readings = t.Readings.OrderByDescending(x => x.Time).ToList();
         var last = readings.FirstOrDefault();
         double gallons = last == null ? 0 : t.Volume(last.Inches);
@@ -38,11 +39,13 @@ static class SearchApi
             E("SiteID", t.SiteID), E("Active", t.Active), E("TankTypeID", t.TankTypeID), E("TankNumber", t.Number), E("TankName", t.Name),
             E("TankInstallDate", since), E("LastInch", last?.Inches ?? 0), E("LastDate", last?.Time.ToString("s") ?? since),
             E("GallonVolume", Math.Round(gallons)), E("GallonUllege", Math.Round(Math.Max(0, t.MaxFillGallons - gallons))),
-            E("BatteryID", t.BatteryID), E("CustomerReportTime", last?.Time.ToString("s") ?? since),
+            E("BatteryID", t.BatteryID), E("BatteryVoltage", d?.BatteryVoltage), E("AuxVoltage", d?.AuxVoltage), E("BatteryStatus", d?.BatteryStatus),
+            E("SignalStrength", d?.SignalStrength), E("SensorID", t.SensorSerialNumber), E("CustomerReportTime", last?.Time.ToString("s") ?? since),
             E("ReadingDifference", readings.Count > 1 ? last.Inches - readings[1].Inches : 0), E("Name", site?.Name),
             E("SiteNumber", t.SiteID[^4..]), E("ZoneStatus", t.Zone(gallons)), E("ProductName", t.ProductName), E("TankTypeName", t.Shape),
             E("Units", t.Units), E("Percent", t.CapacityGallons > 0 ? Math.Round(100 * gallons / t.CapacityGallons) : 0),
-            E("AvailableStorage", Math.Round(Math.Max(0, t.CapacityGallons - gallons))), E("Capacity", t.CapacityGallons)));
+            E("AvailableStorage", Math.Round(Math.Max(0, t.CapacityGallons - gallons))), E("Capacity", t.CapacityGallons),
+            E("BatteryLow", d?.BatteryLow), E("BatteryCritical", d?.BatteryCritical)));
     }
 
     /// <summary>The products of the user's tanks, each once; an empty body for wrong credentials.</summary>

@@ -5,6 +5,8 @@ namespace RendaNix.Server;
 public partial class Store
 {
     public List<Transmitter> Transmitters { get; set; } = new();
+    /// <summary>The transmitter that lists the tank, or that the tank names.</summary>
+    public Transmitter TransmitterOf(Tank t) => Transmitters.Find(d => d.Tanks.Contains(t.TankID) || d.TransmittalID == t.TransmittalID);
 }
 
 public class Transmitter

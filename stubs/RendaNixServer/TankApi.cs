@@ -38,7 +38,7 @@ static class TankApi
     /// and signal, and when the tank last reported.</summary>
     [Api("MultipleAPIs.aspx", "SiteHealth")]
     static object SiteHealth(Req r) => r.S.Tanks.Where(t => t.SiteID == r["siteid"]).OrderBy(t => t.TankID)
-        .Select(t => (t, d: r.S.Transmitters.Find(d => d.Tanks.Contains(t.TankID) || d.TransmittalID == t.TransmittalID))).Where(x => x.d != null).Select(x => new
+        .Select(t => (t, d: r.S.TransmitterOf(t))).Where(x => x.d != null).Select(x => new
         {
             x.d.TransmittalID, TankIDLast2 = x.t.Number, x.d.BatteryType, x.d.BatteryStatus, x.d.BatteryVoltage, x.d.AuxVoltage, x.d.SignalStrength,
             LastDate = x.t.Latest?.Time.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) ?? "",

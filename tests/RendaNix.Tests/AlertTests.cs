@@ -116,7 +116,7 @@ namespace RendaNix.Tests
         {
             OpenActions("Diesel low");
             Assert.IsType<ActionAlertPage>(Phone.Page);
-            Assert.Equal(new[] { "\"Send an email\" | \"Dispatch Desk (dispatch@acme.example)\" | \"True\"",
+            Assert.Equal(new[] { "\"Send an email\" | \"Dispatch Desk (dispatch@example.com)\" | \"True\"",
                 "\"Send a telephone voice message\" | \"Night Supervisor (555-010-0200)\" | \"True\"" },
                 Phone.RowTexts("ActionListView").Select(r => r.Split(" | [")[0]));
 
@@ -213,8 +213,8 @@ namespace RendaNix.Tests
         {
             OpenContacts();
             Assert.IsType<UserActionList>(Phone.Page);
-            Assert.Equal(new[] { "\"Dispatch Desk\" | \"dispatch@acme.example\" | \"Not Available\" | \"Not Available\" | [Edit] | [Delete] | [Duplicate]",
-                "\"John Smith\" | \"jsmith@acme.example\" | \"Not Available\" | \"Not Available\" | [Edit] | [Delete] | [Duplicate]",
+            Assert.Equal(new[] { "\"Dispatch Desk\" | \"dispatch@example.com\" | \"Not Available\" | \"Not Available\" | [Edit] | [Delete] | [Duplicate]",
+                "\"John Smith\" | \"jsmith@example.com\" | \"Not Available\" | \"Not Available\" | [Edit] | [Delete] | [Duplicate]",
                 "\"Office Fax\" | \"Not Available\" | \"Not Available\" | \"555-010-0300\" | [Edit] | [Delete] | [Duplicate]",
                 "\"Night Supervisor\" | \"Not Available\" | \"555-010-0200\" | \"Not Available\" | [Edit] | [Delete] | [Duplicate]" },
                 Phone.RowTexts("ActionUserListView"));
@@ -246,7 +246,7 @@ namespace RendaNix.Tests
 
         /* A contact keeps an address of its own kind: a mail address, or a phone or fax number of 7 digits or more. */
         [Theory]
-        [InlineData("Dispatch Desk", "addressRef", "desk@acme", "dispatch@acme.example")]
+        [InlineData("Dispatch Desk", "addressRef", "desk@acme", "dispatch@example.com")]
         [InlineData("Night Supervisor", "phoneNumRef", "call me", "555-010-0200")]
         [InlineData("Office Fax", "FaxNumRef", "555-01", "555-010-0300")]
         [InlineData("Office Fax", "FaxNumRef", "555-010-0399", "555-010-0399")]
@@ -260,7 +260,7 @@ namespace RendaNix.Tests
         }
 
         [Theory]
-        [InlineData("Email", "\"Dispatch Desk\" | \"1\" | \"dispatch@acme.example\" | \"\" | \"\"", "\"John Smith\" | \"2\" | \"jsmith@acme.example\" | \"\" | \"\"")]
+        [InlineData("Email", "\"Dispatch Desk\" | \"1\" | \"dispatch@example.com\" | \"\" | \"\"", "\"John Smith\" | \"2\" | \"jsmith@example.com\" | \"\" | \"\"")]
         [InlineData("Voice", "\"Night Supervisor\" | \"3\" | \"\" | \"555-010-0200\" | \"\"")]
         [InlineData("Fax", "\"Office Fax\" | \"4\" | \"\" | \"\" | \"555-010-0300\"")]
         public void EditActions_ListsTheContactsOfThePickedType(string type, params string[] rows)

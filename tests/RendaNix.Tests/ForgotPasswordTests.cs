@@ -15,7 +15,7 @@ namespace RendaNix.Tests
             Phone.Tap("ForgotPassword");
             Phone.Type("userNameRef1", "jsmith");
             Phone.Tap("SubmitRef");
-            Phone.Pick("EmailPhPicker", "jsmith@acme.example");
+            Phone.Pick("EmailPhPicker", "jsmith@example.com");
             Phone.Tap("SubmitRef1");
         }
 
@@ -30,7 +30,7 @@ namespace RendaNix.Tests
         public void ResetByMail_ThenTheNewPasswordLogsIn()
         {
             AskForPinByMail();
-            Assert.Contains("mail to jsmith@acme.example", Sent.Last());
+            Assert.Contains("mail to jsmith@example.com", Sent.Last());
             Phone.Type("PinRef1", Pin);
             Phone.Tap("SubmitRef2");
             SetPassword("NewPass2025");

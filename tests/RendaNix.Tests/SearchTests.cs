@@ -115,6 +115,9 @@ namespace RendaNix.Tests
             Assert.IsType<RendaNixTankDetails>(Phone.Page);
             Assert.Equal(new[] { "60", "5000", "OK", "North Depot", "50", "6/12/2025 6:00:00 AM" },
                 new[] { "LastInchRef", "GallonVolumeRef", "ZoneStatusRef", "NameRef", "PercentRef", "LastDateRef" }.Select(Phone.Text));
+            // The battery and signal are those of the tank's transmitter, as Site Health shows them.
+            Assert.Equal(new[] { "3.58", "12.4", "Good", "22", "3.3", "3.1" },
+                new[] { "BatteryVoltageRef", "AuxVoltageRef", "BatteryStatusRef", "SignalStrengthref", "BatteryLowRef", "BatteryCriticalRef" }.Select(Phone.Text));
             Phone.Tab("Tank Status");
             Assert.Equal("Current Low value: 2500", Phone.Text("LowLabel"));
             foreach (var (entry, value) in new[] { ("MaxFill", "9500"), ("Full", "9000"), ("Low", "6000"), ("Critical", "1000"), ("Heel", "200") })
@@ -251,12 +254,17 @@ namespace RendaNix.Tests
             SearchFor("Jet Fuel");
             Phone.Type("searchTitleRef", "Jet");
             Phone.Tap("searchSaveBtn");
+            Phone.Back();
+            SearchFor("Diesel");
+            Phone.Type("searchTitleRef", "Jet");
+            Phone.Tap("searchSaveBtn");
 
             Phone.Menu("Quick Search");
             Assert.IsType<QuickSearchPage>(Phone.Page);
             Phone.Select("QuickListView", "Jet");
             Assert.Equal(new[] { "1001000301" }, ResultTanks());
             Phone.Back();
+            // Both filters of that title go.
             Phone.TapInRow("QuickListView", "Jet", "Delete");
 
             Assert.Empty(Phone.RowTexts("QuickListView"));

@@ -116,6 +116,13 @@ namespace RendaNix.Tests
             Assert.Equal((412.0, 3688.0, 137.0, 1, "751207", 1175.0), (tank.ZeroCount, tank.SpanCount, tank.SpanInches, tank.CalibrationStatus, tank.SensorSerialNumber, tank.CapacityGallons));
             Phone.Menu("Home Page");
             Assert.StartsWith("[Critical] | \"03\" | \"0\" | \"0\" | \"Gallons\" | \"1116\" | \"1175\" | \"0\" | \"Diesel\"", Phone.RowTexts("dataGrid")[6]);
+            // With no reading yet, the tank still has a row on the sorted home grid, and its details show its sensor.
+            Phone.Menu("Preferences/Manager");
+            Phone.Tap("SortOrderRef");
+            Phone.Tap("Sort Order");
+            Phone.Pick("pickerRef", "Site Number");
+            Phone.Select("DataGrid002", "1001000303");
+            Assert.Equal("751207", Phone.Text("SensorIDref"));
         }
 
         [Fact]

@@ -106,7 +106,6 @@ namespace RendaNix.Tests
             Assert.Equal("Operator", Phone.Text("RollRef"));
 
             Phone.Tap("Edit");
-            Phone.Type("contactEmailRef", "mary.jones@acme.com");
             Phone.Type("phoneNumRef", "555-010-0199");
             Phone.Type("PasswordRef", "Fuel66");
             Phone.Tap("Update");
@@ -116,7 +115,7 @@ namespace RendaNix.Tests
 
             // Opened again, the page reads the details with the new password.
             Phone.Tap("AccountInfoRef");
-            Assert.Equal("mary.jones@acme.com", Phone.Text("contactEmailRef"));
+            Assert.Equal("mjones@example.com", Phone.Text("contactEmailRef"));
             Assert.Equal("555-010-0199", Phone.Text("phoneNumRef"));
             Phone.Menu("Logout");
             LogIn("mjones", "Fuel66");
@@ -194,7 +193,7 @@ namespace RendaNix.Tests
             Phone.Tap("Update");
 
             Assert.Equal(message, Phone.Dialog.Message);
-            Assert.Equal("mjones@acme.example", Server.Store.User("mjones").ContactEMail);
+            Assert.Equal("mjones@example.com", Server.Store.User("mjones").ContactEMail);
         }
 
         [Fact]

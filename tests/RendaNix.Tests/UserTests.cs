@@ -36,6 +36,9 @@ namespace RendaNix.Tests
             LogIn("jsmith", "Tank2024");
             Phone.Menu("Manage Users");
             Assert.Equal(new[] { "guest - Site Guest", "jsmith - John Smith", "mjones - Mary Jones", "retired - Former Staff" }, Rows("manageUserLV"));
+            // Signing in sets the user's last log-on.
+            Assert.Matches(@"^""jsmith - John Smith"" \| ""\d\d/\d\d/\d{4} \d\d:\d\d [AP]M""$", Phone.RowTexts("manageUserLV")[1]);
+            Assert.EndsWith("| \"\"", Phone.RowTexts("manageUserLV")[0]);
             Phone.Tap("SortRef");
             Phone.Toggle("s3");
             Assert.Equal(new[] { "guest - Site Guest", "mjones - Mary Jones", "jsmith - John Smith", "retired - Former Staff" }, Rows("manageUserLV"));
