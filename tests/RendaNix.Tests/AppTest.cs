@@ -43,6 +43,30 @@ namespace RendaNix.Tests
             Phone.Tap("signInRef");
         }
 
+        /* The home grid in a sort order (Preferences/Manager, Sort Order), as a list or not. */
+        protected void SortHome(string sort, bool list = false)
+        {
+            Phone.Menu("Preferences/Manager");
+            Phone.Tap("SortOrderRef");
+            if (list) Phone.Toggle("listViewSwitchRef");
+            Phone.Tap("Sort Order");
+            Phone.Pick("pickerRef", sort);
+        }
+
+        /* The alert on the screen, answered; null when there is none. */
+        protected string Alert()
+        {
+            string message = Phone.Dialog?.Message;
+            if (message != null) Phone.Answer();
+            return message;
+        }
+
+        protected void Ok(string message)
+        {
+            Assert.Equal(message, Phone.Dialog.Message);
+            Phone.Answer();
+        }
+
         /* The app keeps some choices in statics and the GPS stand-in its position: each test starts as a fresh phone
            would, and leaves them so. */
         static void ResetStatics()

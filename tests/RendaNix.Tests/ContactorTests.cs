@@ -22,12 +22,6 @@ namespace RendaNix.Tests
             Phone.Tap("Device Home Page");
         }
 
-        void Ok(string message)
-        {
-            Assert.Equal(message, Phone.Dialog.Message);
-            Phone.Answer();
-        }
-
         [Theory]
         [InlineData("guest", "Guest123", "")]
         [InlineData("mjones", "Fuel55", "")]

@@ -19,12 +19,6 @@ namespace RendaNix.Tests
             Phone.TapInRow("dataGrid", question, question);
         }
 
-        void Ok(string message)
-        {
-            Assert.Equal(message, Phone.Dialog.Message);
-            Phone.Answer();
-        }
-
         int[] AlarmsTo(string name, string address) => Server.Store.RCActions
             .Where(a => Server.Store.RCDestinations.Any(d => d.ActionEmailID == a.ActionEmailID && d.DisplayName == name && d.Address == address))
             .Select(a => a.AlarmID).OrderBy(a => a).ToArray();

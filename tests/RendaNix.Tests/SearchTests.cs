@@ -16,11 +16,7 @@ namespace RendaNix.Tests
         void OpenHome(string user, string password, string sort, bool list = false)
         {
             LogIn(user, password);
-            Phone.Menu("Preferences/Manager");
-            Phone.Tap("SortOrderRef");
-            if (list) Phone.Toggle("listViewSwitchRef");
-            Phone.Tap("Sort Order");
-            Phone.Pick("pickerRef", sort);
+            SortHome(sort, list);
         }
 
         /* The TankIDs of the home grid's rows, or of the search results (site and the short tank number). */

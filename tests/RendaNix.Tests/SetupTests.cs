@@ -54,13 +54,6 @@ namespace RendaNix.Tests
             Phone.Answer(useGravity);
         }
 
-        string Alert()
-        {
-            string message = Phone.Dialog?.Message;
-            if (message != null) Phone.Answer();
-            return message;
-        }
-
         [Fact]
         public void AddNewSite_SuggestsTheNextFreeID_AndSavesTheSiteWithItsPosition()
         {
@@ -117,10 +110,7 @@ namespace RendaNix.Tests
             Phone.Menu("Home Page");
             Assert.StartsWith("[Critical] | \"03\" | \"0\" | \"0\" | \"Gallons\" | \"1116\" | \"1175\" | \"0\" | \"Diesel\"", Phone.RowTexts("dataGrid")[6]);
             // With no reading yet, the tank still has a row on the sorted home grid, and its details show its sensor.
-            Phone.Menu("Preferences/Manager");
-            Phone.Tap("SortOrderRef");
-            Phone.Tap("Sort Order");
-            Phone.Pick("pickerRef", "Site Number");
+            SortHome("Site Number");
             Phone.Select("DataGrid002", "1001000303");
             Assert.Equal("751207", Phone.Text("SensorIDref"));
         }

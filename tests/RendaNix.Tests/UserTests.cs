@@ -21,13 +21,6 @@ namespace RendaNix.Tests
             LogIn(user, password);
         }
 
-        string Alert()
-        {
-            string message = Phone.Dialog?.Message;
-            if (message != null) Phone.Answer();
-            return message;
-        }
-
         string[] Rows(string list) => Phone.RowTexts(list).Select(r => r.Split(" | ")[0].Trim('"')).ToArray();
 
         [Fact]
