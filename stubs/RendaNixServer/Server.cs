@@ -40,6 +40,8 @@ public sealed class BackendServer : IDisposable
     public Uri ProxyUri => new($"http://127.0.0.1:{Port}");
     /// <summary>Where mail, text messages and pings "sent" by the service are written (the console by default).</summary>
     public Action<string> Log { get; set; } = Console.WriteLine;
+    /// <summary>When not 0, every request is answered with this status and no body (a server error).</summary>
+    public int FailStatus { get; set; }
 
     BackendServer(Store store) => Store = store;
 
@@ -61,6 +63,7 @@ public sealed class BackendServer : IDisposable
 
     async Task Handle(HttpContext c)
     {
+        if (FailStatus != 0) { c.Response.StatusCode = FailStatus; return; }
         var q = c.Request.Query;
         string code = new[] { "code", "RequestCode", "Request code", "RequestType" }.Select(n => q[n].FirstOrDefault()).FirstOrDefault(v => v != null) ?? "";
         string key = (c.Request.Path.Value.TrimStart('/') + "/" + code).ToLowerInvariant();

@@ -53,6 +53,9 @@ namespace RendaNix.Tests
             Phone.Pick("pickerRef", sort);
         }
 
+        /* No network from now on: the app's requests find no proxy to connect to. */
+        protected static void NetworkDown() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+
         /* The alert on the screen, answered; null when there is none. */
         protected string Alert()
         {
