@@ -28,6 +28,8 @@ namespace GoogleMapsServer
 
         /// <summary>The certificate (no key) in PEM, the file SSL_CERT_FILE names.</summary>
         public string CertificatePem => _certificate.ExportCertificatePem();
+        /// <summary>While true, each request read is dropped with its connection, unanswered (the network is gone).</summary>
+        public bool Offline { get; set; }
 
         public MapsServer(string placesPath, int port = 0)
         {
@@ -88,7 +90,7 @@ namespace GoogleMapsServer
                     using (var tls = new SslStream(stream))
                     {
                         await tls.AuthenticateAsServerAsync(_certificate);
-                        while ((request = await ReadHeadAsync(tls)) != null)
+                        while ((request = await ReadHeadAsync(tls)) != null && !Offline)
                         {
                             var (status, contentType, body) = request[0] == "GET" ? _api.Answer(request[1]) : (405, "text/plain", new byte[0]);
                             await WriteAsync(tls, status, contentType, body);

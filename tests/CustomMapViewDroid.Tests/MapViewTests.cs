@@ -18,6 +18,9 @@ namespace CustomMapViewDroid.Tests
     public class MapViewTests
     {
         private static readonly LatLng EiffelTower = new LatLng(48.85837, 2.29448);
+        private readonly MapsServerFixture _maps;
+
+        public MapViewTests(MapsServerFixture maps) => _maps = maps;
 
         /// <summary>Runs the body on a main thread with a ready map, as the example does.</summary>
         private static void OnMap(Func<CMPMapViewProxy, Task> body) =>
@@ -81,6 +84,9 @@ namespace CustomMapViewDroid.Tests
             Assert.All(rows, row => Assert.Equal(new[] { "OK", "NOT_FOUND" }, row["elements"].Select(element => (string)element["status"])));
             Assert.InRange((int)rows[0]["elements"][0]["distance"]["value"], 1600, 1800);
             Assert.InRange((int)rows[1]["elements"][0]["distance"]["value"], 3300, 3600);
+
+            rows = await mapView.FindDistancesAsync(new List<string> { "Eiffel Tower,Paris" }, new List<string> { "Louvre Museum,Paris" }, null);
+            Assert.Equal("OK", (string)rows.Single()["elements"][0]["status"]);
         });
 
         [Fact]
@@ -163,6 +169,20 @@ namespace CustomMapViewDroid.Tests
             await mapView.SearchForNearByPlaces("museum", "", EiffelTower, 5000, null, results => callbacks++);
             Assert.Equal(0, callbacks);
             Assert.Null(await new CMPHttpConnectionProxy().URL("https://nowhere.invalid/").Build().GetAsync());
+        });
+
+        [Fact]
+        public void WithoutNetwork_RoutesGiveNull_AndDrawingCallsNoCallback() => OnMap(async mapView =>
+        {
+            int callbacks = 0;
+            _maps.Server.Offline = true;
+            try
+            {
+                Assert.Null(await mapView.FindRoutesInformationAsync("Eiffel Tower", "Louvre Museum", null));
+                await mapView.DrawRoutePolylinesAsync("Eiffel Tower", "Louvre Museum", null, polylines => callbacks++);
+            }
+            finally { _maps.Server.Offline = false; }
+            Assert.Equal(0, callbacks);
         });
     }
 }

@@ -15,6 +15,7 @@ namespace CustomMapViewDroid.Tests
     public sealed class MapsServerFixture : IDisposable
     {
         private readonly MapsServer _server;
+        public MapsServer Server => _server;
 
         public MapsServerFixture()
         {

@@ -228,8 +228,13 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 
             JArray routeInformationArray = findTask.Result;
 
-            // Throws when the lookup returned null, for example on an empty response; a route
-            // without overview_polyline yields a null entry.
+            if (routeInformationArray == null)
+            {
+                return;
+
+            } // if
+
+            // A route without overview_polyline yields a null entry.
             List<string> routesList = routeInformationArray.Select(routeInfoToken =>
             {
                 if (routeInfoToken == null)

@@ -53,7 +53,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
             } // if
             
             // Aggregate folds left, so earlier entries run through PrepareMapURL again; that
-            // repeat changes nothing because the result has no spaces, commas or ampersands left.
+            // repeat changes nothing because the result has no spaces or ampersands left.
             // One element is returned as is, without preparation.
             string locationsString = locationsList.Aggregate((str1, str2) =>
             {

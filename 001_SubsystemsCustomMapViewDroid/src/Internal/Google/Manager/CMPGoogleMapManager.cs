@@ -37,8 +37,8 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
             } // if
 
             // Format the string
-            // Replace space with +, remove \n, remove &, remove , 
-            string finalString = originalURLString.Replace("\n", string.Empty).Replace(@"&", string.Empty).Replace(@" ", @"+").Replace(@",", string.Empty);
+            // Replace space with +, remove \n, remove &; commas stay, as in "lat,lng"
+            string finalString = originalURLString.Replace("\n", string.Empty).Replace(@"&", string.Empty).Replace(@" ", @"+");
             return finalString;
 
         } // PrepareMapURL
