@@ -244,6 +244,11 @@ namespace RendaNix.Pages
                         await this.DisplayAlert("OOPS", "Please check credentials OR this user account is disabled.", "OK");
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await this.DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
             catch (Exception resex)
             {

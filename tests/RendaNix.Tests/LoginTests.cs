@@ -40,6 +40,16 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void ServerError_IsShown_AndTheIndicatorGoes()
+        {
+            Server.FailStatus = 500;
+            LogIn("jsmith", "Tank2024");
+
+            Ok("Something went wrong. Please try again.");
+            Assert.DoesNotContain("(busy)", Phone.Screen());
+        }
+
+        [Fact]
         public void RememberMe_FillsTheFieldsAfterARestart_AndOnlyThen()
         {
             LogIn("jsmith", "Tank2024", remember: true);
