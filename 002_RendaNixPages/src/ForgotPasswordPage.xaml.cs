@@ -55,7 +55,7 @@ namespace RendaNix.Pages
 
                     HttpClient client = new HttpClient();
                     client.MaxResponseContentBufferSize = 2147483647;
-                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=20" + "&username=" + userNameRef1.Text);
+                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=20" + "&username=" + Uri.EscapeDataString(userNameRef1.Text));
                     try
                     {
                         HttpResponseMessage response = await client.GetAsync(uri);
@@ -82,9 +82,15 @@ namespace RendaNix.Pages
                                 
                             }
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                        }
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
                 }
@@ -99,7 +105,7 @@ namespace RendaNix.Pages
 
                 if (EmailPhPicker.SelectedIndex == 0)
                 {
-                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=21" + "&username=" + userNameRef1.Text);
+                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=21" + "&username=" + Uri.EscapeDataString(userNameRef1.Text));
                     try
                     {
 
@@ -117,23 +123,29 @@ namespace RendaNix.Pages
                             secondstack.IsVisible = false;
                             thirdstack.IsVisible = true;
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                        }
 
 
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
 
 
                 }
-                else if (EmailPhPicker.SelectedIndex == 1)
+                else if (EmailPhPicker.SelectedIndex == 1 && CarrierList.SelectedItem != null)
                 {
                    
 
                     var value = CarrierList.SelectedItem.ToString();
                     value = value.Replace("&", "%26");
-                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=22" + "&username=" + userNameRef1.Text + "&Provider=" + value);
+                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=22" + "&username=" + Uri.EscapeDataString(userNameRef1.Text) + "&Provider=" + value);
                   
                     try
                     {
@@ -152,16 +164,22 @@ namespace RendaNix.Pages
 
 
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                        }
 
 
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
 
                 }
-                else if (EmailPhPicker.SelectedItem == null)
+                else
                 {
 
                     await DisplayAlert("OOPS", "Please Select One of the Following", "OK");
@@ -176,7 +194,7 @@ namespace RendaNix.Pages
                 var pincode = PinRef1.Text;
                 if (PinRef1.Text != null)
                 {
-                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=28" + "&username=" + userNameRef1.Text + "&Password=" + pincode);
+                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=28" + "&username=" + Uri.EscapeDataString(userNameRef1.Text) + "&Password=" + Uri.EscapeDataString(pincode));
                   
                     try
                     {
@@ -203,11 +221,17 @@ namespace RendaNix.Pages
                                 }
                             }
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                        }
 
 
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
                 }
@@ -241,7 +265,7 @@ namespace RendaNix.Pages
                 }
                 else if (NewPasswordRef.Text != null && NewConfirmPasswordRef.Text != null)
                 {
-                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=30" + "&username=" + userNameRef1.Text + "&Password=" + NewPasswordRef.Text);
+                    var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=30" + "&username=" + Uri.EscapeDataString(userNameRef1.Text) + "&Password=" + Uri.EscapeDataString(NewPasswordRef.Text));
                   
                     try
                     {
@@ -277,11 +301,17 @@ namespace RendaNix.Pages
                             }
                             
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                        }
 
 
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
 
@@ -301,7 +331,7 @@ namespace RendaNix.Pages
         //List  all carriers
         public async void getCarriersList()
         {
-            var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=32" + "&username=" + userNameRef1.Text);
+            var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=32" + "&username=" + Uri.EscapeDataString(userNameRef1.Text));
            
             try
             {
@@ -328,9 +358,15 @@ namespace RendaNix.Pages
                         }
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Unsuccessful, Please Try again", "OK");
+                }
             }
             catch (Exception ex)
             {
+                activityIndicatorLayout.IsVisible = false;
                 await DisplayAlert("OOPS", ex.ToString(), "OK");
             }
         }

@@ -43,6 +43,19 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void NewPasswordWithAnAmpersand_LogsIn()
+        {
+            AskForPinByMail();
+            Phone.Type("PinRef1", Pin);
+            Phone.Tap("SubmitRef2");
+            SetPassword("New&Pass2025");
+            Ok("Password Changed !!! Please Login again");
+
+            LogIn("jsmith", "New&Pass2025");
+            Assert.IsType<WebViewHomePage>(Phone.Page);
+        }
+
+        [Fact]
         public void ResetByText_SendsThePinThroughTheChosenCarrier()
         {
             Phone.Tap("ForgotPassword");
@@ -56,6 +69,24 @@ namespace RendaNix.Tests
             Phone.Type("PinRef1", Pin);
             Phone.Tap("SubmitRef2");
             Assert.Equal("", Phone.Text("NewPasswordRef") ?? "");
+        }
+
+        [Fact]
+        public void ServerError_AndAMissingCarrier_GetAnAlert()
+        {
+            Phone.Tap("ForgotPassword");
+            Phone.Type("userNameRef1", "jsmith");
+            Server.FailStatus = 500;
+            Phone.Tap("SubmitRef");
+            Ok("Unsuccessful, Please Try again");
+            Assert.DoesNotContain("(busy)", Phone.Screen());
+
+            Server.FailStatus = 0;
+            Phone.Tap("SubmitRef");
+            Phone.Pick("EmailPhPicker", "555-010-0101");
+            Phone.Tap("SubmitRef1");
+            Ok("Please Select One of the Following");
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
