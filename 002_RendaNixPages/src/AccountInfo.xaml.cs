@@ -78,9 +78,15 @@ namespace RendaNix.Pages
                                 }
                             }
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                        }
                     }
                     catch (Exception ex)
                     {
+                        activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
                 }
@@ -175,9 +181,15 @@ namespace RendaNix.Pages
                         }
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
             catch (Exception ex)
             {
+                activityIndicatorLayout.IsVisible = false;
                 await DisplayAlert("OOPS", ex.ToString(), "OK");
             }
         }
