@@ -49,5 +49,28 @@ namespace RendaNix.Tests
             Assert.Equal(" This site 10010001 is already pinged.", Phone.Dialog.Message);
             Assert.Single(Sent, s => s.StartsWith("[ping]"));
         }
+
+        [Fact]
+        public void Ping_CanBeSentAgain_OnceTheSiteHasAnswered()
+        {
+            LogIn("jsmith", "Tank2024");
+            Phone.TapInRow("dataGrid", "1", "Ping");
+            Phone.Answer();
+
+            Server.Store.Site("10010001").PingRequested = null;
+            Phone.Menu("Home Page");
+            Phone.TapInRow("dataGrid", "1", "Ping");
+            Assert.StartsWith("Ping request for site 10010001 received!", Phone.Dialog.Message);
+        }
+
+        [Fact]
+        public void NoNetwork_IsShown_NotACrash()
+        {
+            LogIn("jsmith", "Tank2024");
+            NetworkDown();
+            Phone.Menu("Home Page");
+            Ok("Something went wrong. Please try again.");
+            Assert.Empty(Phone.Crashes);
+        }
     }
 }
