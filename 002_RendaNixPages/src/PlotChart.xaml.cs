@@ -31,11 +31,18 @@ namespace RendaNix.Pages
 
         public async void getdataa(string tankid)
         {
-            HttpClient client = new HttpClient();
-            var response = await client.GetStringAsync("http://data.example/multipleAPIs.aspx?code=Plot&tankid=" + tankid);
+            try
+            {
+                HttpClient client = new HttpClient();
+                var response = await client.GetStringAsync("http://data.example/multipleAPIs.aspx?code=Plot&tankid=" + tankid);
 
-            Data = JsonConvert.DeserializeObject<List<LDPlotModel>>(response).ToList();
-            aaaq.ItemsSource = Data;
+                Data = JsonConvert.DeserializeObject<List<LDPlotModel>>(response).ToList();
+                aaaq.ItemsSource = Data;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         #endregion

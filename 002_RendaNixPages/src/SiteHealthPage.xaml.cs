@@ -35,17 +35,24 @@ namespace RendaNix.Pages
         /// <param name="siteid">Siteid.</param>
         public async void getsitehealthinfo(string siteid)
         {
-            // The site id is appended to the query string exactly as passed in.
-            var content = await client.GetStringAsync("http://data.sitemonitor.example/MultipleAPIs.aspx?code=SiteHealth&siteid=" + siteid + "");
+            try
+            {
+                // The site id is appended to the query string exactly as passed in.
+                var content = await client.GetStringAsync("http://data.sitemonitor.example/MultipleAPIs.aspx?code=SiteHealth&siteid=" + siteid + "");
 
-            // The JSON must be an array whose item fields match the grid's MappingName values,
-            // such as TransmittalID and LastDate.
-            var post = JsonConvert.DeserializeObject<ObservableCollection<SiteHealthModel>>(content);
-            // The grid receives a List copy, so later changes to post do not reach it.
-            var data = post.ToList();
-            this.sitehealthGrid.ItemsSource = data;
-            // The style is applied only after a successful load.
-            this.sitehealthGrid.GridStyle = new CustomStyle();
+                // The JSON must be an array whose item fields match the grid's MappingName values,
+                // such as TransmittalID and LastDate.
+                var post = JsonConvert.DeserializeObject<ObservableCollection<SiteHealthModel>>(content);
+                // The grid receives a List copy, so later changes to post do not reach it.
+                var data = post.ToList();
+                this.sitehealthGrid.ItemsSource = data;
+                // The style is applied only after a successful load.
+                this.sitehealthGrid.GridStyle = new CustomStyle();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         /// <summary>

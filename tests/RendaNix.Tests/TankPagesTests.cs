@@ -76,6 +76,19 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void SiteHealthAndPlot_WithAServerError_SaySo()
+        {
+            LogIn("mjones", "Fuel55");
+            Server.FailStatus = 500;
+            Phone.TapInRow("dataGrid", "3", "Site Health");
+            Ok("Something went wrong. Please try again.");
+            Phone.Back();
+            Phone.TapInRow("dataGrid", "2", "Plot");
+            Ok("Something went wrong. Please try again.");
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
         public void Settings_24HourSwitch_ChangesLaterTimes_AndSortOrderOpensPreferences()
         {
             LogIn("jsmith", "Tank2024");
@@ -120,6 +133,19 @@ namespace RendaNix.Tests
             Phone.Menu("Logout");
             LogIn("mjones", "Fuel66");
             Assert.IsType<WebViewHomePage>(Phone.Page);
+        }
+
+        [Fact]
+        public void AccountInfo_ServerError_IsShown_AndTheIndicatorGoes()
+        {
+            LogIn("mjones", "Fuel55");
+            OpenAccountInfo();
+            Phone.Tap("Edit");
+            Server.FailStatus = 500;
+            Phone.Tap("Update");
+
+            Ok("Something went wrong. Please try again.");
+            Assert.DoesNotContain("(busy)", Phone.Screen());
         }
 
         [Theory]
