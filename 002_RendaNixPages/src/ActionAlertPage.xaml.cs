@@ -63,20 +63,28 @@ namespace RendaNix.Pages
             actIndicator.IsVisible = true;
        
             var client = new HttpClient();
-            var json = await client.GetStringAsync("http://tankportal.example/GetActionsAPI.aspx?AlarmID=" + QueryValue(AlarmIDD) + "");
-            var actions = JsonConvert.DeserializeObject<List<ActionModel>>(json).ToList();
-
-            if (actions.Any() == false)
+            try
             {
-                await DisplayAlert("REMINDER", "This alert has no action yet. Please set up!", "OK");
-                ActionListView.ItemsSource = actions;
-                actIndicator.IsVisible = false;
+                var json = await client.GetStringAsync("http://tankportal.example/GetActionsAPI.aspx?AlarmID=" + QueryValue(AlarmIDD) + "");
+                var actions = JsonConvert.DeserializeObject<List<ActionModel>>(json).ToList();
+
+                if (actions.Any() == false)
+                {
+                    await DisplayAlert("REMINDER", "This alert has no action yet. Please set up!", "OK");
+                    ActionListView.ItemsSource = actions;
+                    actIndicator.IsVisible = false;
+                }
+                else
+                {
+                    ActionListView.ItemsSource = actions;
+                    actIndicator.IsVisible = false;
+
+                }
             }
-            else
+            catch (Exception)
             {
-                ActionListView.ItemsSource = actions;
                 actIndicator.IsVisible = false;
-
+                await DisplayAlert("OOPS", "Error occured! Please try again!", "OK");
             }
         }
         public async void ActionEditButton_HandleClicked(object sender, EventArgs e)
@@ -102,15 +110,22 @@ namespace RendaNix.Pages
             {
                 actIndicator.IsVisible = true;
                 HttpClient client = new HttpClient();
-                var response = await client.GetAsync("http://tankportal.example/GetOutputIdentifierIDAPI.aspx?Code=DeleteAction&ActionID=" + QueryValue(deleteButtonID));
-                
-               
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "Action is successfully deleted.", "OK");
-                    OnAppearing();
+                    var response = await client.GetAsync("http://tankportal.example/GetOutputIdentifierIDAPI.aspx?Code=DeleteAction&ActionID=" + QueryValue(deleteButtonID));
+
+
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Action is successfully deleted.", "OK");
+                        OnAppearing();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
+                    }
                 }
-                else
+                catch (Exception)
                 {
                     await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
                 }

@@ -68,38 +68,46 @@ namespace RendaNix.Pages
         {
             destinationLabel.IsVisible = true;
             actIndicator.IsVisible = true;
-            var uri = "http://pogo.rendanix.example/GetOutputIdentifierIDAPI.aspx?code=" + code + "&ClientID=" + clientidLocal;
-            HttpClient client = new HttpClient();
-            var content = await client.GetStringAsync(uri);
+            try
+            {
+                var uri = "http://pogo.rendanix.example/GetOutputIdentifierIDAPI.aspx?code=" + code + "&ClientID=" + clientidLocal;
+                HttpClient client = new HttpClient();
+                var content = await client.GetStringAsync(uri);
 
-            if (code == "3")
-            {
-                List<OutputIdentifierModelEmail> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelEmail>>(content));
-                datalistO.ToList();
-                destinationEmailListView.IsEnabled = true;
-                destinationEmailListView.IsVisible = true;
-                destinationEmailListView.ItemsSource = datalistO;
-                destinationReportListView.IsVisible = false;
-                destinationVoiceListView.IsVisible = false;
+                if (code == "3")
+                {
+                    List<OutputIdentifierModelEmail> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelEmail>>(content));
+                    datalistO.ToList();
+                    destinationEmailListView.IsEnabled = true;
+                    destinationEmailListView.IsVisible = true;
+                    destinationEmailListView.ItemsSource = datalistO;
+                    destinationReportListView.IsVisible = false;
+                    destinationVoiceListView.IsVisible = false;
+                }
+                else if (code == "9")
+                {
+                    List<OutputIdentifierModelReport> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelReport>>(content));
+                    datalistO.ToList();
+                    destinationReportListView.ItemsSource = datalistO;
+                    destinationReportListView.IsVisible = true;
+                    destinationEmailListView.IsVisible = false;
+                    destinationVoiceListView.IsVisible = false;
+                }
+                else if (code == "2")
+                {
+                    List<OutputIdentifierModelVoice> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelVoice>>(content));
+                    datalistO.ToList();
+                    destinationVoiceListView.IsEnabled = true;
+                    destinationVoiceListView.IsVisible = true;
+                    destinationVoiceListView.ItemsSource = datalistO;
+                    destinationEmailListView.IsVisible = false;
+                    destinationReportListView.IsVisible = false;
+                }
             }
-            else if (code == "9")
+            catch (Exception)
             {
-                List<OutputIdentifierModelReport> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelReport>>(content));
-                datalistO.ToList();
-                destinationReportListView.ItemsSource = datalistO;
-                destinationReportListView.IsVisible = true;
-                destinationEmailListView.IsVisible = false;
-                destinationVoiceListView.IsVisible = false;
-            }
-            else if (code == "2")
-            {
-                List<OutputIdentifierModelVoice> datalistO = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelVoice>>(content));
-                datalistO.ToList();
-                destinationVoiceListView.IsEnabled = true;
-                destinationVoiceListView.IsVisible = true;
-                destinationVoiceListView.ItemsSource = datalistO;
-                destinationEmailListView.IsVisible = false;
-                destinationReportListView.IsVisible = false;
+                actIndicator.IsVisible = false;
+                await DisplayAlert("OOPS", "Error occurred! Please try again!", "OK");
             }
             actIndicator.IsVisible = false;
         }
@@ -119,14 +127,22 @@ namespace RendaNix.Pages
                     var uri = "http://pogo.rendanix.example/SaveNewActionAPI.aspx?ClientID=" + clientidLocal
                         + "&AlarmID=" + AlarmIDDLocal + "&ActionTypeID=" + code + "&ReportID=" + reportTypeID + "&OutputIdentifierID="
                         + saveButtonID;
-                    var response2 = await client.GetAsync(uri);
-                    if (response2.IsSuccessStatusCode)
+                    try
                     {
-                        actIndicator.IsVisible = false;
-                        await DisplayAlert("Notification", "Your action is successfully saved.", "OK");
-                        await Navigation.PopAsync();
+                        var response2 = await client.GetAsync(uri);
+                        if (response2.IsSuccessStatusCode)
+                        {
+                            actIndicator.IsVisible = false;
+                            await DisplayAlert("Notification", "Your action is successfully saved.", "OK");
+                            await Navigation.PopAsync();
+                        }
+                        else
+                        {
+                            actIndicator.IsVisible = false;
+                            await DisplayAlert("Warning", "Error occurred! Please try again!", "OK");
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
                         actIndicator.IsVisible = false;
                         await DisplayAlert("Warning", "Error occurred! Please try again!", "OK");
@@ -175,27 +191,34 @@ namespace RendaNix.Pages
                 HttpClient client = new HttpClient();
                 var uri = "http://pogo.rendanix.example/SaveNewDestinationAPI.aspx?ClientID=" + clientidLocal
                         + "&DisplayName=" + Uri.EscapeDataString(entryFirstVal.Text) + "&Address=" + Uri.EscapeDataString(entrySecondVal.Text);
-                var response = await client.GetAsync(uri);
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "Your change is successfully saved.", "OK");
-                    overlay.IsVisible = false;
-                    destinationEmailListView.IsEnabled = true;
-                    destinationVoiceListView.IsEnabled = true;
-                    destinationReportListView.IsEnabled = true;
-                    actionTypePicker.SelectedItem = "Send an email";
-                    uri = "http://pogo.rendanix.example/GetOutputIdentifierIDAPI.aspx?code=3&ClientID=" + clientidLocal;
-                    var content = await client.GetStringAsync(uri);
-                    List<OutputIdentifierModelEmail> datalist = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelEmail>>(content));
-                    datalist.ToList();
-                    destinationEmailListView.IsEnabled = true;
-                    destinationEmailListView.IsVisible = true;
-                    destinationEmailListView.ItemsSource = datalist;
-                    destinationReportListView.IsVisible = false;
-                    destinationVoiceListView.IsVisible = false;
+                    var response = await client.GetAsync(uri);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Your change is successfully saved.", "OK");
+                        overlay.IsVisible = false;
+                        destinationEmailListView.IsEnabled = true;
+                        destinationVoiceListView.IsEnabled = true;
+                        destinationReportListView.IsEnabled = true;
+                        actionTypePicker.SelectedItem = "Send an email";
+                        uri = "http://pogo.rendanix.example/GetOutputIdentifierIDAPI.aspx?code=3&ClientID=" + clientidLocal;
+                        var content = await client.GetStringAsync(uri);
+                        List<OutputIdentifierModelEmail> datalist = await Task.Run(() => JsonConvert.DeserializeObject<List<OutputIdentifierModelEmail>>(content));
+                        datalist.ToList();
+                        destinationEmailListView.IsEnabled = true;
+                        destinationEmailListView.IsVisible = true;
+                        destinationEmailListView.ItemsSource = datalist;
+                        destinationReportListView.IsVisible = false;
+                        destinationVoiceListView.IsVisible = false;
 
+                    }
+                    else
+                    {
+                        await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
+                    }
                 }
-                else
+                catch (Exception)
                 {
                     await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
                 }

@@ -31,11 +31,18 @@ namespace RendaNix.Pages
             string username = "";
             if (Application.Current.Properties.ContainsKey("userName"))
             {
-                username = Application.Current.Properties["userName"].ToString();
-                string password = Application.Current.Properties["password"].ToString();
-                var json = await client.GetStringAsync("http://tankportal.example/GetClientIDAPI.aspx?username=" + QueryValue(username));
-                var Profile = JsonConvert.DeserializeObject<List<ClientIDInfo>>(json).ToList();
-                clientID = Profile[0].ClientID.ToString();
+                try
+                {
+                    username = Application.Current.Properties["userName"].ToString();
+                    string password = Application.Current.Properties["password"].ToString();
+                    var json = await client.GetStringAsync("http://tankportal.example/GetClientIDAPI.aspx?username=" + QueryValue(username));
+                    var Profile = JsonConvert.DeserializeObject<List<ClientIDInfo>>(json).ToList();
+                    clientID = Profile[0].ClientID.ToString();
+                }
+                catch (Exception)
+                {
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
         }
         public void AlertPickerSelected(object sender, EventArgs e)
@@ -45,6 +52,7 @@ namespace RendaNix.Pages
                 return;
 
             alertSelected = alertPicker.Items[alertPicker.SelectedIndex];
+            setPointEntry.IsEnabled = true;
             if (alertSelected == "Tank Load Detection")
             {
                 setPointEntry.IsVisible = false;
@@ -131,22 +139,45 @@ namespace RendaNix.Pages
         {
             actIndicator.IsVisible = true;
             var client = new HttpClient();
-           
-            if(alertSelected == "New Posting")
+            try
             {
-                var DescriptionName = "Tank New Posting";
-                await client.GetAsync("http://tankportal.example/SaveNewAlert.aspx?ClientID=" + QueryValue(clientID) + "&AlarmTypeID=" + QueryValue(AlarmTypeID) + "" +
-              "&InputIdentifier=" + QueryValue(tankIDToView) + "&AlarmName=" + QueryValue(alertNameEntry.Text) + "&Description=" + QueryValue(DescriptionName) + "&SetPoint=" + QueryValue(setPointEntry.Text) + "");
+                if(alertSelected == "New Posting")
+                {
+                    var DescriptionName = "Tank New Posting";
+                    var response = await client.GetAsync("http://tankportal.example/SaveNewAlert.aspx?ClientID=" + QueryValue(clientID) + "&AlarmTypeID=" + QueryValue(AlarmTypeID) + "" +
+                  "&InputIdentifier=" + QueryValue(tankIDToView) + "&AlarmName=" + QueryValue(alertNameEntry.Text) + "&Description=" + QueryValue(DescriptionName) + "&SetPoint=" + QueryValue(setPointEntry.Text) + "");
 
 
-                await Navigation.PopAsync();
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        actIndicator.IsVisible = false;
+                        await DisplayAlert("Warning", "Failed to save alert!", "OK");
+                    }
+                }
+                else
+                {
+                    var response = await client.GetAsync("http://tankportal.example/SaveNewAlert.aspx?ClientID=" + QueryValue(clientID) + "&AlarmTypeID=" + QueryValue(AlarmTypeID) + "" +
+                    "&InputIdentifier=" + QueryValue(tankIDToView) + "&AlarmName=" + QueryValue(alertNameEntry.Text) + "&Description=" + QueryValue(alertSelected) + "&SetPoint=" + QueryValue(setPointEntry.Text) + "");
+
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        actIndicator.IsVisible = false;
+                        await DisplayAlert("Warning", "Failed to save alert!", "OK");
+                    }
+                }
             }
-            else
+            catch (Exception)
             {
-                await client.GetAsync("http://tankportal.example/SaveNewAlert.aspx?ClientID=" + QueryValue(clientID) + "&AlarmTypeID=" + QueryValue(AlarmTypeID) + "" +
-                "&InputIdentifier=" + QueryValue(tankIDToView) + "&AlarmName=" + QueryValue(alertNameEntry.Text) + "&Description=" + QueryValue(alertSelected) + "&SetPoint=" + QueryValue(setPointEntry.Text) + "");
-
-                await Navigation.PopAsync();
+                actIndicator.IsVisible = false;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 

@@ -28,23 +28,31 @@ namespace RendaNix.Pages
             var tankIDToView = this.tankIDToView;
             // activity indicator 
             actIndicator.IsVisible = true;
-            var newIUri = "http://portal.example/GetAlarmsAPI.aspx?InputIdentifier="+tankIDToView;
-            var response = await new HttpClient().GetStringAsync(newIUri);
+            try
+            {
+                var newIUri = "http://portal.example/GetAlarmsAPI.aspx?InputIdentifier="+tankIDToView;
+                var response = await new HttpClient().GetStringAsync(newIUri);
 
-            List<AlertModel> test = JsonConvert.DeserializeObject<List<AlertModel>>(response).ToList();
-            if (!test.Any())
-            {
-                await DisplayAlert("REMINDER", "This tank has no alert yet. Please set up!", "OK");
-                getDataforEdit = null;
-                alertListView.ItemsSource = getDataforEdit;
-                actIndicator.IsVisible = false;
+                List<AlertModel> test = JsonConvert.DeserializeObject<List<AlertModel>>(response).ToList();
+                if (!test.Any())
+                {
+                    await DisplayAlert("REMINDER", "This tank has no alert yet. Please set up!", "OK");
+                    getDataforEdit = null;
+                    alertListView.ItemsSource = getDataforEdit;
+                    actIndicator.IsVisible = false;
+                }
+                else
+                {
+                    listview1.IsVisible = false;
+                    alertListView.ItemsSource = test;
+                    actIndicator.IsVisible = false;
+                    getDataforEdit = test;
+                }
             }
-            else
+            catch (Exception)
             {
-                listview1.IsVisible = false;
-                alertListView.ItemsSource = test;
                 actIndicator.IsVisible = false;
-                getDataforEdit = test;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
@@ -68,11 +76,18 @@ namespace RendaNix.Pages
                 // activity indicator 
                 actIndicator.IsVisible = true;
                 var delete = new HttpClient();
-                
-                await delete.GetStringAsync("http://portal.example/DeleteAlertAPI.aspx?AlarmID=" + buttonID);
+                try
+                {
+                    await delete.GetStringAsync("http://portal.example/DeleteAlertAPI.aspx?AlarmID=" + buttonID);
 
-                await DisplayAlert("Notification", "This alert is successfully deleted", "Ok");
-                this.Handle_Clicked(null, null);
+                    await DisplayAlert("Notification", "This alert is successfully deleted", "Ok");
+                    this.Handle_Clicked(null, null);
+                }
+                catch (Exception)
+                {
+                    actIndicator.IsVisible = false;
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
 
         }
@@ -114,7 +129,7 @@ namespace RendaNix.Pages
             Button viewactionButton = (Button)sender;
             var viewactionButtonID = viewactionButton.ClassId;
 
-            var dataaa = getDataforEdit.Where(x => x.AlarmID == Convert.ToInt16(viewactionButtonID));
+            var dataaa = getDataforEdit.Where(x => x.AlarmID == Convert.ToInt32(viewactionButtonID));
             if (!string.IsNullOrEmpty(dataaa.Select(x => x.Description).First()))
             {
                 string actionType = dataaa.Select(x => x.Description).First();

@@ -24,7 +24,7 @@ namespace RendaNix.Pages
         #region Submit Button
         public async void ActionSaveButton(object sender, EventArgs e)
         {
-            string enabledvalue = enabledPicker.Items[enabledPicker.SelectedIndex];
+            string enabledvalue = enabledPicker.SelectedIndex == -1 ? "" : enabledPicker.Items[enabledPicker.SelectedIndex];
             if (string.IsNullOrEmpty(enabledvalue))
             {
                 await DisplayAlert("Warning", "Please select True or False before click Save button.", "OK");
@@ -32,15 +32,22 @@ namespace RendaNix.Pages
             else
             {
                 var actionEditAPI = new HttpClient();
-                HttpResponseMessage response = await actionEditAPI.GetAsync("http://devices.example/ActionEditAPI.aspx?ActionID="
-                    + Uri.EscapeDataString(actionid ?? "") + "&Enabled=" + Uri.EscapeDataString(enabledvalue));
-
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "Your change is successfully saved. ActionID is " + actionid, "OK");
-                    await Navigation.PopAsync();
+                    HttpResponseMessage response = await actionEditAPI.GetAsync("http://devices.example/ActionEditAPI.aspx?ActionID="
+                        + Uri.EscapeDataString(actionid ?? "") + "&Enabled=" + Uri.EscapeDataString(enabledvalue));
+
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Your change is successfully saved. ActionID is " + actionid, "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
+                    }
                 }
-                else
+                catch (Exception)
                 {
                     await DisplayAlert("Notification", "Error occured! Please try again!", "OK");
                 }

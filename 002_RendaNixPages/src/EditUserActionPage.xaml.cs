@@ -29,7 +29,7 @@ namespace RendaNix.Pages
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();
 
-            var uri = new Uri("http://api.example/ActionAPI.aspx?UserName=" + userName + "&Password=" + password + "&Requestcode=10");
+            var uri = new Uri("http://api.example/ActionAPI.aspx?UserName=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&Requestcode=10");
             try
             {
                 var response = await client.GetAsync(uri);

@@ -82,6 +82,12 @@ namespace RendaNix.Pages
 
         async Task UserDuplicateActionAsync()
         {
+            if (SelectedToUser == null)
+            {
+                await DisplayAlert("Warning", "Please select a contact to copy to.", "OK");
+                return;
+            }
+
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient httpclient = new HttpClient();
@@ -91,8 +97,8 @@ namespace RendaNix.Pages
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();
 
             var url = @"http://tanks.example/ActionAPI.aspx?"
-                                      + "UserName=" + userName
-                                      + "&Password=" + password
+                                      + "UserName=" + Uri.EscapeDataString(userName)
+                                      + "&Password=" + Uri.EscapeDataString(password)
                                       + "&Requestcode=" + 14
                                       + "&CommTypeFrom=" + CommTypeRef.Text
                                       + "&CopyFrom=" + SelectedUser.RecordNumber
@@ -122,6 +128,11 @@ namespace RendaNix.Pages
                             await Navigation.PopToRootAsync();
                         }
                     }
+                }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
                 }
             }
             catch (Exception err)

@@ -53,35 +53,35 @@ namespace RendaNix.Pages
                 if(userActionInfo.PhoneNumber != "Not Available")
                 {
                     url = @"http://tanks.example/ActionAPI.aspx?"
-                        + "UserName=" + userName
-                        + "&Password=" + password
+                        + "UserName=" + Uri.EscapeDataString(userName)
+                        + "&Password=" + Uri.EscapeDataString(password)
                         + "&Requestcode=" + 12
                         + "&CommType=Voice"
                         + "&RecordNumber=" + userActionInfo.RecordNumber
-                        + "&DisplayName=" + displayNameRef.Text
-                        + "&PhoneNumber=" + phoneNumRef.Text;
+                        + "&DisplayName=" + Uri.EscapeDataString(displayNameRef.Text ?? string.Empty)
+                        + "&PhoneNumber=" + Uri.EscapeDataString(phoneNumRef.Text ?? string.Empty);
                 }
                 else if(userActionInfo.Address != "Not Available")
                 {
                     url = @"http://tanks.example/ActionAPI.aspx?"
-                        + "UserName=" + userName
-                        + "&Password=" + password
+                        + "UserName=" + Uri.EscapeDataString(userName)
+                        + "&Password=" + Uri.EscapeDataString(password)
                         + "&Requestcode=" + 12
                         + "&CommType=Email"
                         + "&RecordNumber=" + userActionInfo.RecordNumber
-                        + "&DisplayName=" + displayNameRef.Text
-                        + "&Address=" + addressRef.Text;
+                        + "&DisplayName=" + Uri.EscapeDataString(displayNameRef.Text ?? string.Empty)
+                        + "&Address=" + Uri.EscapeDataString(addressRef.Text ?? string.Empty);
                 }
                 else if(userActionInfo.FaxNumber != "Not Available")
                 {
                     url = @"http://tanks.example/ActionAPI.aspx?"
-                        + "UserName=" + userName
-                        + "&Password=" + password
+                        + "UserName=" + Uri.EscapeDataString(userName)
+                        + "&Password=" + Uri.EscapeDataString(password)
                         + "&Requestcode=" + 12
                         + "&CommType=Fax"
                         + "&RecordNumber=" + userActionInfo.RecordNumber
-                        + "&DisplayName=" + displayNameRef.Text
-                        + "&Fax=" + FaxNumRef.Text;
+                        + "&DisplayName=" + Uri.EscapeDataString(displayNameRef.Text ?? string.Empty)
+                        + "&Fax=" + Uri.EscapeDataString(FaxNumRef.Text ?? string.Empty);
                 }
 
                 Uri uri = new Uri(url);
@@ -106,6 +106,11 @@ namespace RendaNix.Pages
                                 await Navigation.PopToRootAsync();
                             }
                         }
+                    }
+                    else
+                    {
+                        activityIndicatorLayout.IsVisible = false;
+                        await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
                     }
                 }
                 catch (Exception err)

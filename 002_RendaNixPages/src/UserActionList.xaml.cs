@@ -63,15 +63,15 @@ namespace RendaNix.Pages
             string deleteConatct = " ";
             if (deleteUser.PhoneNumber != "Not Available" && deleteUser.Address =="Not Available" && deleteUser.FaxNumber == "Not Available")
             {
-                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + userName + "&Password=" + password + "&Requestcode=16&CommType=Voice&RecordNumber=" + deleteUser.RecordNumber + "";
+                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&Requestcode=16&CommType=Voice&RecordNumber=" + deleteUser.RecordNumber + "";
             }
             else if (deleteUser.PhoneNumber == "Not Available" && deleteUser.FaxNumber == "Not Available" && deleteUser.Address != "Not Available")
             {
-                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + userName + "&Password=" + password + "&Requestcode=16&CommType=Email&RecordNumber=" + deleteUser.RecordNumber + "";
+                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&Requestcode=16&CommType=Email&RecordNumber=" + deleteUser.RecordNumber + "";
             }
             else if ((deleteUser.Address == "Not Available" && deleteUser.PhoneNumber == "Not Available" && deleteUser.FaxNumber != "Not Available"))
             {
-                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + userName + "&Password=" + password + "&Requestcode=16&CommType=Fax&RecordNumber=" + deleteUser.RecordNumber + "";
+                deleteConatct = "http://api.example/ActionAPI.aspx?UserName=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&Requestcode=16&CommType=Fax&RecordNumber=" + deleteUser.RecordNumber + "";
             }
             var uri = new Uri(deleteConatct);
             try
@@ -92,6 +92,11 @@ namespace RendaNix.Pages
                         }
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
             catch (Exception e)
             {
@@ -108,7 +113,7 @@ namespace RendaNix.Pages
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();
 
-            var uri = new Uri("http://api.example/ActionAPI.aspx?UserName=" + userName + "&Password=" + password + "&Requestcode=10");
+            var uri = new Uri("http://api.example/ActionAPI.aspx?UserName=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&Requestcode=10");
             try
             {
                 var response = await client.GetAsync(uri);

@@ -1,5 +1,6 @@
 using System.Linq;
 using RendaNix.Pages;
+using RendaNix.Server;
 using Xunit;
 
 namespace RendaNix.Tests
@@ -92,10 +93,54 @@ namespace RendaNix.Tests
         {
             OpenAlerts();
             AddAlert(type, setPoint, "New one");
+            if (saved == null) { Ok("Failed to save alert!"); Phone.Back(); }
 
             var rows = Phone.RowTexts("alertListView");
             if (saved == null) Assert.Equal(2, rows.Count);
             else Assert.StartsWith("\"New one\" | \"" + saved + "\"", rows[2]);
+        }
+
+        [Fact]
+        public void ALevelAlert_TakesItsSetPoint_AfterNewPostingWasPicked()
+        {
+            OpenAlerts();
+            Phone.Tap("Add New Alert");
+            Phone.Pick("alertPicker", "New Posting");
+            Phone.Pick("alertPicker", "Tank Low Level");
+            Phone.Type("setPointEntry", "30");
+            Phone.Type("alertNameEntry", "Diesel very low");
+            Phone.Tap("SaveButtonAlert");
+            Assert.StartsWith("\"Diesel very low\" | \"Tank Low Level\" | \"30\"", Phone.RowTexts("alertListView")[2]);
+        }
+
+        [Fact]
+        public void AlertsActionsAndNewAlerts_ShowAFailedRequest_InsteadOfCrashing()
+        {
+            OpenActions("Diesel low");
+            Phone.Tap("Add New Action");
+            Server.FailStatus = 500;
+            Phone.Pick("actionTypePicker", "Send an email");
+            Ok("Error occurred! Please try again!");
+            Phone.Back();
+            Ok("Error occured! Please try again!");
+            Phone.Back();
+            Ok("Something went wrong. Please try again.");
+            Phone.Tap("Add New Alert");
+            Ok("Something went wrong. Please try again.");
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void ActionPages_TakeABigAlarmID_AndAnEnabledValueNotInThePicker()
+        {
+            Server.Store.Alarms.Add(new Alarm { AlarmID = 40000, InputIdentifier = "1001000101", AlarmTypeID = 1, AlarmName = "Diesel very low", SetPoint = "10" });
+            OpenActions("Diesel very low");
+            Assert.IsType<ActionAlertPage>(Phone.Page);
+
+            Phone.Act(() => Phone.Page.Navigation.PushAsync(new EditAction("1", "Yes")));
+            Phone.Tap("Save");
+            Ok("Please select True or False before click Save button.");
+            Assert.Empty(Phone.Crashes);
         }
 
         [Theory]
@@ -241,6 +286,56 @@ namespace RendaNix.Tests
             Phone.Answer();
             Assert.Equal(3, Phone.RowTexts("ActionUserListView").Count);
             Assert.DoesNotContain(Server.Store.Actions, a => a.OutputIdentifierID == 3);
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void Contacts_TakeAPasswordAndANameWithAHashOrAmpersand()
+        {
+            Server.Store.User("jsmith").Password = "Tank#2024";
+            LogIn("jsmith", "Tank#2024");
+            Phone.Menu("Manage Contacts");
+            Assert.Equal(4, Phone.RowTexts("ActionUserListView").Count);
+
+            Phone.TapInRow("ActionUserListView", "Dispatch Desk", "Edit");
+            Phone.Type("displayNameRef", "Dispatch & Yard");
+            Phone.Tap("Update");
+            Ok("Record Updated");
+            Assert.Equal("Dispatch & Yard", Server.Store.Contact("1").DisplayName);
+
+            Phone.TapInRow("ActionUserListView", "Dispatch & Yard", "Duplicate");
+            Phone.Pick("CopyTOref", "Office Fax");
+            Phone.Tap("Submit");
+            Ok("Record Updated");
+
+            Phone.TapInRow("ActionUserListView", "Night Supervisor", "Delete");
+            Ok("Record deleted");
+
+            Phone.Menu("Edit Actions");
+            Phone.Pick("UserActionRef", "Email");
+            Assert.Equal(2, Phone.RowTexts("ActionUserListView").Count);
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void Contacts_ShowAFailedRequest_AndRefuseADuplicateWithoutATarget()
+        {
+            OpenContacts();
+            Phone.TapInRow("ActionUserListView", "John Smith", "Duplicate");
+            Phone.Tap("Submit");
+            Ok("Please select a contact to copy to.");
+            Phone.Pick("CopyTOref", "Office Fax");
+            Server.FailStatus = 500;
+            Phone.Tap("Submit");
+            Ok("Something went wrong. Please try again.");
+            Phone.Back();
+            Ok("No User Actions Available");
+
+            Phone.TapInRow("ActionUserListView", "Night Supervisor", "Delete");
+            Ok("Something went wrong. Please try again.");
+            Phone.TapInRow("ActionUserListView", "Dispatch Desk", "Edit");
+            Phone.Tap("Update");
+            Ok("Something went wrong. Please try again.");
             Assert.Empty(Phone.Crashes);
         }
 
