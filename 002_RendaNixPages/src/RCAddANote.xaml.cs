@@ -38,20 +38,26 @@ namespace RendaNix.Pages
             }
             else
             {
-                HttpClient client = new HttpClient();
-                string url = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewNote" + "&DeviceID=" + Uri.EscapeDataString(DeviceID) + "&Note=" + Uri.EscapeDataString(addnoteEntry.Text) + "&UserName=" + Uri.EscapeDataString(userName ?? "");
-                
-                var response = await client.GetAsync(url);
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "Add new note is successful.", "OK");
-                    await Navigation.PopAsync();
+                    HttpClient client = new HttpClient();
+                    string url = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewNote" + "&DeviceID=" + Uri.EscapeDataString(DeviceID) + "&Note=" + Uri.EscapeDataString(addnoteEntry.Text) + "&UserName=" + Uri.EscapeDataString(userName ?? "");
+
+                    var response = await client.GetAsync(url);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Add new note is successful.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to add new note. Please try again or contact Fabrikam Support.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Warning", "Failed to add new note. Please try again or contact Fabrikam Support.", "OK");
+                    await DisplayAlert("OOPS", "Failed to add new note. Please try again or contact Fabrikam Support.", "OK");
                 }
-                
             }
         }
     }

@@ -201,17 +201,24 @@ namespace RendaNix.Pages
             }
             else
             {
-                HttpResponseMessage SaveResponse = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCWriteAutoSendFileToNUC17&SiteID=" +
-                    Uri.EscapeDataString(DeviceID) + "&timeString=" + Uri.EscapeDataString(timeString) + "&DateofWeek=" + Uri.EscapeDataString(DateOfWeek) + "&Status=True&TimeZone="
-                    + Uri.EscapeDataString(timezone) + "&timeoffset=" + Uri.EscapeDataString(timeoffset) + "&autosendindex=" + autosendindex);
-                if (SaveResponse.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "The auto send is successfully set up.", "OK");
-                    await Navigation.PopAsync();
+                    HttpResponseMessage SaveResponse = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCWriteAutoSendFileToNUC17&SiteID=" +
+                        Uri.EscapeDataString(DeviceID) + "&timeString=" + Uri.EscapeDataString(timeString) + "&DateofWeek=" + Uri.EscapeDataString(DateOfWeek) + "&Status=True&TimeZone="
+                        + Uri.EscapeDataString(timezone) + "&timeoffset=" + Uri.EscapeDataString(timeoffset) + "&autosendindex=" + autosendindex);
+                    if (SaveResponse.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "The auto send is successfully set up.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "The auto send set up failed. Please try again or contact Contoso.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Warning", "The auto send set up failed. Please try again or contact Contoso.", "OK");
+                    await DisplayAlert("OOPS", "The auto send set up failed. Please try again or contact Contoso.", "OK");
                 }
 
             }

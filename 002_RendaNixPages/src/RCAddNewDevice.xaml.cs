@@ -23,30 +23,44 @@ namespace RendaNix.Pages
         async void GetListofSerialNumber()
         {
             //Get select serial for device
-            HttpClient client = new HttpClient();
-            var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID + "");
-            var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SerialNumberListModel>>(httpResponse);
-            List<SerialNumberListModel> sites = json.ToList<SerialNumberListModel>();
-            SerialNumberPicker.ItemsSource = sites;
-            if (SerialNumberPicker.Items.Count == 0)
+            try
             {
-                await DisplayAlert("Warning", "There is no available serial number to create new device.", "OK");
+                HttpClient client = new HttpClient();
+                var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID + "");
+                var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SerialNumberListModel>>(httpResponse);
+                List<SerialNumberListModel> sites = json.ToList<SerialNumberListModel>();
+                SerialNumberPicker.ItemsSource = sites;
+                if (SerialNumberPicker.Items.Count == 0)
+                {
+                    await DisplayAlert("Warning", "There is no available serial number to create new device.", "OK");
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         public async void GetClientID()
         {
             //Get clientID
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
-                string username = Application.Current.Properties["userName"].ToString();
-                string password1 = Application.Current.Properties["password"].ToString();
-                HttpClient client = new HttpClient();
-                var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + username + "");
-                var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(httpResponse);
-                List<ClientIDInfo> ID = json.ToList<ClientIDInfo>();
-                clientID = ID[0].ClientID.ToString();
+                if (Application.Current.Properties.ContainsKey("userName"))
+                {
+                    string username = Application.Current.Properties["userName"].ToString();
+                    string password1 = Application.Current.Properties["password"].ToString();
+                    HttpClient client = new HttpClient();
+                    var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(username) + "");
+                    var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(httpResponse);
+                    List<ClientIDInfo> ID = json.ToList<ClientIDInfo>();
+                    clientID = ID[0].ClientID.ToString();
+                }
+                GetListofSerialNumber();
             }
-            GetListofSerialNumber();
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
         private async void Button_Clicked_AddNewDevice(object sender, EventArgs e)
         {
@@ -87,29 +101,36 @@ namespace RendaNix.Pages
                         break;
                 }
                 //Compare with Existing Device ID
-                HttpClient client2 = new HttpClient();
-                var httpResponse = await client2.GetStringAsync("http://pogo.rendanix.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
-                var json = JsonConvert.DeserializeObject<List<GetSiteModel>>(httpResponse); //Get Site by clientID
-                json.RemoveAll(x => x.SiteID == null);
-                List<GetSiteModel> sites = json.ToList(); //Convert to list
-                var deviceIDList = sites.Select(x => x.SiteID).ToList();
-                var contains = deviceIDList.Where(x => x.ToString() == DeviceIDEntry.Text).FirstOrDefault();
-                if (contains != null)
+                try
                 {
-                    await DisplayAlert("Warning", "Device ID that you chose already exists. Please try a different ID.", "OK");
-                }
-                else
-                {
-                    var httpResponse2 = await clientt.GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex].ToString() + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&timezone=" + timezonePicker.Items[timezonePicker.SelectedIndex].ToString() + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex].ToString() + "");
-                    if (httpResponse2.IsSuccessStatusCode)
+                    HttpClient client2 = new HttpClient();
+                    var httpResponse = await client2.GetStringAsync("http://pogo.rendanix.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
+                    var json = JsonConvert.DeserializeObject<List<GetSiteModel>>(httpResponse); //Get Site by clientID
+                    json.RemoveAll(x => x.SiteID == null);
+                    List<GetSiteModel> sites = json.ToList(); //Convert to list
+                    var deviceIDList = sites.Select(x => x.SiteID).ToList();
+                    var contains = deviceIDList.Where(x => x.ToString() == DeviceIDEntry.Text).FirstOrDefault();
+                    if (contains != null)
                     {
-                        await DisplayAlert("Notification", "New device is successfully saved.", "OK");
-                        Application.Current.MainPage = new MainPageCS();
+                        await DisplayAlert("Warning", "Device ID that you chose already exists. Please try a different ID.", "OK");
                     }
                     else
                     {
-                        await DisplayAlert("Warning", "Add new device failed. Please try again or contact Contoso.", "OK");
+                        var httpResponse2 = await clientt.GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex].ToString() + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&timezone=" + timezonePicker.Items[timezonePicker.SelectedIndex].ToString() + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex].ToString() + "");
+                        if (httpResponse2.IsSuccessStatusCode)
+                        {
+                            await DisplayAlert("Notification", "New device is successfully saved.", "OK");
+                            Application.Current.MainPage = new MainPageCS();
+                        }
+                        else
+                        {
+                            await DisplayAlert("Warning", "Add new device failed. Please try again or contact Contoso.", "OK");
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("OOPS", "Add new device failed. Please try again or contact Contoso.", "OK");
                 }
             }
         }

@@ -21,118 +21,125 @@ namespace RendaNix.Pages
         HttpClient client = new HttpClient();
         protected async void CheckIfAutoSendExists()
         {
-            string content = await client.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=RCGetAutoSendForEditPage&SiteCommID=" + SiteCommID);
-
-            List<RCAutoSendModel> listAutoSend = null;
-            listAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(content);
-
-
-
-            if (!listAutoSend.Any())
+            try
             {
-                autoSendAddButton.IsVisible = true;
-                autoSendEditButton.IsVisible = false;
+                string content = await client.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=RCGetAutoSendForEditPage&SiteCommID=" + SiteCommID);
+
+                List<RCAutoSendModel> listAutoSend = null;
+                listAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(content);
+
+
+
+                if (!listAutoSend.Any())
+                {
+                    autoSendAddButton.IsVisible = true;
+                    autoSendEditButton.IsVisible = false;
+                }
+                else
+                {
+                    autoSendAddButton.IsVisible = false;
+                    autoSendEditButton.IsVisible = true;
+                    string hour = listAutoSend.Select(x => x.Hour).FirstOrDefault().ToString();
+                    string minutes = listAutoSend.Select(x => x.Minutes).FirstOrDefault().ToString();
+                    string timeZoneString = listAutoSend.Select(x => x.EmgCall).FirstOrDefault().ToString();
+                    if (listAutoSend.Select(x => x.Enabled).FirstOrDefault().ToString() == "True")
+                    {
+                        autosendEnabledPicker.SelectedItem = "Yes";
+                    } else if (listAutoSend.Select(x => x.Enabled).FirstOrDefault().ToString() == "False")
+                    {
+                        autosendEnabledPicker.SelectedItem = "No";
+                    }
+                    string DaysOfTheWeek = listAutoSend.Select(x => x.OperationInfo).FirstOrDefault().ToString();
+                    DateTime DateofSending = DateTime.Parse(hour + ":" + minutes);
+                    DateofSending = DateTime.Parse(DateofSending.ToString("hh:mm tt"));
+                    int HourRef = DateofSending.Hour;
+                    AutoSendIndex = listAutoSend.Select(x => x.IntervalGroup).FirstOrDefault();
+                    timePicker.Time = new TimeSpan(HourRef, int.Parse(minutes), 0);
+                    DeviceID = listAutoSend.Select(x => x.SiteID).FirstOrDefault().ToString();
+                    switch (timeZoneString)
+                    {
+                        case "11":
+                            {
+                                timeZonePicker.SelectedItem = "Samoa Standard Time (ST)";
+                                break;
+                            }
+                        case "10":
+                            {
+                                timeZonePicker.SelectedItem = "Hawaiian Standard Time (HAT)";
+                                break;
+                            }
+                        case "9":
+                            {
+                                timeZonePicker.SelectedItem = "Alaskan Standard Time (AKT)";
+                                break;
+                            }
+                        case "8":
+                            {
+                                timeZonePicker.SelectedItem = "Pacific Standard Time (PT)";
+                                break;
+                            }
+                        case "7":
+                            {
+                                timeZonePicker.SelectedItem = "Mountain Standard Time (MT)";
+                                break;
+                            }
+                        case "6":
+                            {
+                                timeZonePicker.SelectedItem = "Central Standard Time (CT)";
+                                break;
+                            }
+                        case "5":
+                            {
+                                timeZonePicker.SelectedItem = "Eastern Standard Time (ET)";
+                                break;
+                            }
+                        case "4":
+                            {
+                                timeZonePicker.SelectedItem = "Atlantic Standard Time (AST)";
+                                break;
+                            }
+                    }
+
+
+                    if (Char.IsUpper(DaysOfTheWeek[0]) == true)
+                    {
+                        Sun.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[1]) == true)
+                    {
+                        Mon.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[2]) == true)
+                    {
+                        Tue.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[3]) == true)
+                    {
+                        Wed.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[4]) == true)
+                    {
+                        Thu.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[5]) == true)
+                    {
+                        Fri.IsChecked = true;
+                    }
+
+                    if (Char.IsUpper(DaysOfTheWeek[6]) == true)
+                    {
+                        Sat.IsChecked = true;
+                    }
+                }
             }
-            else
+            catch (Exception ex)
             {
-                autoSendAddButton.IsVisible = false;
-                autoSendEditButton.IsVisible = true;
-                string hour = listAutoSend.Select(x => x.Hour).FirstOrDefault().ToString();
-                string minutes = listAutoSend.Select(x => x.Minutes).FirstOrDefault().ToString();
-                string timeZoneString = listAutoSend.Select(x => x.EmgCall).FirstOrDefault().ToString();
-                if (listAutoSend.Select(x => x.Enabled).FirstOrDefault().ToString() == "True")
-                {
-                    autosendEnabledPicker.SelectedItem = "Yes";
-                } else if (listAutoSend.Select(x => x.Enabled).FirstOrDefault().ToString() == "False")
-                {
-                    autosendEnabledPicker.SelectedItem = "No";
-                }
-                string DaysOfTheWeek = listAutoSend.Select(x => x.OperationInfo).FirstOrDefault().ToString();
-                DateTime DateofSending = DateTime.Parse(hour + ":" + minutes);
-                DateofSending = DateTime.Parse(DateofSending.ToString("hh:mm tt"));
-                int HourRef = DateofSending.Hour;
-                AutoSendIndex = listAutoSend.Select(x => x.IntervalGroup).FirstOrDefault();
-                timePicker.Time = new TimeSpan(HourRef, int.Parse(minutes), 0);
-                DeviceID = listAutoSend.Select(x => x.SiteID).FirstOrDefault().ToString();
-                switch (timeZoneString)
-                {
-                    case "11":
-                        {
-                            timeZonePicker.SelectedItem = "Samoa Standard Time (ST)";
-                            break;
-                        }
-                    case "10":
-                        {
-                            timeZonePicker.SelectedItem = "Hawaiian Standard Time (HAT)";
-                            break;
-                        }
-                    case "9":
-                        {
-                            timeZonePicker.SelectedItem = "Alaskan Standard Time (AKT)";
-                            break;
-                        }
-                    case "8":
-                        {
-                            timeZonePicker.SelectedItem = "Pacific Standard Time (PT)";
-                            break;
-                        }
-                    case "7":
-                        {
-                            timeZonePicker.SelectedItem = "Mountain Standard Time (MT)";
-                            break;
-                        }
-                    case "6":
-                        {
-                            timeZonePicker.SelectedItem = "Central Standard Time (CT)";
-                            break;
-                        }
-                    case "5":
-                        {
-                            timeZonePicker.SelectedItem = "Eastern Standard Time (ET)";
-                            break;
-                        }
-                    case "4":
-                        {
-                            timeZonePicker.SelectedItem = "Atlantic Standard Time (AST)";
-                            break;
-                        }
-                }
-
-
-                if (Char.IsUpper(DaysOfTheWeek[0]) == true)
-                {
-                    Sun.IsChecked = true;
-                }
-                
-                if (Char.IsUpper(DaysOfTheWeek[1]) == true)
-                {
-                    Mon.IsChecked = true;
-                }
-                
-                if (Char.IsUpper(DaysOfTheWeek[2]) == true)
-                {
-                    Tue.IsChecked = true;
-                }
-
-                if (Char.IsUpper(DaysOfTheWeek[3]) == true)
-                {
-                    Wed.IsChecked = true;
-                }
-
-                if (Char.IsUpper(DaysOfTheWeek[4]) == true)
-                {
-                    Thu.IsChecked = true;
-                }
-
-                if (Char.IsUpper(DaysOfTheWeek[5]) == true)
-                {
-                    Fri.IsChecked = true;
-                }
-
-                if (Char.IsUpper(DaysOfTheWeek[6]) == true)
-                {
-                    Sat.IsChecked = true;
-                }
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
@@ -174,15 +181,22 @@ namespace RendaNix.Pages
             }
             else
             {
-                HttpResponseMessage response = await client.GetAsync("http://monitor.example/MultipleAPIs.aspx?code=RCWriteAutoSendFileToNUC17&SiteID=" + DeviceID + "&timeString=" + formatDate + "&DateofWeek=" + DaysOfTheWeek + "&Status=" + autosendEnabledPicker.Items[autosendEnabledPicker.SelectedIndex] + "&TimeZone=" + timezone + "&timeoffset=" + timeoffset + "");
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "The auto send is successfully set up.", "OK");
-                    await Navigation.PopAsync();
+                    HttpResponseMessage response = await client.GetAsync("http://monitor.example/MultipleAPIs.aspx?code=RCWriteAutoSendFileToNUC17&SiteID=" + DeviceID + "&timeString=" + formatDate + "&DateofWeek=" + DaysOfTheWeek + "&Status=" + autosendEnabledPicker.Items[autosendEnabledPicker.SelectedIndex] + "&TimeZone=" + timezone + "&timeoffset=" + timeoffset + "");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "The auto send is successfully set up.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "The auto send set up failed. Please try again or contact Example Support.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Warning", "The auto send set up failed. Please try again or contact Example Support.", "OK");
+                    await DisplayAlert("OOPS", "The auto send set up failed. Please try again or contact Example Support.", "OK");
                 }
             }
         }
@@ -279,15 +293,22 @@ namespace RendaNix.Pages
             }
             else
             {
-                HttpResponseMessage response = await client.GetAsync("http://monitor.example/MultipleAPIs.aspx?code=RCEditAutoSend&SiteID=" + DeviceID + "&timeString=" + formatDate + "&DateofWeek=" + DaysOfTheWeek + "&Status=" + autosendEnabled + "&TimeZone=" + timezone + "&timeoffset=" + timeoffset + "&autosendindex=" + AutoSendIndex.ToString());
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "Change is successfully saved.", "OK");
-                    await Navigation.PopAsync();
+                    HttpResponseMessage response = await client.GetAsync("http://monitor.example/MultipleAPIs.aspx?code=RCEditAutoSend&SiteID=" + DeviceID + "&timeString=" + formatDate + "&DateofWeek=" + DaysOfTheWeek + "&Status=" + autosendEnabled + "&TimeZone=" + timezone + "&timeoffset=" + timeoffset + "&autosendindex=" + AutoSendIndex.ToString());
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to modify change. Please try again or contact your administration.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Warning", "Failed to modify change. Please try again or contact your administration.", "OK");
+                    await DisplayAlert("OOPS", "Failed to modify change. Please try again or contact your administration.", "OK");
                 }
             }
         }

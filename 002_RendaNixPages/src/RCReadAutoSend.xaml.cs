@@ -51,24 +51,31 @@ namespace RendaNix.Pages
 
         protected async void CheckIfAutoSendExists()
         {
-            String autosends = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAutoSend&SiteID=" + Uri.EscapeDataString(DeviceID ?? ""));
-            List<RCAutoSendModel> itemsAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(autosends).ToList();
-            if (!itemsAutoSend.Any())
+            try
             {
-                await
-                DisplayAlert("", "There is no Auto Send set up for this device. Add New Auto Send as you wish. Caution: Using Auto Send will shorten battery life.", "OK");
-                numberofAutoSends = 0;
-            }
-            else
-            {
-                AutoSendListView.ItemsSource = itemsAutoSend;
-                numberofAutoSends = 1;
-                //Limit the device to enable maximum 2 autosends
-                if (itemsAutoSend.Count >= 2)
+                String autosends = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAutoSend&SiteID=" + Uri.EscapeDataString(DeviceID ?? ""));
+                List<RCAutoSendModel> itemsAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(autosends).ToList();
+                if (!itemsAutoSend.Any())
                 {
-                    addnewAutoSendBtn.IsEnabled = false;
-                    addnewAutoSendBtn.IsVisible = false;
+                    await
+                    DisplayAlert("", "There is no Auto Send set up for this device. Add New Auto Send as you wish. Caution: Using Auto Send will shorten battery life.", "OK");
+                    numberofAutoSends = 0;
                 }
+                else
+                {
+                    AutoSendListView.ItemsSource = itemsAutoSend;
+                    numberofAutoSends = 1;
+                    //Limit the device to enable maximum 2 autosends
+                    if (itemsAutoSend.Count >= 2)
+                    {
+                        addnewAutoSendBtn.IsEnabled = false;
+                        addnewAutoSendBtn.IsVisible = false;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 

@@ -53,35 +53,42 @@ namespace RendaNix.Pages
         // - - Pull out saved User Info from Database - -
         public async void GetUserInfo(string userNameee)
         {
-            var users = JsonConvert.DeserializeObject<List<RCUserInfoModel>>(await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserInfo&UserName=" + EscapeQuery(userNameee)));
-            var userList = users.ToList();
+            try
+            {
+                var users = JsonConvert.DeserializeObject<List<RCUserInfoModel>>(await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserInfo&UserName=" + EscapeQuery(userNameee)));
+                var userList = users.ToList();
 
-            nameEntry.Text = userList.Select(x => (x.ContactName)).First();
-            usernameEntry.Text = userList.Select(x => (x.UserName)).First();
-            usernameEntry.ClassId = userList.Select(x => (x.ContactID)).First().ToString();
-            passwordEntry.Text = userList.Select(x => (x.UserPassword)).First();
-            contactemailEntry.Text = userList.Select(x => (x.ContactEmail)).First();
-            phonenumberEntry.Text = userList.Select(x => (x.ContactCellPhoneNumber)).First();
-            rollPicker.ClassId = userList.Select(x => (x.TaskNumber)).First().ToString();
-            activePicker.SelectedItem = userList.Select(x => (x.Active)).First().ToString();
+                nameEntry.Text = userList.Select(x => (x.ContactName)).First();
+                usernameEntry.Text = userList.Select(x => (x.UserName)).First();
+                usernameEntry.ClassId = userList.Select(x => (x.ContactID)).First().ToString();
+                passwordEntry.Text = userList.Select(x => (x.UserPassword)).First();
+                contactemailEntry.Text = userList.Select(x => (x.ContactEmail)).First();
+                phonenumberEntry.Text = userList.Select(x => (x.ContactCellPhoneNumber)).First();
+                rollPicker.ClassId = userList.Select(x => (x.TaskNumber)).First().ToString();
+                activePicker.SelectedItem = userList.Select(x => (x.Active)).First().ToString();
 
-            if (rollPicker.ClassId == "5000")
-                rollPicker.SelectedItem = "Basic User";
-            else if (rollPicker.ClassId == "5001")
-                rollPicker.SelectedItem = "Installer";
-            else if (rollPicker.ClassId == "5002")
-                rollPicker.SelectedItem = "Admin";
-            else if (rollPicker.ClassId == "5003")
-                rollPicker.SelectedItem = "Reseller";
+                if (rollPicker.ClassId == "5000")
+                    rollPicker.SelectedItem = "Basic User";
+                else if (rollPicker.ClassId == "5001")
+                    rollPicker.SelectedItem = "Installer";
+                else if (rollPicker.ClassId == "5002")
+                    rollPicker.SelectedItem = "Admin";
+                else if (rollPicker.ClassId == "5003")
+                    rollPicker.SelectedItem = "Reseller";
 
-            // - Enable "Save Change" Button -
-            nameEntry.TextChanged += NameEntry_TextChanged1;
-            usernameEntry.TextChanged += NameEntry_TextChanged1;
-            passwordEntry.TextChanged += NameEntry_TextChanged1;
-            contactemailEntry.TextChanged += NameEntry_TextChanged1;
-            phonenumberEntry.TextChanged += NameEntry_TextChanged1;
-            rollPicker.SelectedIndexChanged += RollPicker_SelectedIndexChanged;
-            activePicker.SelectedIndexChanged += RollPicker_SelectedIndexChanged;
+                // - Enable "Save Change" Button -
+                nameEntry.TextChanged += NameEntry_TextChanged1;
+                usernameEntry.TextChanged += NameEntry_TextChanged1;
+                passwordEntry.TextChanged += NameEntry_TextChanged1;
+                contactemailEntry.TextChanged += NameEntry_TextChanged1;
+                phonenumberEntry.TextChanged += NameEntry_TextChanged1;
+                rollPicker.SelectedIndexChanged += RollPicker_SelectedIndexChanged;
+                activePicker.SelectedIndexChanged += RollPicker_SelectedIndexChanged;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
         private void RollPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -110,16 +117,23 @@ namespace RendaNix.Pages
                     break;
             }
 
-            var webAPIUserSaveinfo = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveUserInfoEdit&ContactName=" + EscapeQuery(nameEntry.Text) + "&Password=" + EscapeQuery(passwordEntry.Text) + "&UserName=" + EscapeQuery(usernameEntry.Text) + "&ContactEmail=" + EscapeQuery(contactemailEntry.Text) + "&PhoneNumber=" + EscapeQuery(phonenumberEntry.Text) + "&UserRoll=" + userRollValue + "&ContactID=" + usernameEntry.ClassId + "&Active=" + activePicker.Items[activePicker.SelectedIndex]);
+            try
+            {
+                var webAPIUserSaveinfo = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveUserInfoEdit&ContactName=" + EscapeQuery(nameEntry.Text) + "&Password=" + EscapeQuery(passwordEntry.Text) + "&UserName=" + EscapeQuery(usernameEntry.Text) + "&ContactEmail=" + EscapeQuery(contactemailEntry.Text) + "&PhoneNumber=" + EscapeQuery(phonenumberEntry.Text) + "&UserRoll=" + userRollValue + "&ContactID=" + usernameEntry.ClassId + "&Active=" + activePicker.Items[activePicker.SelectedIndex]);
 
-            if (webAPIUserSaveinfo.IsSuccessStatusCode)
-            {
-                await DisplayAlert("Notification", "User info change is saved.", "OK");
-                await Navigation.PopAsync();
+                if (webAPIUserSaveinfo.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "User info change is saved.", "OK");
+                    await Navigation.PopAsync();
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to save change.", "OK");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Warning", "Failed to save change.", "OK");
+                await DisplayAlert("OOPS", "Failed to save change.", "OK");
             }
         }
 
@@ -128,15 +142,22 @@ namespace RendaNix.Pages
             var deleteuser = await DisplayAlert("", "Are you sure you want to delete this user?", "Yes", "Cancel");
             if (deleteuser)
             {
-                var webAPIUserdelete = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteUser&ContactID=" + usernameEntry.ClassId + "");
-                if (webAPIUserdelete.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("", "This user is deleted.", "OK");
-                    await Navigation.PopAsync();
+                    var webAPIUserdelete = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteUser&ContactID=" + usernameEntry.ClassId + "");
+                    if (webAPIUserdelete.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("", "This user is deleted.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to delete.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Warning", "Failed to delete.", "OK");
+                    await DisplayAlert("OOPS", "Failed to delete.", "OK");
                 }
             }
         }

@@ -86,27 +86,34 @@ namespace RendaNix.Pages
 
         async void GetListofSerialNumber()
         {
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
-
-                var inputUserName = Application.Current.Properties["userName"].ToString();
-                var inputPasswordText = Application.Current.Properties["password"].ToString();
-                string userName_password = inputUserName;
-                var httpClient1 = new HttpClient();
-                string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + userName_password);
-                List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
-                clientID = getClientIDQueryResult[0].ClientID.ToString();
-
-                var httpClient2 = new HttpClient();
-                string s = await httpClient2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
-                List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(s);
-                SerialNumberPicker.ItemsSource = serialnumberlist;
-
-                if (SerialNumberPicker.Items.Count == 0)
+                if (Application.Current.Properties.ContainsKey("userName"))
                 {
-                    await DisplayAlert("Warning", "There is no available serial number to create new device.", "OK");
-                    await Navigation.PopAsync();
+
+                    var inputUserName = Application.Current.Properties["userName"].ToString();
+                    var inputPasswordText = Application.Current.Properties["password"].ToString();
+                    string userName_password = inputUserName;
+                    var httpClient1 = new HttpClient();
+                    string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName_password));
+                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
+                    clientID = getClientIDQueryResult[0].ClientID.ToString();
+
+                    var httpClient2 = new HttpClient();
+                    string s = await httpClient2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
+                    List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(s);
+                    SerialNumberPicker.ItemsSource = serialnumberlist;
+
+                    if (SerialNumberPicker.Items.Count == 0)
+                    {
+                        await DisplayAlert("Warning", "There is no available serial number to create new device.", "OK");
+                        await Navigation.PopAsync();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         //Register new Device
@@ -145,130 +152,144 @@ namespace RendaNix.Pages
                         break;
                 }
                 //check existing device id
-                var s4 = await clientt.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
-                List<GetSiteModel> getsitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(s4);
-                getsitelist.RemoveAll(x => x.SiteID == null);
-                string SiteIDDevice = getsitelist.Select(x => x.SiteID).ToList().FirstOrDefault(x => x.ToString() == DeviceIDEntry.Text);
+                try
+                {
+                    var s4 = await clientt.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
+                    List<GetSiteModel> getsitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(s4);
+                    getsitelist.RemoveAll(x => x.SiteID == null);
+                    string SiteIDDevice = getsitelist.Select(x => x.SiteID).ToList().FirstOrDefault(x => x.ToString() == DeviceIDEntry.Text);
 
-                if (SiteIDDevice != null)
-                {
-                    await DisplayAlert("Warning", "Device ID that you chose already exists. Please try a different ID.", "OK");
-                }
-                else
-                {
-                    HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex] + "&Location=" + LocationEntry.Text + "&City=" + CityEntry.Text + "&State=" + StateEntry.Text + "&AddANote=" + AddANoteEntry.Text + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex]);
-                    if (response.IsSuccessStatusCode)
+                    if (SiteIDDevice != null)
                     {
-                        await DisplayAlert("Notification", "New device is successfully saved.", "OK");
-                        await Navigation.PopAsync();
+                        await DisplayAlert("Warning", "Device ID that you chose already exists. Please try a different ID.", "OK");
                     }
                     else
                     {
-                        await DisplayAlert("Warning", "Add new device failed. Please try again or contact Contoso.", "OK");
+                        HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex] + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex]);
+                        if (response.IsSuccessStatusCode)
+                        {
+                            await DisplayAlert("Notification", "New device is successfully saved.", "OK");
+                            await Navigation.PopAsync();
+                        }
+                        else
+                        {
+                            await DisplayAlert("Warning", "Add new device failed. Please try again or contact Contoso.", "OK");
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("OOPS", "Add new device failed. Please try again or contact Contoso.", "OK");
                 }
             }
         }
 
         async void EditButton_Clicked(object sender, EventArgs e)
         {
-            EditStackLayOut.IsVisible = true;
-
-            var clientt2 = new HttpClient();
-
-            var s = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetDeviceInfoToEdit&SiteID=" + DeviceID);
-
-            List<ContactorDeviceForEditModel> DeviceInfolist = JsonConvert.DeserializeObject<List<ContactorDeviceForEditModel>>(s);
-
-            //GET list of Serial number for PICKER
-
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
+                EditStackLayOut.IsVisible = true;
 
-                var inputUserName = Application.Current.Properties["userName"].ToString();
-                var inputPasswordText = Application.Current.Properties["password"].ToString();
-                string userName_password = inputUserName;
-                var httpClient1 = new HttpClient();
-                string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + userName_password);
-                List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
-                clientID = getClientIDQueryResult[0].ClientID.ToString();
+                var clientt2 = new HttpClient();
 
-                string s2 = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
-                List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(s2);
+                var s = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetDeviceInfoToEdit&SiteID=" + DeviceID);
 
-                SerialNumberListModel SerialNumberCurrent = new SerialNumberListModel();
-                SerialNumberCurrent.SerialNumber = DeviceInfolist.Select(x => x.SerialNumber).First();
-                serialnumberlist.Add(SerialNumberCurrent);
-                SerialNumberPickerEdit.ItemsSource = serialnumberlist;
-                SerialNumberPickerEdit.SelectedItem = SerialNumberCurrent;
-                SerialNumberPickerEdit.Title = "Available serial numbers";
+                List<ContactorDeviceForEditModel> DeviceInfolist = JsonConvert.DeserializeObject<List<ContactorDeviceForEditModel>>(s);
 
-                //For AC detection, get bool value and set the picker
-                string sAC = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAlertStatus&SiteID=" + DeviceID);
-                List<RCAlertStatusModel> ACDetection = JsonConvert.DeserializeObject<List<RCAlertStatusModel>>(sAC);
-                var StatusACDetection = ACDetection.Where(x => x.InputIdentifier == "01").Select(x => x.Enabled).FirstOrDefault();
-                if (StatusACDetection == false)
+                //GET list of Serial number for PICKER
+
+                if (Application.Current.Properties.ContainsKey("userName"))
                 {
-                    ACDetectionEditPicker.SelectedIndex = 1;
-                }
-                else
-                {
-                    ACDetectionEditPicker.SelectedIndex = 0;
-                }
-            }
 
-            //Entry location
-            LocationEntryEdit.Text = DeviceInfolist.Select(x => x.Name).First();
-            //picker Active
-            if (DeviceInfolist.Select(x => x.Active).First().ToString() == "True")
-            {
-                ActivePicker.SelectedItem = "Yes";
-            }
-            else if (DeviceInfolist.Select(x => x.Active).First().ToString() == "False")
-            {
-                ActivePicker.SelectedItem = "No";
-            }
-            //Latitude, Longitude
-            LatitudeEntryEdit.Text = DeviceInfolist.Select(x => x.sLatitude).First();
-            LongitudeEntryEdit.Text = DeviceInfolist.Select(x => x.sLongitude).First();
-            //City, State
-            CityEntryEdit.Text = DeviceInfolist.Select(x => x.City).First();
-            StateEntryEdit.Text = DeviceInfolist.Select(x => x.State).First();
-            //Time zone
-            if (DeviceInfolist.Select(x => x.TimeZone).First().ToString() == "0.000")
-            {
-                timezonePicker.SelectedItem = "Central Standard Time (CT)";
-            }
-            else if (DeviceInfolist.Select(x => x.TimeZone).First().ToString() == "-3.000")
-            {
-                timezonePicker.SelectedItem = "";
-            }
-            switch (DeviceInfolist.Select(x => x.TimeZone).First().ToString())
-            {
-                case "-3.000":
-                    timezonePicker.SelectedItem = "Alaskan Standard Time (AKT)";
-                    timeoffset = "-3.000";
-                    break;
-                case "-2.000":
-                    timezonePicker.SelectedItem = "Pacific Standard Time (PT)";
-                    timeoffset = "-2.000";
-                    break;
-                case "0.000":
+                    var inputUserName = Application.Current.Properties["userName"].ToString();
+                    var inputPasswordText = Application.Current.Properties["password"].ToString();
+                    string userName_password = inputUserName;
+                    var httpClient1 = new HttpClient();
+                    string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName_password));
+                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
+                    clientID = getClientIDQueryResult[0].ClientID.ToString();
+
+                    string s2 = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
+                    List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(s2);
+
+                    SerialNumberListModel SerialNumberCurrent = new SerialNumberListModel();
+                    SerialNumberCurrent.SerialNumber = DeviceInfolist.Select(x => x.SerialNumber).First();
+                    serialnumberlist.Add(SerialNumberCurrent);
+                    SerialNumberPickerEdit.ItemsSource = serialnumberlist;
+                    SerialNumberPickerEdit.SelectedItem = SerialNumberCurrent;
+                    SerialNumberPickerEdit.Title = "Available serial numbers";
+
+                    //For AC detection, get bool value and set the picker
+                    string sAC = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAlertStatus&SiteID=" + DeviceID);
+                    List<RCAlertStatusModel> ACDetection = JsonConvert.DeserializeObject<List<RCAlertStatusModel>>(sAC);
+                    var StatusACDetection = ACDetection.Where(x => x.InputIdentifier == "01").Select(x => x.Enabled).FirstOrDefault();
+                    if (StatusACDetection == false)
+                    {
+                        ACDetectionEditPicker.SelectedIndex = 1;
+                    }
+                    else
+                    {
+                        ACDetectionEditPicker.SelectedIndex = 0;
+                    }
+                }
+
+                //Entry location
+                LocationEntryEdit.Text = DeviceInfolist.Select(x => x.Name).First();
+                //picker Active
+                if (DeviceInfolist.Select(x => x.Active).First().ToString() == "True")
+                {
+                    ActivePicker.SelectedItem = "Yes";
+                }
+                else if (DeviceInfolist.Select(x => x.Active).First().ToString() == "False")
+                {
+                    ActivePicker.SelectedItem = "No";
+                }
+                //Latitude, Longitude
+                LatitudeEntryEdit.Text = DeviceInfolist.Select(x => x.sLatitude).First();
+                LongitudeEntryEdit.Text = DeviceInfolist.Select(x => x.sLongitude).First();
+                //City, State
+                CityEntryEdit.Text = DeviceInfolist.Select(x => x.City).First();
+                StateEntryEdit.Text = DeviceInfolist.Select(x => x.State).First();
+                //Time zone
+                if (DeviceInfolist.Select(x => x.TimeZone).First().ToString() == "0.000")
+                {
                     timezonePicker.SelectedItem = "Central Standard Time (CT)";
-                    timeoffset = "0.000";
-                    break;
-                case "1.000":
-                    timezonePicker.SelectedItem = "Eastern Standard Time (ET)";
-                    timeoffset = "1.000";
-                    break;
-                case "-1.000":
-                    timezonePicker.SelectedItem = "Mountain Standard Time (MT)";
-                    timeoffset = "-1.000";
-                    break;
-                case "-5.000":
-                    timezonePicker.SelectedItem = "Hawaiian Standard Time (HAT)";
-                    timeoffset = "-5.000";
-                    break;
+                }
+                else if (DeviceInfolist.Select(x => x.TimeZone).First().ToString() == "-3.000")
+                {
+                    timezonePicker.SelectedItem = "";
+                }
+                switch (DeviceInfolist.Select(x => x.TimeZone).First().ToString())
+                {
+                    case "-3.000":
+                        timezonePicker.SelectedItem = "Alaskan Standard Time (AKT)";
+                        timeoffset = "-3.000";
+                        break;
+                    case "-2.000":
+                        timezonePicker.SelectedItem = "Pacific Standard Time (PT)";
+                        timeoffset = "-2.000";
+                        break;
+                    case "0.000":
+                        timezonePicker.SelectedItem = "Central Standard Time (CT)";
+                        timeoffset = "0.000";
+                        break;
+                    case "1.000":
+                        timezonePicker.SelectedItem = "Eastern Standard Time (ET)";
+                        timeoffset = "1.000";
+                        break;
+                    case "-1.000":
+                        timezonePicker.SelectedItem = "Mountain Standard Time (MT)";
+                        timeoffset = "-1.000";
+                        break;
+                    case "-5.000":
+                        timezonePicker.SelectedItem = "Hawaiian Standard Time (HAT)";
+                        timeoffset = "-5.000";
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         public async void GetLocationInfoForEdit()
@@ -336,24 +357,31 @@ namespace RendaNix.Pages
                 ActiveValue = "False";
             }
 
-            HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveEditDevice&SiteID=" + DeviceID + "&TimeZone=" + timeoffset.TrimEnd() + "&SerialNumber=" + SerialNumberPickerEdit.Items[SerialNumberPickerEdit.SelectedIndex] + "&Active=" + ActiveValue + "&Name=" + LocationEntryEdit.Text + "&City=" + CityEntryEdit.Text + "&State=" + StateEntryEdit.Text + "&sLatitude=" + LatitudeEntryEdit.Text + "&sLongitude=" + LongitudeEntryEdit.Text);
-            if (response.IsSuccessStatusCode)
+            try
             {
-                if (ACDetectionEditPicker.SelectedIndex == 0)
+                HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveEditDevice&SiteID=" + DeviceID + "&TimeZone=" + timeoffset.TrimEnd() + "&SerialNumber=" + SerialNumberPickerEdit.Items[SerialNumberPickerEdit.SelectedIndex] + "&Active=" + ActiveValue + "&Name=" + Uri.EscapeDataString(LocationEntryEdit.Text ?? string.Empty) + "&City=" + Uri.EscapeDataString(CityEntryEdit.Text ?? string.Empty) + "&State=" + Uri.EscapeDataString(StateEntryEdit.Text ?? string.Empty) + "&sLatitude=" + LatitudeEntryEdit.Text + "&sLongitude=" + LongitudeEntryEdit.Text);
+                if (response.IsSuccessStatusCode)
                 {
-                    HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=True");
-                    await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                    if (ACDetectionEditPicker.SelectedIndex == 0)
+                    {
+                        HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=True");
+                        await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                    }
+                    else if (ACDetectionEditPicker.SelectedIndex == 1)
+                    {
+                        HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=False");
+                        await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                    }
+                    await Navigation.PopAsync();
                 }
-                else if (ACDetectionEditPicker.SelectedIndex == 1)
+                else
                 {
-                    HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=False");
-                    await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                    await DisplayAlert("Warning", "Failed to edit device. Please try again or contact Contoso.", "OK");
                 }
-                await Navigation.PopAsync();
             }
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Warning", "Failed to edit device. Please try again or contact Contoso.", "OK");
+                await DisplayAlert("OOPS", "Failed to edit device. Please try again or contact Contoso.", "OK");
             }
         }
 
@@ -362,16 +390,23 @@ namespace RendaNix.Pages
             bool answer = await DisplayAlert("Warning", "Are you sure to delete this device? (Serial number: " + serialnumber + ")", "Yes", "Cancel");
             if (answer == true)
             {
-                var clientt = new HttpClient();
-                HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCDeleteDevice&SiteID=" + DeviceID);
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await DisplayAlert("Notification", "This device is successfully deleted", "Ok");
-                    await Navigation.PopAsync();
+                    var clientt = new HttpClient();
+                    HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCDeleteDevice&SiteID=" + DeviceID);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "This device is successfully deleted", "Ok");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Notification", "Device deletion failed. Please try again or contact Contoso.", "OK");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Notification", "Device deletion failed. Please try again or contact Contoso.", "OK");
+                    await DisplayAlert("OOPS", "Device deletion failed. Please try again or contact Contoso.", "OK");
                 }
             }
         }

@@ -47,13 +47,20 @@ namespace RendaNix.Pages
 
         public async void GetHistoryInfo(string timeformat)
         {
-            HttpClient client;
-            client = new HttpClient();
-            var responseString = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RemoteContactorHistoryPage&SiteID=" + deviceID + $"&timeformat={timeformat}");
-            var json = JsonConvert.DeserializeObject<List<ContactorHistoryPageModel>>(responseString);
-            List<ContactorHistoryPageModel> items;
-            items = json.ToList();
-            HistoryDataGrid.ItemsSource = items;
+            try
+            {
+                HttpClient client;
+                client = new HttpClient();
+                var responseString = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RemoteContactorHistoryPage&SiteID=" + deviceID + $"&timeformat={timeformat}");
+                var json = JsonConvert.DeserializeObject<List<ContactorHistoryPageModel>>(responseString);
+                List<ContactorHistoryPageModel> items;
+                items = json.ToList();
+                HistoryDataGrid.ItemsSource = items;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
     }
 }

@@ -85,7 +85,7 @@ namespace RendaNix.Pages
             {
                 UserName = Application.Current.Properties["userName"].ToString();
                 Password = Application.Current.Properties["password"].ToString();
-                    var uri = "http://service.example/GetClientIDAPI.aspx?username=" + UserName;
+                    var uri = "http://service.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(UserName);
                     var httpClient = new HttpClient();
                     var response = await httpClient.GetStringAsync(uri);
                     var clientIDData = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response).ToList();
@@ -96,62 +96,76 @@ namespace RendaNix.Pages
 
         public async void GetUserTaskNumber()
         {
-            var uri = "http://service.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + userName;
-            var httpClient = new HttpClient();
-            var response = await httpClient.GetStringAsync(uri);
+            try
+            {
+                var uri = "http://service.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userName);
+                var httpClient = new HttpClient();
+                var response = await httpClient.GetStringAsync(uri);
 
-            var contactorData = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(response).ToList();
-            var TaskNumbers = contactorData.Select(x => x.TaskNumber).ToList();
-            string TaskNumber = TaskNumbers.First().ToString();
-            Application.Current.Properties["PermissionLevel"] = TaskNumber;
+                var contactorData = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(response).ToList();
+                var TaskNumbers = contactorData.Select(x => x.TaskNumber).ToList();
+                string TaskNumber = TaskNumbers.First().ToString();
+                Application.Current.Properties["PermissionLevel"] = TaskNumber;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         public async void GetHomePageInfo(string timeformat, string alertStatuss)
         {
-            await GetClientID();
-             var uri = "http://service.example/MultipleAPIs.aspx?code=RemoteContactorHomePage&ClientID='" + ClientID + "'&TimeFormat=" + timeformat;
+            try
+            {
+                await GetClientID();
+                 var uri = "http://service.example/MultipleAPIs.aspx?code=RemoteContactorHomePage&ClientID='" + ClientID + "'&TimeFormat=" + timeformat;
 
-            var httpClient = new HttpClient();
-            var response = await httpClient.GetStringAsync(uri);
+                var httpClient = new HttpClient();
+                var response = await httpClient.GetStringAsync(uri);
 
-            var contactorData = JsonConvert.DeserializeObject<ObservableCollection<ContactorHomePageModel>>(response).ToList();
-            if (alertStatuss == "Active")
-            {
-                contactorData = contactorData.Where(x => x.Enabled == "true").ToList();
+                var contactorData = JsonConvert.DeserializeObject<ObservableCollection<ContactorHomePageModel>>(response).ToList();
+                if (alertStatuss == "Active")
+                {
+                    contactorData = contactorData.Where(x => x.Enabled == "true").ToList();
+                }
+                if (RCPreferenceManagerPage.sorting == "Location")
+                {
+                    contactorData = contactorData.OrderBy(x => x.Name).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
+                else if (RCPreferenceManagerPage.sorting == "Device")
+                {
+                    contactorData = contactorData.OrderBy(x => x.SiteIDLast4).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
+                else if (RCPreferenceManagerPage.sorting == "Alert")
+                {
+                    contactorData = contactorData.OrderBy(x => x.TankIDLast2).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
+                else if (RCPreferenceManagerPage.sorting == "Status")
+                {
+                    contactorData = contactorData.OrderBy(x => x.ZoneStatus).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
+                else if (RCPreferenceManagerPage.sorting == "Default")
+                {
+                    DataTest.ItemsSource = contactorData;
+                }
+               else if (RCPreferenceManagerPage.sorting == "DateTime (Oldest First)")
+                {
+                    contactorData = contactorData.OrderBy(x => x.LastDate).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
+                else if (RCPreferenceManagerPage.sorting == "DateTime (Newest First)")
+                {
+                    contactorData = contactorData.OrderByDescending(x => x.LastDate).ToList();
+                    DataTest.ItemsSource = contactorData;
+                }
             }
-            if (RCPreferenceManagerPage.sorting == "Location")
+            catch (Exception ex)
             {
-                contactorData = contactorData.OrderBy(x => x.Name).ToList();
-                DataTest.ItemsSource = contactorData;
-            }
-            else if (RCPreferenceManagerPage.sorting == "Device")
-            {
-                contactorData = contactorData.OrderBy(x => x.SiteIDLast4).ToList();
-                DataTest.ItemsSource = contactorData;
-            }
-            else if (RCPreferenceManagerPage.sorting == "Alert")
-            {
-                contactorData = contactorData.OrderBy(x => x.TankIDLast2).ToList();
-                DataTest.ItemsSource = contactorData;
-            }
-            else if (RCPreferenceManagerPage.sorting == "Status")
-            {
-                contactorData = contactorData.OrderBy(x => x.ZoneStatus).ToList();
-                DataTest.ItemsSource = contactorData;
-            }
-            else if (RCPreferenceManagerPage.sorting == "Default")
-            {
-                DataTest.ItemsSource = contactorData;
-            }
-           else if (RCPreferenceManagerPage.sorting == "DateTime (Oldest First)")
-            {
-                contactorData = contactorData.OrderBy(x => x.LastDate).ToList();
-                DataTest.ItemsSource = contactorData;
-            }
-            else if (RCPreferenceManagerPage.sorting == "DateTime (Newest First)")
-            {
-                contactorData = contactorData.OrderByDescending(x => x.LastDate).ToList();
-                DataTest.ItemsSource = contactorData;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         void Button_Clicked_1(object sender, EventArgs e)

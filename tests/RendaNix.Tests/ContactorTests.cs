@@ -153,7 +153,7 @@ namespace RendaNix.Tests
             DeviceGrid();
             Phone.TapInRow("dataGrid", "1", "Pump House");
             Assert.Equal("\"Yes\" of Yes | No", Phone.Text("ACDetectionEditPicker"));
-            Phone.Type("LocationEntryEdit", "Pump House East");
+            Phone.Type("LocationEntryEdit", "Pump House & Well #2");
             Phone.Pick("timezonePicker", "Eastern Standard Time (ET)");
             Phone.Pick("SerialNumberPickerEdit", "RC24003");
             Phone.Gps(42.5, -93.1);
@@ -161,14 +161,73 @@ namespace RendaNix.Tests
             Phone.Tap("SAVE CHANGE");
             Ok("Change is successfully saved.");
 
-            Assert.Equal("[Pump House East] | [Pump running?] | [No] | [06/12/2025 08:15:00 AM] | [3.55] | [Good] | [0101] | [RC24003]", Phone.RowTexts("dataGrid")[1]);
-            Phone.TapInRow("dataGrid", "1", "Pump House East");
+            Assert.Equal("[Pump House & Well #2] | [Pump running?] | [No] | [06/12/2025 08:15:00 AM] | [3.55] | [Good] | [0101] | [RC24003]", Phone.RowTexts("dataGrid")[1]);
+            Phone.TapInRow("dataGrid", "1", "Pump House & Well #2");
             Assert.Equal("\"Yes\" of Yes | No", Phone.Text("ACDetectionEditPicker"));
             Assert.Equal("42.5", Phone.Text("LatitudeEntryEdit"));
             Phone.Tap("DELETE THIS DEVICE");
             Phone.Answer("Yes");
             Ok("This device is successfully deleted");
             Assert.Single(Phone.RowTexts("dataGrid"));
+        }
+
+        [Fact]
+        public void ContactorPages_OnAServerErrorOrALostNetwork_ShowAnAlert_InsteadOfCrashing()
+        {
+            const string oops = "Something went wrong. Please try again.";
+            DeviceGrid();
+            Server.FailStatus = 500;
+            Phone.TapInRow("dataGrid", "1", "06/12/2025 07:15:00 AM");
+            Assert.Equal(oops, Alert());
+            Server.FailStatus = 0;
+            Phone.Back();
+            Server.FailStatus = 500;
+            Phone.TapInRow("dataGrid", "1", "Pump House");
+            Assert.Equal(oops, Alert());
+            Server.FailStatus = 0;
+            Phone.Back();
+
+            Phone.TapInRow("dataGrid", "1", "Pump House");
+            Phone.Tap("Auto Send");
+            Phone.Tap("ADD NEW AUTO SEND");
+            Phone.Toggle("Sun");
+            Phone.Pick("timeZonePicker", "Central Standard Time (CT)");
+            NetworkDown();
+            Phone.Tap("SUBMIT");
+            Ok("The auto send set up failed. Please try again or contact Contoso.");
+            Server.FailStatus = 500;
+            Phone.Back();
+            Assert.Equal(oops, Alert());
+            Phone.TapInRow("AutoSendListView", "1", "EDIT");
+            Assert.Equal(oops, Alert());
+            Phone.Menu("Remote Contactors");
+            Assert.Equal(oops, Alert());
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void HomeGrid_OfAUserWithNoRole_AndANoteAndTheManager_OnALostNetwork_ShowAnAlert_InsteadOfCrashing()
+        {
+            const string oops = "Something went wrong. Please try again.";
+            DeviceGrid();
+            Server.Store.User("kwong").Permissions.Clear();
+            Phone.Menu("Remote Contactors");
+            Assert.Equal(oops, Alert());
+
+            Phone.Menu("Remote Contactor Manager");
+            Phone.Tap("Device Home Page");
+            Phone.TapInRow("dataGrid", "1", "Pump House");
+            Phone.Tap("Notes");
+            Phone.Tap("addnewnote");
+            Phone.Type("addnoteEntry", "Checked wiring at panel.");
+            NetworkDown();
+            Phone.Tap("addnewNoteButton");
+            Ok("Failed to add new note. Please try again or contact Fabrikam Support.");
+            Phone.Menu("Remote Contactor Manager");
+            Assert.Equal(new[] { oops, oops }, new[] { Alert(), Alert() });
+            Phone.Tap("My User Info");
+            Assert.Equal(oops, Alert());
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
