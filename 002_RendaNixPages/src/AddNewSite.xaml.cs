@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -70,22 +71,29 @@ namespace RendaNix.Pages
         public async void GetSite()
         {
 
-            var http = new HttpClient();
-
-            string inputUsername = "";
-
-            //to check if the preference is holding the key
-            if (Xamarin.Forms.Application.Current.Properties.ContainsKey("userName"))
-
+            try
             {
+                var http = new HttpClient();
 
-                inputUsername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
-                string inputPassword = Xamarin.Forms.Application.Current.Properties["password"].ToString();
+                string inputUsername = "";
 
-                string clientIDContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetClientIDAPI.aspx?username={inputUsername}");
-                var getClientIDObject = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);
-                var AuthenticateUserAPIObject = getClientIDObject.ToList();
-                clientID = AuthenticateUserAPIObject[0].ClientID.ToString();
+                //to check if the preference is holding the key
+                if (Xamarin.Forms.Application.Current.Properties.ContainsKey("userName"))
+
+                {
+
+                    inputUsername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
+                    string inputPassword = Xamarin.Forms.Application.Current.Properties["password"].ToString();
+
+                    string clientIDContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetClientIDAPI.aspx?username={inputUsername}");
+                    var getClientIDObject = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);
+                    var AuthenticateUserAPIObject = getClientIDObject.ToList();
+                    clientID = AuthenticateUserAPIObject[0].ClientID.ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Add new site failed. Please try again or contact Fabrikam.", "OK");
             }
 
 
@@ -94,125 +102,46 @@ namespace RendaNix.Pages
         //Begin the process of checking whether site ID entered by the user already exists
         public async void CheckNewSiteIDButton_Clicked(object sender, EventArgs e)
         {
-            var authContent4 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetSiteAPI.aspx?ClientID={clientID}&Code=WithoutSiteName");
-            listofSiteToListToCompareWithNewSiteID = JsonConvert.DeserializeObject<List<GetSiteModel>>(authContent4).ToList();
-
-            listofSiteToListToCompareWithNewSiteID.RemoveAll(x => x.SiteID == null);
-            var sortGetSiteObject = listofSiteToListToCompareWithNewSiteID.Select(x => x.SiteID).ToList();
-            lastSiteIDItem = int.Parse(sortGetSiteObject[sortGetSiteObject.Count - 1].ToString());
-
-            if (string.IsNullOrEmpty(EnterNewSiteIDEntry.Text))
+            try
             {
-                int inputSiteIDInt = lastSiteIDItem + 1;
-                string inputSiteIDString = inputSiteIDInt.ToString();
+                var authContent4 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetSiteAPI.aspx?ClientID={clientID}&Code=WithoutSiteName");
+                listofSiteToListToCompareWithNewSiteID = JsonConvert.DeserializeObject<List<GetSiteModel>>(authContent4).ToList();
 
-                switch (inputSiteIDString.Length)
+                listofSiteToListToCompareWithNewSiteID.RemoveAll(x => x.SiteID == null);
+                var sortGetSiteObject = listofSiteToListToCompareWithNewSiteID.Select(x => x.SiteID).ToList();
+                lastSiteIDItem = sortGetSiteObject.Count == 0 ? 0 : int.Parse(sortGetSiteObject[sortGetSiteObject.Count - 1].ToString());
+
+                if (string.IsNullOrEmpty(EnterNewSiteIDEntry.Text))
                 {
-                    case 1:
-                        inputSiteIDString = "000" + inputSiteIDString;
-                        break;
+                    int inputSiteIDInt = lastSiteIDItem + 1;
+                    string inputSiteIDString = inputSiteIDInt.ToString();
 
-                    case 2:
-                        inputSiteIDString = "00" + inputSiteIDString;
-                        break;
+                    switch (inputSiteIDString.Length)
+                    {
+                        case 1:
+                            inputSiteIDString = "000" + inputSiteIDString;
+                            break;
 
-                    case 3:
-                        inputSiteIDString = "0" + inputSiteIDString;
-                        break;
+                        case 2:
+                            inputSiteIDString = "00" + inputSiteIDString;
+                            break;
 
-                    case 4:
-                        inputSiteIDString = inputSiteIDString;
-                        break;
+                        case 3:
+                            inputSiteIDString = "0" + inputSiteIDString;
+                            break;
 
-                    case 5:
-                        await DisplayAlert("Warning", "Site ID is 4-digit number only. Please select a different number or contact Fabrikam.", "OK");
-                        return;
+                        case 4:
+                            inputSiteIDString = inputSiteIDString;
+                            break;
+
+                        case 5:
+                            await DisplayAlert("Warning", "Site ID is 4-digit number only. Please select a different number or contact Fabrikam.", "OK");
+                            return;
                     
 
-                }
+                    }
 
-                EnterNewSiteIDEntry.Text = inputSiteIDString;
-                EnterSiteNameEntry.IsVisible = true;
-                EnterNewCityEntry.IsVisible = true;
-                EnterNewStateEntry.IsVisible = true;
-                EnterNewSerialNumberEntry.IsVisible = true;
-                CommunicationModePicker.IsVisible = true;
-                TransmittalIDStackLayOut.IsVisible = true;
-                EnterStatusEntry.IsVisible = true;
-                EquipmentTypePicker.IsVisible = true;
-                AddNoteStackLayout.IsVisible = true;
-                SaveNewSiteButton.IsVisible = true;
-
-
-            
-        }
-            else if(EnterNewSiteIDEntry.Text.ToString() == "0" || EnterNewSiteIDEntry.Text.ToString() == "00" || EnterNewSiteIDEntry.Text.ToString() == "000" || EnterNewSiteIDEntry.Text.ToString() == "0000")
-            {
-                await DisplayAlert("Warning", "Invalid input. Site ID must be from 1 to 9999. Please try again.", "OK");
-            }
-
-            else
-            {
-
-
-                int newSiteIDLetterCount = EnterNewSiteIDEntry.Text.ToString().Length;
-
-                //testing how many characters the site ID is
-                switch (newSiteIDLetterCount)
-                {
-                    case 0:
-                        await DisplayAlert("Warning", "Site ID cannot be empty. Please try again!", "OK");
-                        EnterSiteNameEntry.IsVisible = false;
-                        EnterNewCityEntry.IsVisible = false;
-                        EnterNewStateEntry.IsVisible = false;
-                        EnterNewSerialNumberEntry.IsVisible = false;
-                        CommunicationModePicker.IsVisible = false;
-                        TransmittalIDStackLayOut.IsVisible = false;
-                        EnterStatusEntry.IsVisible = false;
-                        EquipmentTypePicker.IsVisible = false;
-                        AddNoteStackLayout.IsVisible = false;
-                        SaveNewSiteButton.IsVisible = false;
-
-                       
-                        break;
-
-                    case 1:
-                        EnterNewSiteIDEntry.Text = "000" + EnterNewSiteIDEntry.Text.ToString();
-                        break;
-
-                    case 2:
-                        EnterNewSiteIDEntry.Text = "00" + EnterNewSiteIDEntry.Text.ToString();
-                        break;
-
-                    case 3:
-                        EnterNewSiteIDEntry.Text = "0" + EnterNewSiteIDEntry.Text.ToString();
-                        break;
-
-                    case 4:
-                        EnterNewSiteIDEntry.Text = EnterNewSiteIDEntry.Text.ToString();
-                        break;
-
-                    default:
-                        await DisplayAlert("Warning", "Site ID is 4-digit number only. Please try again!", "OK");
-                        EnterSiteNameEntry.IsVisible = false;
-                        EnterNewCityEntry.IsVisible = false;
-                        EnterNewStateEntry.IsVisible = false;
-                        EnterNewSerialNumberEntry.IsVisible = false;
-                        CommunicationModePicker.IsVisible = false;
-                        TransmittalIDStackLayOut.IsVisible = false;
-                        EnterStatusEntry.IsVisible = false;
-                        EquipmentTypePicker.IsVisible = false;
-                        AddNoteStackLayout.IsVisible = false;
-                        SaveNewSiteButton.IsVisible = false;
-
-                        break;
-                }
-
-                //comparison of the site ID input
-                var sortedSiteID = listofSiteToListToCompareWithNewSiteID.FirstOrDefault(x => x.SiteID == EnterNewSiteIDEntry.Text.ToString());
-
-                if (sortedSiteID == null && newSiteIDLetterCount < 5 && newSiteIDLetterCount > 0)
-                {
+                    EnterNewSiteIDEntry.Text = inputSiteIDString;
                     EnterSiteNameEntry.IsVisible = true;
                     EnterNewCityEntry.IsVisible = true;
                     EnterNewStateEntry.IsVisible = true;
@@ -224,95 +153,188 @@ namespace RendaNix.Pages
                     AddNoteStackLayout.IsVisible = true;
                     SaveNewSiteButton.IsVisible = true;
 
-                }
-                if (sortedSiteID != null && newSiteIDLetterCount < 5 && newSiteIDLetterCount > 0)
+
+            
+            }
+                else if(EnterNewSiteIDEntry.Text.ToString() == "0" || EnterNewSiteIDEntry.Text.ToString() == "00" || EnterNewSiteIDEntry.Text.ToString() == "000" || EnterNewSiteIDEntry.Text.ToString() == "0000")
                 {
-                    await DisplayAlert("Warning", "This site ID number already exists. Please try a different number.", "OK");
-                    EnterSiteNameEntry.IsVisible = false;
-                    EnterNewCityEntry.IsVisible = false;
-                    EnterNewStateEntry.IsVisible = false;
-                    EnterNewSerialNumberEntry.IsVisible = false;
-                    CommunicationModePicker.IsVisible = false;
-                    TransmittalIDStackLayOut.IsVisible = false;
-                    EnterStatusEntry.IsVisible = false;
-                    EquipmentTypePicker.IsVisible = false;
-                    AddNoteStackLayout.IsVisible = false;
-                    SaveNewSiteButton.IsVisible = false;
-
-
+                    await DisplayAlert("Warning", "Invalid input. Site ID must be from 1 to 9999. Please try again.", "OK");
                 }
+
+                else
+                {
+
+
+                    int newSiteIDLetterCount = EnterNewSiteIDEntry.Text.ToString().Length;
+
+                    //testing how many characters the site ID is
+                    switch (newSiteIDLetterCount)
+                    {
+                        case 0:
+                            await DisplayAlert("Warning", "Site ID cannot be empty. Please try again!", "OK");
+                            EnterSiteNameEntry.IsVisible = false;
+                            EnterNewCityEntry.IsVisible = false;
+                            EnterNewStateEntry.IsVisible = false;
+                            EnterNewSerialNumberEntry.IsVisible = false;
+                            CommunicationModePicker.IsVisible = false;
+                            TransmittalIDStackLayOut.IsVisible = false;
+                            EnterStatusEntry.IsVisible = false;
+                            EquipmentTypePicker.IsVisible = false;
+                            AddNoteStackLayout.IsVisible = false;
+                            SaveNewSiteButton.IsVisible = false;
+
+                       
+                            break;
+
+                        case 1:
+                            EnterNewSiteIDEntry.Text = "000" + EnterNewSiteIDEntry.Text.ToString();
+                            break;
+
+                        case 2:
+                            EnterNewSiteIDEntry.Text = "00" + EnterNewSiteIDEntry.Text.ToString();
+                            break;
+
+                        case 3:
+                            EnterNewSiteIDEntry.Text = "0" + EnterNewSiteIDEntry.Text.ToString();
+                            break;
+
+                        case 4:
+                            EnterNewSiteIDEntry.Text = EnterNewSiteIDEntry.Text.ToString();
+                            break;
+
+                        default:
+                            await DisplayAlert("Warning", "Site ID is 4-digit number only. Please try again!", "OK");
+                            EnterSiteNameEntry.IsVisible = false;
+                            EnterNewCityEntry.IsVisible = false;
+                            EnterNewStateEntry.IsVisible = false;
+                            EnterNewSerialNumberEntry.IsVisible = false;
+                            CommunicationModePicker.IsVisible = false;
+                            TransmittalIDStackLayOut.IsVisible = false;
+                            EnterStatusEntry.IsVisible = false;
+                            EquipmentTypePicker.IsVisible = false;
+                            AddNoteStackLayout.IsVisible = false;
+                            SaveNewSiteButton.IsVisible = false;
+
+                            break;
+                    }
+
+                    //comparison of the site ID input
+                    var sortedSiteID = listofSiteToListToCompareWithNewSiteID.FirstOrDefault(x => x.SiteID == EnterNewSiteIDEntry.Text.ToString());
+
+                    if (sortedSiteID == null && newSiteIDLetterCount < 5 && newSiteIDLetterCount > 0)
+                    {
+                        EnterSiteNameEntry.IsVisible = true;
+                        EnterNewCityEntry.IsVisible = true;
+                        EnterNewStateEntry.IsVisible = true;
+                        EnterNewSerialNumberEntry.IsVisible = true;
+                        CommunicationModePicker.IsVisible = true;
+                        TransmittalIDStackLayOut.IsVisible = true;
+                        EnterStatusEntry.IsVisible = true;
+                        EquipmentTypePicker.IsVisible = true;
+                        AddNoteStackLayout.IsVisible = true;
+                        SaveNewSiteButton.IsVisible = true;
+
+                    }
+                    if (sortedSiteID != null && newSiteIDLetterCount < 5 && newSiteIDLetterCount > 0)
+                    {
+                        await DisplayAlert("Warning", "This site ID number already exists. Please try a different number.", "OK");
+                        EnterSiteNameEntry.IsVisible = false;
+                        EnterNewCityEntry.IsVisible = false;
+                        EnterNewStateEntry.IsVisible = false;
+                        EnterNewSerialNumberEntry.IsVisible = false;
+                        CommunicationModePicker.IsVisible = false;
+                        TransmittalIDStackLayOut.IsVisible = false;
+                        EnterStatusEntry.IsVisible = false;
+                        EquipmentTypePicker.IsVisible = false;
+                        AddNoteStackLayout.IsVisible = false;
+                        SaveNewSiteButton.IsVisible = false;
+
+
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Add new site failed. Please try again or contact Fabrikam.", "OK");
             }
         }
 
         //saving part
         private async void SaveNewSiteButton_Clicked(object sender, EventArgs e)
         {
-            GetLocationInfo();
-
-            //do not allow empty input!!!!
-            if (!string.IsNullOrEmpty(EnterSiteNameEntry.Text) && !string.IsNullOrEmpty(EnterNewCityEntry.Text) && !string.IsNullOrEmpty(EnterNewStateEntry.Text) &&
-                !string.IsNullOrEmpty(EnterNewSerialNumberEntry.Text) && IsStringNumeric(EnterNewSiteIDEntry.Text) && CommunicationModeID != "-1" && EquipmentTypeID != "-1")
+            try
             {
-                EnterNewSerialNumberEntry.Text = EnterNewSerialNumberEntry.Text.ToUpperInvariant();
-                EnterTransmittalIDEntry.Text = EnterTransmittalIDEntry.Text.ToUpperInvariant();
+                await GetLocationInfo();
 
-                if (string.IsNullOrEmpty(AddNoteEntry.Text))
+                //do not allow empty input!!!!
+                if (!string.IsNullOrEmpty(EnterSiteNameEntry.Text) && !string.IsNullOrEmpty(EnterNewCityEntry.Text) && !string.IsNullOrEmpty(EnterNewStateEntry.Text) &&
+                    !string.IsNullOrEmpty(EnterNewSerialNumberEntry.Text) && IsStringNumeric(EnterNewSiteIDEntry.Text) && CommunicationModeID != "-1" && EquipmentTypeID != "-1")
                 {
-                    AddNoteEntry.Text = "None" ;
-                }
+                    EnterNewSerialNumberEntry.Text = EnterNewSerialNumberEntry.Text.ToUpperInvariant();
+                    EnterTransmittalIDEntry.Text = EnterTransmittalIDEntry.Text.ToUpperInvariant();
+
+                    if (string.IsNullOrEmpty(AddNoteEntry.Text))
+                    {
+                        AddNoteEntry.Text = "None" ;
+                    }
 
 
-                //API serialNumber get begin
-                var authContent3 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=GetSiteSerialNumber");
-                var getSiteSerialNumberObject = JsonConvert.DeserializeObject<List<SiteSerialNumberModel>>(authContent3);
-                var sortSiteSerialNumberObject = getSiteSerialNumberObject.ToList();
-                var specificSiteSerialNumberObject = sortSiteSerialNumberObject.FirstOrDefault(x => x.SerialNumber.Trim() == EnterNewSerialNumberEntry.Text);
+                    //API serialNumber get begin
+                    var authContent3 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=GetSiteSerialNumber");
+                    var getSiteSerialNumberObject = JsonConvert.DeserializeObject<List<SiteSerialNumberModel>>(authContent3);
+                    var sortSiteSerialNumberObject = getSiteSerialNumberObject.ToList();
+                    var specificSiteSerialNumberObject = sortSiteSerialNumberObject.FirstOrDefault(x => x.SerialNumber.Trim() == EnterNewSerialNumberEntry.Text);
                 
 
-                if (specificSiteSerialNumberObject != null)
-                {
-                    await DisplayAlert("Warning", "The serial number entered is already used for ClientID: " + specificSiteSerialNumberObject.ClientID.ToString() + " and SiteID: " + 
-                        specificSiteSerialNumberObject.SiteID.ToString().Substring(specificSiteSerialNumberObject.SiteID.ToString().Length-4)
-                        + ". Please use a different serial number or contact Fabrikam.", "OK");
+                    if (specificSiteSerialNumberObject != null)
+                    {
+                        await DisplayAlert("Warning", "The serial number entered is already used for ClientID: " + specificSiteSerialNumberObject.ClientID.ToString() + " and SiteID: " + 
+                            specificSiteSerialNumberObject.SiteID.ToString().Substring(specificSiteSerialNumberObject.SiteID.ToString().Length-4)
+                            + ". Please use a different serial number or contact Fabrikam.", "OK");
+                    }
+
+                    else
+                    {
+
+                        //saving begin with all the information
+                        var postContent = await new HttpClient().GetAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=AddNewSite&ClientID={clientID}&SiteID={clientID + EnterNewSiteIDEntry.Text}&Name={Uri.EscapeDataString(EnterSiteNameEntry.Text)}&TransmittalID={Uri.EscapeDataString(EnterTransmittalIDEntry.Text)}&SerialNumber={Uri.EscapeDataString(EnterNewSerialNumberEntry.Text)}&CommunicationMode={CommunicationModeID}&EquipmentType={EquipmentTypeID}&Latitude={Latitude}&Longitude={Longitude}&City={Uri.EscapeDataString(EnterNewCityEntry.Text)}&State={Uri.EscapeDataString(EnterNewStateEntry.Text)}&UserID={UserID}&Message={Uri.EscapeDataString(AddNoteEntry.Text)}");
+
+                        if (postContent.IsSuccessStatusCode)
+                        {
+                            await DisplayAlert("Notification", "New site is successfully saved. If you want to modify change, please click Edit Existing Site button.", "OK");
+                        }
+                        else
+                        {
+                            await DisplayAlert("Warning", "Add new site failed. Please try again or contact Fabrikam.", "OK");
+                        }
+
+
+
+                        //After saving, go back to the default page
+                        EnterSiteNameEntry.IsVisible = false;
+                        EnterNewCityEntry.IsVisible = false;
+                        EnterNewStateEntry.IsVisible = false;
+                        EnterNewSerialNumberEntry.IsVisible = false;
+                        CommunicationModePicker.IsVisible = false;
+                        TransmittalIDStackLayOut.IsVisible = false;
+                        EnterStatusEntry.IsVisible = false;
+                        EquipmentTypePicker.IsVisible = false;
+                        AddNoteStackLayout.IsVisible = false;
+                        SaveNewSiteButton.IsVisible = false;
+
+                        EnterNewSiteIDEntry.Text = null;
+                    } 
+
                 }
 
                 else
                 {
-
-                    //saving begin with all the information
-                    var postContent = await new HttpClient().GetAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=AddNewSite&ClientID={clientID}&SiteID={clientID + EnterNewSiteIDEntry.Text}&Name={Uri.EscapeDataString(EnterSiteNameEntry.Text)}&TransmittalID={EnterTransmittalIDEntry.Text}&SerialNumber={EnterNewSerialNumberEntry.Text}&CommunicationMode={CommunicationModeID}&EquipmentType={EquipmentTypeID}&Latitude={Latitude}&Longitude={Longitude}&City={Uri.EscapeDataString(EnterNewCityEntry.Text)}&State={Uri.EscapeDataString(EnterNewStateEntry.Text)}&UserID={UserID}&Message={Uri.EscapeDataString(AddNoteEntry.Text)}");
-
-                    if (postContent.IsSuccessStatusCode)
-                    {
-                        await DisplayAlert("Notification", "New site is successfully saved. If you want to modify change, please click Edit Existing Site button.", "OK");
-                    }
-                    else
-                    {
-                        await DisplayAlert("Warning", "Add new site failed. Please try again or contact Fabrikam.", "OK");
-                    }
-
-
-
-                    //After saving, go back to the default page
-                    EnterSiteNameEntry.IsVisible = false;
-                    EnterNewCityEntry.IsVisible = false;
-                    EnterNewStateEntry.IsVisible = false;
-                    EnterNewSerialNumberEntry.IsVisible = false;
-                    CommunicationModePicker.IsVisible = false;
-                    TransmittalIDStackLayOut.IsVisible = false;
-                    EnterStatusEntry.IsVisible = false;
-                    EquipmentTypePicker.IsVisible = false;
-                    AddNoteStackLayout.IsVisible = false;
-                    SaveNewSiteButton.IsVisible = false;
-
-                    EnterNewSiteIDEntry.Text = null;
-                } 
-
+                    await DisplayAlert("Warning", "One of the fields is empty OR New Site ID contains letters or special characters! Please check before submit. Thank you.", "OK");
+                }
             }
-
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Warning", "One of the fields is empty OR New Site ID contains letters or special characters! Please check before submit. Thank you.", "OK");
+                await DisplayAlert("Warning", "Add new site failed. Please try again or contact Fabrikam.", "OK");
             }
 
 
@@ -377,7 +399,7 @@ namespace RendaNix.Pages
             EnterTransmittalIDEntry.Text = EnterNewSerialNumberEntry.Text;
         }
 
-        public async void GetLocationInfo()
+        public async Task GetLocationInfo()
         {
             try
             {

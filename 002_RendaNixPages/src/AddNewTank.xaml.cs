@@ -36,32 +36,39 @@ namespace RendaNix.Pages
 
 		private async void GetSite()
         {
-			HttpClient client = new HttpClient();
-			string userName = "";
-			string password = "";
-
-			if (Application.Current.Properties.ContainsKey("userName"))
+			try
 			{
-				userName = Application.Current.Properties["userName"].ToString();
-				password = Application.Current.Properties["password"].ToString();
+				HttpClient client = new HttpClient();
+				string userName = "";
+				string password = "";
 
-				var clientUri = "http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + userName;
-				string siteInfo = await new System.Net.Http.HttpClient().GetStringAsync(clientUri);
-				var GetSiteClientID = JsonConvert.DeserializeObject<List<ClientIDInfo>>(siteInfo).ToList();
-				clientID = GetSiteClientID[0].ClientID.ToString();
+				if (Application.Current.Properties.ContainsKey("userName"))
+				{
+					userName = Application.Current.Properties["userName"].ToString();
+					password = Application.Current.Properties["password"].ToString();
+
+					var clientUri = "http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName);
+					string siteInfo = await new System.Net.Http.HttpClient().GetStringAsync(clientUri);
+					var GetSiteClientID = JsonConvert.DeserializeObject<List<ClientIDInfo>>(siteInfo).ToList();
+					clientID = GetSiteClientID[0].ClientID.ToString();
+				}
+
+				string uriSite = "http://pogo.rendanix.example/SitesAPI.aspx?username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password);
+				HttpResponseMessage responseSite = await client.GetAsync(uriSite);
+				string contentSite = await responseSite.Content.ReadAsStringAsync();
+				XmlSerializer serializerSite = new XmlSerializer(typeof(SiteListInfo));
+				TextReader readerSite = new StringReader(contentSite);
+
+				SiteListInfo siteInform = new SiteListInfo();
+				siteInform = (SiteListInfo)serializerSite.Deserialize(readerSite);
+				siteInform.Column1.RemoveAll(x => x.Column1 == null);
+
+				getSitePicker.ItemsSource = siteInform.Column1;
 			}
-
-			string uriSite = "http://pogo.rendanix.example/SitesAPI.aspx?username=" + userName + "&password=" + password;
-			HttpResponseMessage responseSite = await client.GetAsync(uriSite);
-			string contentSite = await responseSite.Content.ReadAsStringAsync();
-			XmlSerializer serializerSite = new XmlSerializer(typeof(SiteListInfo));
-			TextReader readerSite = new StringReader(contentSite);
-
-			SiteListInfo siteInform = new SiteListInfo();
-			siteInform = (SiteListInfo)serializerSite.Deserialize(readerSite);
-			siteInform.Column1.RemoveAll(x => x.Column1 == null);
-
-			getSitePicker.ItemsSource = siteInform.Column1;
+			catch (Exception ex)
+			{
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+			}
 		}
 
 		public void GetSitePicker_SelectedIndexChanged(Object sender, EventArgs e)
@@ -143,45 +150,52 @@ namespace RendaNix.Pages
 
 		protected async void GetTank(string SiteID)
 		{
-			string uriTank = "http://pogo.rendanix.example/GetTankAPI.aspx?SiteID=" + SiteID;
-			var siteUriTank = await new System.Net.Http.HttpClient().GetStringAsync(uriTank);
-			var TankList = JsonConvert.DeserializeObject<List<SiteModel>>(siteUriTank).ToList();
-
-			if (!TankList.Any())
+			try
 			{
-				getTankPicker.Title = "No Tank. Click to Add New Tank";
-				SiteModel NewTankList = new SiteModel();
-				NewTankList.TankID = "<Add New Tank>";
-				TankList.Add(NewTankList);
-				getTankPicker.ItemsSource = TankList;
-				NewTankID = "01";
-			}
-			else
-            {
-				getTankPicker.Title = "Tank";
-				SiteModel NewTankList = new SiteModel(); //Adds "<Add New Tank>" in the first index
-				NewTankList.TankID = "<Add New Tank>";
-				TankList.Insert(0, NewTankList);
-				getTankPicker.ItemsSource = TankList;
+				string uriTank = "http://pogo.rendanix.example/GetTankAPI.aspx?SiteID=" + SiteID;
+				var siteUriTank = await new System.Net.Http.HttpClient().GetStringAsync(uriTank);
+				var TankList = JsonConvert.DeserializeObject<List<SiteModel>>(siteUriTank).ToList();
 
-				//To create a new tank ID number below.
-
-				List<string> TankListID = TankList.Select(l => l.TankID).ToList();
-				if (TankListID.Count == 2)
+				if (!TankList.Any())
 				{
-					NewTankID = "02";
+					getTankPicker.Title = "No Tank. Click to Add New Tank";
+					SiteModel NewTankList = new SiteModel();
+					NewTankList.TankID = "<Add New Tank>";
+					TankList.Add(NewTankList);
+					getTankPicker.ItemsSource = TankList;
+					NewTankID = "01";
 				}
 				else
-				{
-					LastTankItem = int.Parse((TankListID[TankListID.Count - 1]).ToString().Substring(0, 2));
-					int nextTankItem = LastTankItem + 1;
-					NewTankID = (nextTankItem).ToString();
-					if (nextTankItem < 10)
-					{
-						NewTankID = "0" + NewTankID;
-					}
+	            {
+					getTankPicker.Title = "Tank";
+					SiteModel NewTankList = new SiteModel(); //Adds "<Add New Tank>" in the first index
+					NewTankList.TankID = "<Add New Tank>";
+					TankList.Insert(0, NewTankList);
+					getTankPicker.ItemsSource = TankList;
 
+					//To create a new tank ID number below.
+
+					List<string> TankListID = TankList.Select(l => l.TankID).ToList();
+					if (TankListID.Count == 2)
+					{
+						NewTankID = "02";
+					}
+					else
+					{
+						LastTankItem = int.Parse((TankListID[TankListID.Count - 1]).ToString().Substring(0, 2));
+						int nextTankItem = LastTankItem + 1;
+						NewTankID = (nextTankItem).ToString();
+						if (nextTankItem < 10)
+						{
+							NewTankID = "0" + NewTankID;
+						}
+
+					}
 				}
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
 			}
 		}
 
@@ -464,10 +478,17 @@ namespace RendaNix.Pages
 		//The method will fetch tank battery type from database and display the information to Battery Type picker
 		public async void GetTankBatteryType()
 		{
-			var TankBatteryTypeUri = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=GetTankBatteryType";
-			string TankBatteryType = await new System.Net.Http.HttpClient().GetStringAsync(TankBatteryTypeUri);
-			tankBatteryTypeList = JsonConvert.DeserializeObject<List<TankBatteryTypeModel>>(TankBatteryType).ToList();
-			BatteryIDPicker.ItemsSource = tankBatteryTypeList;
+			try
+			{
+				var TankBatteryTypeUri = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=GetTankBatteryType";
+				string TankBatteryType = await new System.Net.Http.HttpClient().GetStringAsync(TankBatteryTypeUri);
+				tankBatteryTypeList = JsonConvert.DeserializeObject<List<TankBatteryTypeModel>>(TankBatteryType).ToList();
+				BatteryIDPicker.ItemsSource = tankBatteryTypeList;
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+			}
 		}
 
 		private void BatteryIDPicker_SelectedIndexChanged(Object sender, EventArgs e)
@@ -571,203 +592,210 @@ namespace RendaNix.Pages
 
 		private async void CheckNewTankIDButton_Clicked(Object sender, EventArgs e)
 		{
-			var TankUri = "http://pogo.rendanix.example/GetTankAPI.aspx?SiteID=" + siteid;
-			var siteUriTank = await new System.Net.Http.HttpClient().GetStringAsync(TankUri);
-			var TankList = JsonConvert.DeserializeObject<List<SiteModel>>(siteUriTank).ToList();
-
-			if (string.IsNullOrEmpty(EnterNewTankIDDEntry.Text)) 
+			try
 			{
-				if (!TankList.Any())
-				{
-					EnterNewTankIDEntry.Text = "01";
-				}
-				else
-				{
-					List<string> TankListID = TankList.Select(l => l.TankID.Substring(0,2)).ToList();
+				var TankUri = "http://pogo.rendanix.example/GetTankAPI.aspx?SiteID=" + siteid;
+				var siteUriTank = await new System.Net.Http.HttpClient().GetStringAsync(TankUri);
+				var TankList = JsonConvert.DeserializeObject<List<SiteModel>>(siteUriTank).ToList();
 
-					LastTankItem = int.Parse(TankListID[TankListID.Count-1]);
-					LastTankItem += 1;
-					if (LastTankItem < 10)
+				if (string.IsNullOrEmpty(EnterNewTankIDDEntry.Text)) 
+				{
+					if (!TankList.Any())
 					{
-						EnterNewTankIDEntry.Text = "0" + LastTankItem.ToString();
+						EnterNewTankIDEntry.Text = "01";
 					}
 					else
-                    {
-						EnterNewTankIDEntry.Text = LastTankItem.ToString();
+					{
+						List<string> TankListID = TankList.Select(l => l.TankID.Substring(0,2)).ToList();
+
+						LastTankItem = int.Parse(TankListID[TankListID.Count-1]);
+						LastTankItem += 1;
+						if (LastTankItem < 10)
+						{
+							EnterNewTankIDEntry.Text = "0" + LastTankItem.ToString();
+						}
+						else
+	                    {
+							EnterNewTankIDEntry.Text = LastTankItem.ToString();
+						}
 					}
-				}
 
-				EnterNewTankNameEntry.IsVisible = true;
-				EnterNewTankIDEntry.IsVisible = true;
-				EnterProductNameEntry.IsVisible = true;
-				SerialNumber5AStackLayOut.IsVisible = true;
-				SensorTypePicker.IsVisible = true;
-				TankGeometryPicker.IsVisible = true;
-				SaveNewTankButton.IsVisible = true;
-				NewTankIDLabel.IsVisible = true;
-				CalibrationButton.IsVisible = true;
-				CalibrationLabel.IsVisible = true;
-				CalibrationGroupStackLayout.IsVisible = true;
-				NewTankNameLabel.IsVisible = true;
-				ProductNameLabel.IsVisible = true;
-				SensorTypeLabel.IsVisible = true;
-				BatteryTypeStackLayOut.IsVisible = true;
-				CScaleFactorStackLayOut.IsVisible = true;
-				TankGeometryLabel.IsVisible = true;
-				CloseCalibrationButton.IsVisible = false;
-				SerialNumberStackLayOut.IsVisible = false;
-				SerialNumberandVolCountStackLayOut.IsVisible = false;
-
-			}
-			else
-			{
-				if (EnterNewTankIDDEntry.Text == "0" || EnterNewTankIDDEntry.Text == "00")
-				{
-					await DisplayAlert("Warning", "Invalid input. Tank ID must be from 1 to 99. Please try again.", "OK");
+					EnterNewTankNameEntry.IsVisible = true;
+					EnterNewTankIDEntry.IsVisible = true;
+					EnterProductNameEntry.IsVisible = true;
+					SerialNumber5AStackLayOut.IsVisible = true;
+					SensorTypePicker.IsVisible = true;
+					TankGeometryPicker.IsVisible = true;
+					SaveNewTankButton.IsVisible = true;
+					NewTankIDLabel.IsVisible = true;
+					CalibrationButton.IsVisible = true;
+					CalibrationLabel.IsVisible = true;
+					CalibrationGroupStackLayout.IsVisible = true;
+					NewTankNameLabel.IsVisible = true;
+					ProductNameLabel.IsVisible = true;
+					SensorTypeLabel.IsVisible = true;
+					BatteryTypeStackLayOut.IsVisible = true;
+					CScaleFactorStackLayOut.IsVisible = true;
+					TankGeometryLabel.IsVisible = true;
+					CloseCalibrationButton.IsVisible = false;
+					SerialNumberStackLayOut.IsVisible = false;
+					SerialNumberandVolCountStackLayOut.IsVisible = false;
 
 				}
 				else
 				{
-					List<string> TankListID = TankList.Select(l => l.TankID.Substring(0, 2)).ToList();
-
-					switch (EnterNewTankIDDEntry.Text.Length)
+					if (EnterNewTankIDDEntry.Text == "0" || EnterNewTankIDDEntry.Text == "00")
 					{
-						case 1: //if length = 1, add 0 in front and auto-populate the box
-							EnterNewTankIDEntry.Text = "0" + EnterNewTankIDDEntry.Text;
+						await DisplayAlert("Warning", "Invalid input. Tank ID must be from 1 to 99. Please try again.", "OK");
 
-							object TransmittIDExist = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
-
-							if (TransmittIDExist != null)
-							{
-								await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
-							}
-							else
-							{
-								EnterNewTankNameEntry.IsVisible = true;
-								EnterNewTankIDEntry.IsVisible = true;
-								EnterProductNameEntry.IsVisible = true;
-								SerialNumber5AStackLayOut.IsVisible = true;
-								SensorTypePicker.IsVisible = true;
-								TankGeometryPicker.IsVisible = true;
-								SaveNewTankButton.IsVisible = true;
-								NewTankIDLabel.IsVisible = true;
-								CalibrationButton.IsVisible = true;
-								CalibrationLabel.IsVisible = true;
-								CalibrationGroupStackLayout.IsVisible = true;
-								NewTankNameLabel.IsVisible = true;
-								ProductNameLabel.IsVisible = true;
-								SensorTypeLabel.IsVisible = true;
-								CScaleFactorStackLayOut.IsVisible = true;
-								BatteryTypeStackLayOut.IsVisible = true;
-								TankGeometryLabel.IsVisible = true;
-								CloseCalibrationButton.IsVisible = false;
-								SerialNumberStackLayOut.IsVisible = false;
-								SerialNumberandVolCountStackLayOut.IsVisible = false;
-							}
-							return;
-						case 2: //if length = 2, no need to add 0
-							EnterNewTankIDEntry.Text = EnterNewTankIDDEntry.Text;
-							object TransmittIDExists = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
-
-							if (TransmittIDExists != null)
-							{
-								await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
-							}
-							else
-							{
-								EnterNewTankNameEntry.IsVisible = true;
-								EnterNewTankIDEntry.IsVisible = true;
-								EnterProductNameEntry.IsVisible = true;
-								SerialNumber5AStackLayOut.IsVisible = true;
-								SensorTypePicker.IsVisible = true;
-								TankGeometryPicker.IsVisible = true;
-								SaveNewTankButton.IsVisible = true;
-								NewTankIDLabel.IsVisible = true;
-								CalibrationButton.IsVisible = true;
-								CalibrationLabel.IsVisible = true;
-								CalibrationGroupStackLayout.IsVisible = true;
-								NewTankNameLabel.IsVisible = true;
-								ProductNameLabel.IsVisible = true;
-								SensorTypeLabel.IsVisible = true;
-								CScaleFactorStackLayOut.IsVisible = true;
-								BatteryTypeStackLayOut.IsVisible = true;
-								TankGeometryLabel.IsVisible = true;
-								CloseCalibrationButton.IsVisible = false;
-								SerialNumberStackLayOut.IsVisible = false;
-								SerialNumberandVolCountStackLayOut.IsVisible = false;
-							}
-							return;
 					}
+					else
+					{
+						List<string> TankListID = TankList.Select(l => l.TankID.Substring(0, 2)).ToList();
 
-					await DisplayAlert("Warning", "Tank ID is a two-digit number. Please try again.", "OK");
-					EnterNewTankIDEntry.IsVisible = false;
-					EnterNewTankNameEntry.IsVisible = false;
-					SerialNumber5AStackLayOut.IsVisible = false;
-					TransmittalIDStackLayOut.IsVisible = false;
-					EnterProductNameEntry.IsVisible = false;
-					SensorTypePicker.IsVisible = false;
-					TankGeometryPicker.IsVisible = false;
-					SaveNewTankButton.IsVisible = false;
-					NewTankIDLabel.IsVisible = false;
-					VerticalFlatBottomImage.IsVisible = false;
-					VerticalConeBottomImage.IsVisible = false;
-					HorizontalFlatEndsImage.IsVisible = false;
-					HorizontalDomeEndsImage.IsVisible = false;
-					VerticalFlatBottomImage.IsVisible = false;
-					VerticalConeBottomImage.IsVisible = false;
-					HorizontalFlatEndsImage.IsVisible = false;
-					HorizontalDomeEndsImage.IsVisible = false;
-					ConeImage.IsVisible = false;
-					IrregularImage.IsVisible = false;
-					ObroundHorizontalType2Image.IsVisible = false;
-					RectangleImage.IsVisible = false;
-					ObroundHorizontalType1Image.IsVisible = false;
-					ObroundVerticalType1Image.IsVisible = false;
-					HeightEntry.IsVisible = false;
-					HeightEntry.Text = null;
-					DiameterEntry.IsVisible = false;
-					DiameterEntry.Text = null;
-					TopDiameterEntry.IsVisible = false;
-					TopDiameterEntry.Text = null;
-					BottomDiameterEntry.IsVisible = false;
-					BottomDiameterEntry.Text = null;
-					CrownHeightEntry.IsVisible = false;
-					CrownHeightEntry.Text = null;
-					ConeHeightEntry.IsVisible = false;
-					ConeHeightEntry.Text = null;
-					SensorCrownEntry.IsVisible = false;
-					SensorCrownEntry.Text = null;
-					LengthEntry.IsVisible = false;
-					LengthEntry.Text = null;
-					MaximumConeGallonsEntry.IsVisible = false;
-					MaximumConeGallonsEntry.Text = null;
-					WidthEntry.IsVisible = false;
-					WidthEntry.Text = null;
-					HeightLabel.IsVisible = false;
-					DiameterLabel.IsVisible = false;
-					TopDiameterLabel.IsVisible = false;
-					BottomDiameterLabel.IsVisible = false;
-					CrownHeightLabel.IsVisible = false;
-					ConeHeightLabel.IsVisible = false;
-					SensorCrownLabel.IsVisible = false;
-					LengthLabel.IsVisible = false;
-					MaximumConeGallonsLabel.IsVisible = false;
-					WidthLabel.IsVisible = false;
-					SaveTankGeometryButton.IsVisible = false;
-					Line2.IsVisible = false;
-					CalibrationGroupStackLayout.IsVisible = false;
-					getTankPicker.IsEnabled = true;
-					NewTankNameLabel.IsVisible = false;
-					ProductNameLabel.IsVisible = false;
-					SensorTypeLabel.IsVisible = false;
-					CScaleFactorStackLayOut.IsVisible = false;
-					BatteryTypeStackLayOut.IsVisible = false;
-					TankGeometryLabel.IsVisible = false;
-					ExpandAgain.IsVisible = false;
-					TankGeometryPicker.IsEnabled = true;
+						switch (EnterNewTankIDDEntry.Text.Length)
+						{
+							case 1: //if length = 1, add 0 in front and auto-populate the box
+								EnterNewTankIDEntry.Text = "0" + EnterNewTankIDDEntry.Text;
+
+								object TransmittIDExist = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
+
+								if (TransmittIDExist != null)
+								{
+									await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
+								}
+								else
+								{
+									EnterNewTankNameEntry.IsVisible = true;
+									EnterNewTankIDEntry.IsVisible = true;
+									EnterProductNameEntry.IsVisible = true;
+									SerialNumber5AStackLayOut.IsVisible = true;
+									SensorTypePicker.IsVisible = true;
+									TankGeometryPicker.IsVisible = true;
+									SaveNewTankButton.IsVisible = true;
+									NewTankIDLabel.IsVisible = true;
+									CalibrationButton.IsVisible = true;
+									CalibrationLabel.IsVisible = true;
+									CalibrationGroupStackLayout.IsVisible = true;
+									NewTankNameLabel.IsVisible = true;
+									ProductNameLabel.IsVisible = true;
+									SensorTypeLabel.IsVisible = true;
+									CScaleFactorStackLayOut.IsVisible = true;
+									BatteryTypeStackLayOut.IsVisible = true;
+									TankGeometryLabel.IsVisible = true;
+									CloseCalibrationButton.IsVisible = false;
+									SerialNumberStackLayOut.IsVisible = false;
+									SerialNumberandVolCountStackLayOut.IsVisible = false;
+								}
+								return;
+							case 2: //if length = 2, no need to add 0
+								EnterNewTankIDEntry.Text = EnterNewTankIDDEntry.Text;
+								object TransmittIDExists = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
+
+								if (TransmittIDExists != null)
+								{
+									await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
+								}
+								else
+								{
+									EnterNewTankNameEntry.IsVisible = true;
+									EnterNewTankIDEntry.IsVisible = true;
+									EnterProductNameEntry.IsVisible = true;
+									SerialNumber5AStackLayOut.IsVisible = true;
+									SensorTypePicker.IsVisible = true;
+									TankGeometryPicker.IsVisible = true;
+									SaveNewTankButton.IsVisible = true;
+									NewTankIDLabel.IsVisible = true;
+									CalibrationButton.IsVisible = true;
+									CalibrationLabel.IsVisible = true;
+									CalibrationGroupStackLayout.IsVisible = true;
+									NewTankNameLabel.IsVisible = true;
+									ProductNameLabel.IsVisible = true;
+									SensorTypeLabel.IsVisible = true;
+									CScaleFactorStackLayOut.IsVisible = true;
+									BatteryTypeStackLayOut.IsVisible = true;
+									TankGeometryLabel.IsVisible = true;
+									CloseCalibrationButton.IsVisible = false;
+									SerialNumberStackLayOut.IsVisible = false;
+									SerialNumberandVolCountStackLayOut.IsVisible = false;
+								}
+								return;
+						}
+
+						await DisplayAlert("Warning", "Tank ID is a two-digit number. Please try again.", "OK");
+						EnterNewTankIDEntry.IsVisible = false;
+						EnterNewTankNameEntry.IsVisible = false;
+						SerialNumber5AStackLayOut.IsVisible = false;
+						TransmittalIDStackLayOut.IsVisible = false;
+						EnterProductNameEntry.IsVisible = false;
+						SensorTypePicker.IsVisible = false;
+						TankGeometryPicker.IsVisible = false;
+						SaveNewTankButton.IsVisible = false;
+						NewTankIDLabel.IsVisible = false;
+						VerticalFlatBottomImage.IsVisible = false;
+						VerticalConeBottomImage.IsVisible = false;
+						HorizontalFlatEndsImage.IsVisible = false;
+						HorizontalDomeEndsImage.IsVisible = false;
+						VerticalFlatBottomImage.IsVisible = false;
+						VerticalConeBottomImage.IsVisible = false;
+						HorizontalFlatEndsImage.IsVisible = false;
+						HorizontalDomeEndsImage.IsVisible = false;
+						ConeImage.IsVisible = false;
+						IrregularImage.IsVisible = false;
+						ObroundHorizontalType2Image.IsVisible = false;
+						RectangleImage.IsVisible = false;
+						ObroundHorizontalType1Image.IsVisible = false;
+						ObroundVerticalType1Image.IsVisible = false;
+						HeightEntry.IsVisible = false;
+						HeightEntry.Text = null;
+						DiameterEntry.IsVisible = false;
+						DiameterEntry.Text = null;
+						TopDiameterEntry.IsVisible = false;
+						TopDiameterEntry.Text = null;
+						BottomDiameterEntry.IsVisible = false;
+						BottomDiameterEntry.Text = null;
+						CrownHeightEntry.IsVisible = false;
+						CrownHeightEntry.Text = null;
+						ConeHeightEntry.IsVisible = false;
+						ConeHeightEntry.Text = null;
+						SensorCrownEntry.IsVisible = false;
+						SensorCrownEntry.Text = null;
+						LengthEntry.IsVisible = false;
+						LengthEntry.Text = null;
+						MaximumConeGallonsEntry.IsVisible = false;
+						MaximumConeGallonsEntry.Text = null;
+						WidthEntry.IsVisible = false;
+						WidthEntry.Text = null;
+						HeightLabel.IsVisible = false;
+						DiameterLabel.IsVisible = false;
+						TopDiameterLabel.IsVisible = false;
+						BottomDiameterLabel.IsVisible = false;
+						CrownHeightLabel.IsVisible = false;
+						ConeHeightLabel.IsVisible = false;
+						SensorCrownLabel.IsVisible = false;
+						LengthLabel.IsVisible = false;
+						MaximumConeGallonsLabel.IsVisible = false;
+						WidthLabel.IsVisible = false;
+						SaveTankGeometryButton.IsVisible = false;
+						Line2.IsVisible = false;
+						CalibrationGroupStackLayout.IsVisible = false;
+						getTankPicker.IsEnabled = true;
+						NewTankNameLabel.IsVisible = false;
+						ProductNameLabel.IsVisible = false;
+						SensorTypeLabel.IsVisible = false;
+						CScaleFactorStackLayOut.IsVisible = false;
+						BatteryTypeStackLayOut.IsVisible = false;
+						TankGeometryLabel.IsVisible = false;
+						ExpandAgain.IsVisible = false;
+						TankGeometryPicker.IsEnabled = true;
+					}
 				}
-			}
 
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+			}
 		}
 
 		private void CloseTankGeometry_Clicked(Object sender, EventArgs e)
@@ -814,69 +842,76 @@ namespace RendaNix.Pages
 
 		public async void CalibrationSubmitButton_Clicked(Object sender, EventArgs e)
 		{
-			if (!string.IsNullOrEmpty(SerialNumberEntry.Text))
+			try
 			{
-				if (SerialNumberEntry.Text.StartsWith("5D"))
+				if (!string.IsNullOrEmpty(SerialNumberEntry.Text))
 				{
-					SerialNumberEntry.Text = SerialNumberEntry.Text.Replace(SerialNumberEntry.Text.Substring(0, 2), "75");
-				}
+					if (SerialNumberEntry.Text.StartsWith("5D"))
+					{
+						SerialNumberEntry.Text = SerialNumberEntry.Text.Replace(SerialNumberEntry.Text.Substring(0, 2), "75");
+					}
 			
 
-				string uriCalibrationFactor = "http://pogo.rendanix.example/MultipleAPIs.aspx?Code=FindCalibrationFactors&SerialNumber=" + SerialNumberEntry.Text;
-				string siteUriCalibrationFactor = await new System.Net.Http.HttpClient().GetStringAsync(uriCalibrationFactor);
+					string uriCalibrationFactor = "http://pogo.rendanix.example/MultipleAPIs.aspx?Code=FindCalibrationFactors&SerialNumber=" + SerialNumberEntry.Text;
+					string siteUriCalibrationFactor = await new System.Net.Http.HttpClient().GetStringAsync(uriCalibrationFactor);
 
-				var CalFactorList = JsonConvert.DeserializeObject<List<CalibrationFactorModel>>(siteUriCalibrationFactor).ToList();
+					var CalFactorList = JsonConvert.DeserializeObject<List<CalibrationFactorModel>>(siteUriCalibrationFactor).ToList();
 
-				if (!CalFactorList.Any())
-				{
-					await DisplayAlert("Warning", "This serial number does not have any calibration factor. Current measurement will be used.", "OK");
-					ScaleFactorStackLayout.IsVisible = true;
-					SpecificGravityStackLayOut.IsVisible = false;
-					SaveCalibrationButton.IsVisible = false;
-					Factor1.Text = string.Empty;
-					Factor2.Text = string.Empty;
-					Factor3.Text = string.Empty;
-					Factor4.Text = string.Empty;
-					ZeroCountEntry.Text = string.Empty;
-					CurrentInchesEntry.Text = string.Empty;
-					CurrentCountsEntry.Text = string.Empty;
-
-				}
-				else
-				{
-					var Co = CalFactorList.Select(x => x.Co).First();
-					var Cm = CalFactorList.Select(x => x.Cm).First();
-					var Rm = CalFactorList.Select(x => x.Rm).First();
-
-					Factor1.Text = Co.ToString();
-					Factor2.Text = "0";
-					Factor3.Text = Cm.ToString();
-					Factor4.Text = Rm.ToString();
-
-					CaliFactorStackLayout1.IsVisible = true;
-					CaliFactorStackLayout2.IsVisible = true;
-
-					if (await DisplayAlert("Notification", "Do you want to use specific gravity for this calibration?", "Yes", "No") == true)
+					if (!CalFactorList.Any())
 					{
-						SpecificGravityStackLayOut.IsVisible = true;
-						ScaleFactorStackLayout.IsVisible = false;
-						CalculatedSpecificGravityStackLayOut.IsVisible = false;
+						await DisplayAlert("Warning", "This serial number does not have any calibration factor. Current measurement will be used.", "OK");
+						ScaleFactorStackLayout.IsVisible = true;
+						SpecificGravityStackLayOut.IsVisible = false;
+						SaveCalibrationButton.IsVisible = false;
+						Factor1.Text = string.Empty;
+						Factor2.Text = string.Empty;
+						Factor3.Text = string.Empty;
+						Factor4.Text = string.Empty;
+						ZeroCountEntry.Text = string.Empty;
+						CurrentInchesEntry.Text = string.Empty;
+						CurrentCountsEntry.Text = string.Empty;
+
 					}
 					else
 					{
-						SpecificGravityStackLayOut.IsVisible = false;
-						ZeroCountEntry.Text = string.Empty;
-						CurrentCountsEntry.Text = string.Empty;
-						CurrentInchesEntry.Text = string.Empty;
-						ScaleFactorStackLayout.IsVisible = true;
-						SaveCalibrationButton.IsVisible = false;
-						CalculatedSpecificGravityStackLayOut.IsVisible = true;
+						var Co = CalFactorList.Select(x => x.Co).First();
+						var Cm = CalFactorList.Select(x => x.Cm).First();
+						var Rm = CalFactorList.Select(x => x.Rm).First();
+
+						Factor1.Text = Co.ToString();
+						Factor2.Text = "0";
+						Factor3.Text = Cm.ToString();
+						Factor4.Text = Rm.ToString();
+
+						CaliFactorStackLayout1.IsVisible = true;
+						CaliFactorStackLayout2.IsVisible = true;
+
+						if (await DisplayAlert("Notification", "Do you want to use specific gravity for this calibration?", "Yes", "No") == true)
+						{
+							SpecificGravityStackLayOut.IsVisible = true;
+							ScaleFactorStackLayout.IsVisible = false;
+							CalculatedSpecificGravityStackLayOut.IsVisible = false;
+						}
+						else
+						{
+							SpecificGravityStackLayOut.IsVisible = false;
+							ZeroCountEntry.Text = string.Empty;
+							CurrentCountsEntry.Text = string.Empty;
+							CurrentInchesEntry.Text = string.Empty;
+							ScaleFactorStackLayout.IsVisible = true;
+							SaveCalibrationButton.IsVisible = false;
+							CalculatedSpecificGravityStackLayOut.IsVisible = true;
+						}
 					}
 				}
+				else
+				{
+					await DisplayAlert("Warning", "Serial Number is empty. Please complete before submit.", "OK");
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				await DisplayAlert("Warning", "Serial Number is empty. Please complete before submit.", "OK");
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
 			}
 		}
 
@@ -982,105 +1017,112 @@ namespace RendaNix.Pages
 
 		private async void SaveNewTankButton_Clicked(Object sender, EventArgs e)
 		{
-			if (string.IsNullOrEmpty(HeightEntry.Text))
-            {
-				HeightEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(DiameterEntry.Text))
-            {
-				DiameterEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(TopDiameterEntry.Text))
+			try
 			{
-				TopDiameterEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(BottomDiameterEntry.Text))
-			{
-				BottomDiameterEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(CrownHeightEntry.Text))
-			{
-				CrownHeightEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(ConeHeightEntry.Text))
-			{
-				ConeHeightEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(LengthEntry.Text))
-			{
-				LengthEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(MaximumConeGallonsEntry.Text))
-			{
-				MaximumConeGallonsEntry.Text = "0";
-			}
-
-			if (string.IsNullOrEmpty(WidthEntry.Text))
-			{
-				WidthEntry.Text = "0";
-			}
-
-			if (!string.IsNullOrEmpty(EnterNewTankNameEntry.Text)
-				&& !string.IsNullOrEmpty(EnterProductNameEntry.Text)
-				&& SensorTypePicker.SelectedIndex != -1
-				&& TankGeometryPicker.SelectedIndex != -1
-				&& CScalePicker.SelectedIndex != -1
-				&& !string.IsNullOrEmpty(Factor1.Text)
-				&& !string.IsNullOrEmpty(Factor2.Text)
-				&& !string.IsNullOrEmpty(Factor3.Text)
-				&& !string.IsNullOrEmpty(Factor4.Text)
-				&& BatteryIDPicker.SelectedIndex != - 1
-				&& !string.IsNullOrEmpty(TransmittalIDEntry.Text)
-				&& !string.IsNullOrEmpty(SerialNumberEntry.Text))
-				
-				{
-
-				var clientUri = "&ClientID=" + clientID;
-				var siteUri = "&SiteID=" + siteid;
-				var tankUri = "&TankID=" + EnterNewTankIDEntry.Text;
-				var tankTypeUri = "&TankTypeID=" + TankTypeID;
-				var TransmittalID = "&TransmittalID=" + TransmittalIDEntry.Text;
-				var tankNameUri = "&TankName=" + EnterNewTankNameEntry.Text + "&ProductName=" + EnterProductNameEntry.Text;
-				var heightUri = "&Height=" + HeightEntry.Text;
-				var diameterUri = "&Diameter=" + DiameterEntry.Text;
-				var topDiameterUri = "&TopDiameter=" + TopDiameterEntry.Text;
-				var bottomDiameterUri = "&BottomDiameter=" + BottomDiameterEntry.Text;
-				var crownHeightUri = "&CrownHeight=" + CrownHeightEntry.Text;
-				var coneHeightUri = "&ConeHeight=" + ConeHeightEntry.Text;
-				var lengthUri = "&Length=" + LengthEntry.Text;
-				var maxConeGallonUri = "&MaximumConeGallons=" + MaximumConeGallonsEntry.Text;
-				var widthUri = "&Width=" + WidthEntry.Text;
-				var currentCountUri = "&CurrentCount=" + CurrentCountsEntry.Text;
-				var zeroCountUri = "&ZeroCount=" + ZeroCountEntry.Text;
-				var currentInchUri = "&CurrentInch=" + CurrentInchesEntry.Text;
-				var cScaleFactorUri = "&C_Scale=" + CScaleFactor;
-				var batteryID = "&BatteryID=" + batteryIDD;
-				var sensorSerialNumber = "&SensorSerialNumber=" + SerialNumberEntry.Text.ToUpperInvariant();
-				var sensorTypeUri = "&C_SensorType=" + SensorTypeID;
-
-				HttpResponseMessage AddNewTank = await new HttpClient().GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?Code=AddNewTank" + clientUri + siteUri + tankUri + tankTypeUri + TransmittalID + tankNameUri + heightUri + diameterUri + topDiameterUri + bottomDiameterUri + crownHeightUri + coneHeightUri + lengthUri + maxConeGallonUri + widthUri + currentCountUri + zeroCountUri + currentInchUri + batteryID + cScaleFactorUri + sensorSerialNumber + sensorTypeUri);
-
-				if (AddNewTank.IsSuccessStatusCode)
-				{
-					await DisplayAlert("Notification", "New tank is successfully created. If you want to modify change, please click Edit Existing Tank button.", "OK");
+				if (string.IsNullOrEmpty(HeightEntry.Text))
+	            {
+					HeightEntry.Text = "0";
 				}
+
+				if (string.IsNullOrEmpty(DiameterEntry.Text))
+	            {
+					DiameterEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(TopDiameterEntry.Text))
+				{
+					TopDiameterEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(BottomDiameterEntry.Text))
+				{
+					BottomDiameterEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(CrownHeightEntry.Text))
+				{
+					CrownHeightEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(ConeHeightEntry.Text))
+				{
+					ConeHeightEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(LengthEntry.Text))
+				{
+					LengthEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(MaximumConeGallonsEntry.Text))
+				{
+					MaximumConeGallonsEntry.Text = "0";
+				}
+
+				if (string.IsNullOrEmpty(WidthEntry.Text))
+				{
+					WidthEntry.Text = "0";
+				}
+
+				if (!string.IsNullOrEmpty(EnterNewTankNameEntry.Text)
+					&& !string.IsNullOrEmpty(EnterProductNameEntry.Text)
+					&& SensorTypePicker.SelectedIndex != -1
+					&& TankGeometryPicker.SelectedIndex != -1
+					&& CScalePicker.SelectedIndex != -1
+					&& !string.IsNullOrEmpty(Factor1.Text)
+					&& !string.IsNullOrEmpty(Factor2.Text)
+					&& !string.IsNullOrEmpty(Factor3.Text)
+					&& !string.IsNullOrEmpty(Factor4.Text)
+					&& BatteryIDPicker.SelectedIndex != - 1
+					&& !string.IsNullOrEmpty(TransmittalIDEntry.Text)
+					&& !string.IsNullOrEmpty(SerialNumberEntry.Text))
+				
+					{
+
+					var clientUri = "&ClientID=" + clientID;
+					var siteUri = "&SiteID=" + siteid;
+					var tankUri = "&TankID=" + Uri.EscapeDataString(EnterNewTankIDEntry.Text ?? string.Empty);
+					var tankTypeUri = "&TankTypeID=" + TankTypeID;
+					var TransmittalID = "&TransmittalID=" + Uri.EscapeDataString(TransmittalIDEntry.Text ?? string.Empty);
+					var tankNameUri = "&TankName=" + Uri.EscapeDataString(EnterNewTankNameEntry.Text) + "&ProductName=" + Uri.EscapeDataString(EnterProductNameEntry.Text);
+					var heightUri = "&Height=" + Uri.EscapeDataString(HeightEntry.Text ?? string.Empty);
+					var diameterUri = "&Diameter=" + Uri.EscapeDataString(DiameterEntry.Text ?? string.Empty);
+					var topDiameterUri = "&TopDiameter=" + Uri.EscapeDataString(TopDiameterEntry.Text ?? string.Empty);
+					var bottomDiameterUri = "&BottomDiameter=" + Uri.EscapeDataString(BottomDiameterEntry.Text ?? string.Empty);
+					var crownHeightUri = "&CrownHeight=" + Uri.EscapeDataString(CrownHeightEntry.Text ?? string.Empty);
+					var coneHeightUri = "&ConeHeight=" + Uri.EscapeDataString(ConeHeightEntry.Text ?? string.Empty);
+					var lengthUri = "&Length=" + Uri.EscapeDataString(LengthEntry.Text ?? string.Empty);
+					var maxConeGallonUri = "&MaximumConeGallons=" + Uri.EscapeDataString(MaximumConeGallonsEntry.Text ?? string.Empty);
+					var widthUri = "&Width=" + Uri.EscapeDataString(WidthEntry.Text ?? string.Empty);
+					var currentCountUri = "&CurrentCount=" + Uri.EscapeDataString(CurrentCountsEntry.Text ?? string.Empty);
+					var zeroCountUri = "&ZeroCount=" + Uri.EscapeDataString(ZeroCountEntry.Text ?? string.Empty);
+					var currentInchUri = "&CurrentInch=" + Uri.EscapeDataString(CurrentInchesEntry.Text ?? string.Empty);
+					var cScaleFactorUri = "&C_Scale=" + CScaleFactor;
+					var batteryID = "&BatteryID=" + batteryIDD;
+					var sensorSerialNumber = "&SensorSerialNumber=" + Uri.EscapeDataString(SerialNumberEntry.Text.ToUpperInvariant());
+					var sensorTypeUri = "&C_SensorType=" + SensorTypeID;
+
+					HttpResponseMessage AddNewTank = await new HttpClient().GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?Code=AddNewTank" + clientUri + siteUri + tankUri + tankTypeUri + TransmittalID + tankNameUri + heightUri + diameterUri + topDiameterUri + bottomDiameterUri + crownHeightUri + coneHeightUri + lengthUri + maxConeGallonUri + widthUri + currentCountUri + zeroCountUri + currentInchUri + batteryID + cScaleFactorUri + sensorSerialNumber + sensorTypeUri);
+
+					if (AddNewTank.IsSuccessStatusCode)
+					{
+						await DisplayAlert("Notification", "New tank is successfully created. If you want to modify change, please click Edit Existing Tank button.", "OK");
+					}
+					else
+					{
+						await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+					}
+
+				}
+
 				else
 				{
-					await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+					await DisplayAlert("Warning", "One of the fields is empty. Please complete before submit. Thank you.", "OK");
 				}
-
 			}
-
-			else
+			catch (Exception ex)
 			{
-				await DisplayAlert("Warning", "One of the fields is empty. Please complete before submit. Thank you.", "OK");
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
 			}
 		}
 
@@ -1092,7 +1134,7 @@ namespace RendaNix.Pages
 		private async void GravitySubmitButton_Clicked(Object sender, EventArgs e)
 		{
 			//Check to ensure gravity entry is not empty or zero.
-			if (string.IsNullOrEmpty(GravityEntry.Text) || GravityEntry.Text == "0")
+			if (!decimal.TryParse(GravityEntry.Text, out decimal gravity) || gravity == 0)
 			{
 				await DisplayAlert("Warning", "Specific gravity is empty or has value of 0. Please try again before submit.", "OK");
 			}
@@ -1116,10 +1158,9 @@ namespace RendaNix.Pages
 		{
 			//Generates the specific gravity upon entering current inches from calibration
 			if (!string.IsNullOrEmpty(Factor4.Text)
-				&& CurrentInchesEntry.Text != "0"
-				&& !string.IsNullOrEmpty(CurrentInchesEntry.Text))
+				&& decimal.TryParse(CurrentInchesEntry.Text, out decimal inches) && inches != 0)
 			{
-				CalculatedSpecificGravity.Text =	(Math.Round((10 * Convert.ToDecimal(Factor4.Text)) / Convert.ToDecimal(CurrentInchesEntry.Text), 2)).ToString();
+				CalculatedSpecificGravity.Text =	(Math.Round((10 * Convert.ToDecimal(Factor4.Text)) / inches, 2)).ToString();
 			}
 			else
             {
@@ -1129,31 +1170,38 @@ namespace RendaNix.Pages
 
 		private async void SerialNumber5AButton_Clicked(Object sender, EventArgs e)
 		{
-			if (string.IsNullOrEmpty(SerialNumber5AEntry.Text))
-				{
-					await DisplayAlert("Warning", "The field is empty. Please complete before submit.", "OK");
-				}
-				else
-				{
-					string uri = "http://pogo.rendanix.example/MultipleAPIs.aspx?Code=GetTankSerialNumber&SerialNumber5A=" + SerialNumber5AEntry.Text.Remove(0,2);
-					string siteUri = await new System.Net.Http.HttpClient().GetStringAsync(uri);
-
-					var SerialNumList = JsonConvert.DeserializeObject<List<GetTankSerialNumber5A>>(siteUri).ToList();
-					
-					if (SerialNumList.Any())
+			try
+			{
+				if (string.IsNullOrEmpty(SerialNumber5AEntry.Text))
 					{
-						TransmittalIDStackLayOut.IsVisible = true;
-						TransmittalIDEntry.Text = SerialNumList.Select(x => x.TransmittalID).First().ToString();
+						await DisplayAlert("Warning", "The field is empty. Please complete before submit.", "OK");
 					}
 					else
 					{
-						await DisplayAlert("Warning", "No serial number found. Please obtain Transmittal ID from device label", "OK");
-						TransmittalIDStackLayOut.IsVisible = true;
-						TransmittalIDEntry.Placeholder = "Obtain from device label";
-						TransmittalIDEntry.Text = null;
+						string uri = "http://pogo.rendanix.example/MultipleAPIs.aspx?Code=GetTankSerialNumber&SerialNumber5A=" + SerialNumber5AEntry.Text.Remove(0, Math.Min(2, SerialNumber5AEntry.Text.Length));
+						string siteUri = await new System.Net.Http.HttpClient().GetStringAsync(uri);
+
+						var SerialNumList = JsonConvert.DeserializeObject<List<GetTankSerialNumber5A>>(siteUri).ToList();
+					
+						if (SerialNumList.Any())
+						{
+							TransmittalIDStackLayOut.IsVisible = true;
+							TransmittalIDEntry.Text = SerialNumList.Select(x => x.TransmittalID).First().ToString();
+						}
+						else
+						{
+							await DisplayAlert("Warning", "No serial number found. Please obtain Transmittal ID from device label", "OK");
+							TransmittalIDStackLayOut.IsVisible = true;
+							TransmittalIDEntry.Placeholder = "Obtain from device label";
+							TransmittalIDEntry.Text = null;
+						}
 					}
-				}
 			
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Warning", "Add new tank failed. Please try again or contact Tankline Support.", "OK");
+			}
 		}
 
 		//{7 - 0-5V w/ Channel#2 Enabled}, {10 - 9016/9025}, {11 - Cytel}, {13 - 4-20ma/1-5V}, {14 -  0-5V}, {15 - No Sensor connected}

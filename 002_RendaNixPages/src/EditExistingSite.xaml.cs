@@ -25,68 +25,82 @@ namespace RendaNix.Pages
 		}
         private async void GetSite()
         {
-            HttpClient httpClient = new HttpClient();
-            string userName = "";
-            string password = "";
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
-                userName = Application.Current.Properties["userName"].ToString();
-                password = Application.Current.Properties["password"].ToString();
-                var GetClientIDString = await httpClient.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + userName);
-                var allClientIDs = JsonConvert.DeserializeObject<List<ClientIDInfo>>(GetClientIDString);
-                List<ClientIDInfo> thisCompanysClientIDs = allClientIDs.ToList();
-                clientID = thisCompanysClientIDs[0].ClientID.ToString();
+                HttpClient httpClient = new HttpClient();
+                string userName = "";
+                string password = "";
+                if (Application.Current.Properties.ContainsKey("userName"))
+                {
+                    userName = Application.Current.Properties["userName"].ToString();
+                    password = Application.Current.Properties["password"].ToString();
+                    var GetClientIDString = await httpClient.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName));
+                    var allClientIDs = JsonConvert.DeserializeObject<List<ClientIDInfo>>(GetClientIDString);
+                    List<ClientIDInfo> thisCompanysClientIDs = allClientIDs.ToList();
+                    clientID = thisCompanysClientIDs[0].ClientID.ToString();
+                }
+                var sAPIUrlString = "http://monitor.example/SitesAPI.aspx?username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password);
+                var sResponse = await httpClient.GetAsync(sAPIUrlString);
+                var sContent = await sResponse.Content.ReadAsStringAsync();
+                SiteListInfo siteAllInfosList = (SiteListInfo)new XmlSerializer(typeof(SiteListInfo)).Deserialize(new StringReader(sContent));
+                siteAllInfosList.Column1.RemoveAll(x => x.Column1 == null);
+                getSitePicker.ItemsSource = siteAllInfosList.Column1;
             }
-            var sAPIUrlString = "http://monitor.example/SitesAPI.aspx?username=" + userName + "&password=" + password;
-            var sResponse = await httpClient.GetAsync(sAPIUrlString);
-            var sContent = await sResponse.Content.ReadAsStringAsync();
-            SiteListInfo siteAllInfosList = (SiteListInfo)new XmlSerializer(typeof(SiteListInfo)).Deserialize(new StringReader(sContent));
-            siteAllInfosList.Column1.RemoveAll(x => x.Column1 == null);
-            getSitePicker.ItemsSource = siteAllInfosList.Column1;
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Edit site failed. Please try again or contact Contoso.", "OK");
+            }
 
         }
 
         private async void GetSitePicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            HttpClient httpClient = new HttpClient();
-            siteID = clientID + getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
+            try
+            {
+                HttpClient httpClient = new HttpClient();
+                siteID = clientID + getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
 
-            var siteString = await httpClient.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=GetSiteInfoToEdit&SiteID=" + siteID);
-            var getSitesToEdit = JsonConvert.DeserializeObject<List<SiteModelForEdit>>(siteString);
-            List<SiteModelForEdit> thisSiteInfosList = getSitesToEdit.ToList();
+                var siteString = await httpClient.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=GetSiteInfoToEdit&SiteID=" + siteID);
+                var getSitesToEdit = JsonConvert.DeserializeObject<List<SiteModelForEdit>>(siteString);
+                List<SiteModelForEdit> thisSiteInfosList = getSitesToEdit.ToList();
 
-            SiteNameEntry.Text = thisSiteInfosList.Select(x => x.Name).First().ToString();
-            ActiveStatusPicker.SelectedItem = thisSiteInfosList.Select(x => x.Active).First().ToString();
-            CustomerSiteIDEntry.Text = thisSiteInfosList.Select(x => x.CustomerSiteID).First().ToString();
-            CellPhoneNumberEntry.Text = thisSiteInfosList.Select(x => x.CellPhoneNumber).First().ToString();
-            SerialNumberEntry.Text = thisSiteInfosList.Select(x => x.SerialNumber).First().ToString();
-            CommunicationModeIDEntry.Text = thisSiteInfosList.Select(x => x.CommunicationModeID).First().ToString();
-            goBackToOriginalCommunicationModeID = thisSiteInfosList.Select(x => x.CommunicationModeID).First().ToString();
-            EquipmentTypeIDEntry.Text = thisSiteInfosList.Select(x => x.EquipmentTypeID).First().ToString();
-            goBackToOriginalEquipmentTypeID = thisSiteInfosList.Select(x => x.EquipmentTypeID).First().ToString();
-            if (thisSiteInfosList.Select(x => x.sLatitude).First() == null)
-            {
-                LatitudeEntry.Text = "";
-            }
-            else
-            {
-                if (thisSiteInfosList.Select(x => x.sLatitude).First() != null)
+                SiteNameEntry.Text = thisSiteInfosList.Select(x => x.Name).First().ToString();
+                ActiveStatusPicker.SelectedItem = thisSiteInfosList.Select(x => x.Active).First().ToString();
+                CustomerSiteIDEntry.Text = thisSiteInfosList.Select(x => x.CustomerSiteID).First().ToString();
+                CellPhoneNumberEntry.Text = thisSiteInfosList.Select(x => x.CellPhoneNumber).First().ToString();
+                SerialNumberEntry.Text = thisSiteInfosList.Select(x => x.SerialNumber).First().ToString();
+                CommunicationModeIDEntry.Text = thisSiteInfosList.Select(x => x.CommunicationModeID).First().ToString();
+                goBackToOriginalCommunicationModeID = thisSiteInfosList.Select(x => x.CommunicationModeID).First().ToString();
+                EquipmentTypeIDEntry.Text = thisSiteInfosList.Select(x => x.EquipmentTypeID).First().ToString();
+                goBackToOriginalEquipmentTypeID = thisSiteInfosList.Select(x => x.EquipmentTypeID).First().ToString();
+                if (thisSiteInfosList.Select(x => x.sLatitude).First() == null)
                 {
-                    LatitudeEntry.Text = thisSiteInfosList.Select(x => x.sLatitude).First().ToString();
+                    LatitudeEntry.Text = "";
                 }
-            }
-            if (thisSiteInfosList.Select(x => x.sLongitude).First() == null)
-            {
-                LongitudeEntry.Text = "";
-            }
-            else
-            {
-                if (thisSiteInfosList.Select(x => x.sLongitude).First() != null)
+                else
                 {
-                    LongitudeEntry.Text = thisSiteInfosList.Select(x => x.sLongitude).First().ToString();
+                    if (thisSiteInfosList.Select(x => x.sLatitude).First() != null)
+                    {
+                        LatitudeEntry.Text = thisSiteInfosList.Select(x => x.sLatitude).First().ToString();
+                    }
                 }
+                if (thisSiteInfosList.Select(x => x.sLongitude).First() == null)
+                {
+                    LongitudeEntry.Text = "";
+                }
+                else
+                {
+                    if (thisSiteInfosList.Select(x => x.sLongitude).First() != null)
+                    {
+                        LongitudeEntry.Text = thisSiteInfosList.Select(x => x.sLongitude).First().ToString();
+                    }
+                }
+                EditSiteStackLayout.IsVisible = true;
             }
-            EditSiteStackLayout.IsVisible = true;
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Edit site failed. Please try again or contact Contoso.", "OK");
+            }
         }
 
         public async void GetLocationInfo()
@@ -196,24 +210,31 @@ namespace RendaNix.Pages
 
         private async void SaveEditSiteChangeButton_Clicked(object sender, EventArgs e)
         {
-            HttpClient httpClient = new HttpClient();
-
-            var SaveEditSiteChangeAPIUrlString = "http://monitor.example/MultipleAPIs.aspx?code=SaveEditSiteChange&SiteID=" + siteID + "&Name=" + SiteNameEntry.Text +
-                "&Active=" + ActiveStatusPicker.SelectedItem + "&CustomerSiteID=" + CustomerSiteIDEntry.Text + "&CellPhoneNumber=" + CellPhoneNumberEntry.Text +
-                "&SerialNumber=" + SerialNumberEntry.Text + "&CommunicationModeID=" + CommunicationModeIDEntry.Text + "&EquipmentTypeID=" + EquipmentTypeIDEntry.Text +
-                "&sLatitude=" + LatitudeEntry.Text + "&sLongitude=" + LongitudeEntry.Text;
-
-            var responses = await httpClient.GetAsync(SaveEditSiteChangeAPIUrlString);
-
-            if (responses.IsSuccessStatusCode)
+            try
             {
-                await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                HttpClient httpClient = new HttpClient();
+
+                var SaveEditSiteChangeAPIUrlString = "http://monitor.example/MultipleAPIs.aspx?code=SaveEditSiteChange&SiteID=" + siteID + "&Name=" + Uri.EscapeDataString(SiteNameEntry.Text ?? string.Empty) +
+                    "&Active=" + ActiveStatusPicker.SelectedItem + "&CustomerSiteID=" + Uri.EscapeDataString(CustomerSiteIDEntry.Text ?? string.Empty) + "&CellPhoneNumber=" + Uri.EscapeDataString(CellPhoneNumberEntry.Text ?? string.Empty) +
+                    "&SerialNumber=" + Uri.EscapeDataString(SerialNumberEntry.Text ?? string.Empty) + "&CommunicationModeID=" + Uri.EscapeDataString(CommunicationModeIDEntry.Text ?? string.Empty) + "&EquipmentTypeID=" + Uri.EscapeDataString(EquipmentTypeIDEntry.Text ?? string.Empty) +
+                    "&sLatitude=" + Uri.EscapeDataString(LatitudeEntry.Text ?? string.Empty) + "&sLongitude=" + Uri.EscapeDataString(LongitudeEntry.Text ?? string.Empty);
+
+                var responses = await httpClient.GetAsync(SaveEditSiteChangeAPIUrlString);
+
+                if (responses.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "Change is successfully saved.", "OK");
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Edit site failed. Please try again or contact Contoso.", "OK");
+                }
+                GetSitePicker_SelectedIndexChanged(sender, e);
             }
-            else
+            catch (Exception ex)
             {
                 await DisplayAlert("Warning", "Edit site failed. Please try again or contact Contoso.", "OK");
             }
-            GetSitePicker_SelectedIndexChanged(sender, e);
         }
 
     }

@@ -25,81 +25,109 @@ namespace RendaNix.Pages
 
         public async void GetTank(string SiteID)
         {
-            var client = new HttpClient();
-            var uri = "http://api.tanklevels.example/gettankapi.aspx?SiteID=" + SiteID;
-            var response = await client.GetStringAsync(uri);
-            var result = JsonConvert.DeserializeObject<List<SiteModel>>(response);
-
-            var tankNumber = result.ToList();
-
-            if (tankNumber.Any() == false)
+            try
             {
-                getTankPicker.Title = "No Tank For This Site";
-                getTankPicker.IsEnabled = false;
-                getTankPicker.SelectedIndex = -1;
+                var client = new HttpClient();
+                var uri = "http://api.tanklevels.example/gettankapi.aspx?SiteID=" + SiteID;
+                var response = await client.GetStringAsync(uri);
+                var result = JsonConvert.DeserializeObject<List<SiteModel>>(response);
+
+                var tankNumber = result.ToList();
+
+                if (tankNumber.Any() == false)
+                {
+                    getTankPicker.Title = "No Tank For This Site";
+                    getTankPicker.IsEnabled = false;
+                    getTankPicker.SelectedIndex = -1;
+                }
+                else
+                {
+                    getTankPicker.Title = "Tank";
+                    var tankIDList = tankNumber.Select(t => t.TankID.Trim()).ToList();
+                    getTankPicker.ItemsSource = tankIDList;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                getTankPicker.Title = "Tank";
-                var tankIDList = tankNumber.Select(t => t.TankID.Trim()).ToList();
-                getTankPicker.ItemsSource = tankIDList;
+                await DisplayAlert("Warning", "Edit tank failed. Please try again or contact Contoso.", "OK");
             }
         }
 
         private async void GetTankPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if(getTankPicker.SelectedIndex != -1)
+            try
             {
-                tankIDToViewInfo = getTankPicker.Items[getTankPicker.SelectedIndex].Substring(0, 2);
-                var client = new HttpClient();
-                var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=GetTankInfoToEdit&TankID="+ siteid + tankIDToViewInfo;
-                var response = await client.GetStringAsync(uri);
-                var result = JsonConvert.DeserializeObject<List<TankModelForEdit>>(response);
-                var tankInfo = result.ToList();
+                if(getTankPicker.SelectedIndex != -1)
+                {
+                    tankIDToViewInfo = getTankPicker.Items[getTankPicker.SelectedIndex].Substring(0, 2);
+                    var client = new HttpClient();
+                    var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=GetTankInfoToEdit&TankID="+ siteid + tankIDToViewInfo;
+                    var response = await client.GetStringAsync(uri);
+                    var result = JsonConvert.DeserializeObject<List<TankModelForEdit>>(response);
+                    var tankInfo = result.ToList();
 
-                TankNameEntry.Text = tankInfo.Select(x => x.TankName).First();
-                TankActiveStatusPicker.SelectedItem = tankInfo.Select(x => x.Active).First().ToString();
-                TransmittalIDEntry.Text = tankInfo.Select(x => x.TransmittalID).First();
-                CustomerTankIDEntry.Text = tankInfo.Select(x => x.CustomerTankID).First();
-                ContactNameEntry.Text = tankInfo.Select(x => x.ContactName).First();
-                ConeGallonsPicker.SelectedItem = tankInfo.Select(x => x.ConeGallons).First().ToString();
-                BatteryIDEntry.Text = tankInfo.Select(x => x.BatteryID).First().ToString();
-                ZeroCountEntry.Text = tankInfo.Select(x => x.C_Bconstant).First().ToString();
-                CurrentCountsEntry.Text = tankInfo.Select(x => x.C_Mconstant).First().ToString();
-                CurrentInchesEntry.Text = tankInfo.Select(x => x.C_MInchLevel).First().ToString();
-                CStatusEntry.Text = tankInfo.Select(x => x.C_Status).First().ToString();
-                TankLatitudeEntry.Text = tankInfo.Select(x => x.GpsLat).First().ToString();
-                TankLongitudeEntry.Text = tankInfo.Select(x => x.GpsLong).First().ToString();
+                    TankNameEntry.Text = tankInfo.Select(x => x.TankName).First();
+                    TankActiveStatusPicker.SelectedItem = tankInfo.Select(x => x.Active).First().ToString();
+                    TransmittalIDEntry.Text = tankInfo.Select(x => x.TransmittalID).First();
+                    CustomerTankIDEntry.Text = tankInfo.Select(x => x.CustomerTankID).First();
+                    ContactNameEntry.Text = tankInfo.Select(x => x.ContactName).First();
+                    ConeGallonsPicker.SelectedItem = tankInfo.Select(x => x.ConeGallons).First().ToString();
+                    BatteryIDEntry.Text = tankInfo.Select(x => x.BatteryID).First().ToString();
+                    ZeroCountEntry.Text = tankInfo.Select(x => x.C_Bconstant).First().ToString();
+                    CurrentCountsEntry.Text = tankInfo.Select(x => x.C_Mconstant).First().ToString();
+                    CurrentInchesEntry.Text = tankInfo.Select(x => x.C_MInchLevel).First().ToString();
+                    CStatusEntry.Text = tankInfo.Select(x => x.C_Status).First().ToString();
+                    TankLatitudeEntry.Text = tankInfo.Select(x => x.GpsLat).First().ToString();
+                    TankLongitudeEntry.Text = tankInfo.Select(x => x.GpsLong).First().ToString();
+                }
+                EditTankStackLayout.IsVisible = true;
             }
-            EditTankStackLayout.IsVisible = true;
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Edit tank failed. Please try again or contact Contoso.", "OK");
+            }
         }
 
         private async void SaveChangeTankEditButton_Clicked(object sender, EventArgs e)
         {
-            var client = new HttpClient();
-            var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=SaveEditTankChange&TankID="+ siteid + tankIDToViewInfo + "&TankName="+ TankNameEntry.Text + "&Active="+ TankActiveStatusPicker.SelectedItem.ToString() + "&TransmittalID="+ TransmittalIDEntry.Text + "&CustomerTankID="+ CustomerTankIDEntry.Text + "&ContactName="+ ContactNameEntry.Text + "&ConeGallons="+ ConeGallonsPicker.SelectedItem.ToString() + "&BatteryID="+ BatteryIDEntry.Text + "&C_Bconstant="+ ZeroCountEntry.Text + "&C_Mconstant="+ CurrentCountsEntry.Text + "&C_MInchLevel="+ CurrentInchesEntry.Text + "&C_Status=" + CStatusEntry.Text + "&GpsLat=" + TankLatitudeEntry.Text + "&GpsLong=" + TankLongitudeEntry.Text;
-            var response = await client.GetAsync(uri);
-            var result = response.IsSuccessStatusCode;
-
-            if(result == true)
+            try
             {
-                await DisplayAlert("Notification", "Edit tank is successfully saved.", "OK");
+                var client = new HttpClient();
+                var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=SaveEditTankChange&TankID="+ siteid + tankIDToViewInfo + "&TankName="+ Uri.EscapeDataString(TankNameEntry.Text ?? string.Empty) + "&Active="+ TankActiveStatusPicker.SelectedItem.ToString() + "&TransmittalID="+ Uri.EscapeDataString(TransmittalIDEntry.Text ?? string.Empty) + "&CustomerTankID="+ Uri.EscapeDataString(CustomerTankIDEntry.Text ?? string.Empty) + "&ContactName="+ Uri.EscapeDataString(ContactNameEntry.Text ?? string.Empty) + "&ConeGallons="+ ConeGallonsPicker.SelectedItem.ToString() + "&BatteryID="+ Uri.EscapeDataString(BatteryIDEntry.Text ?? string.Empty) + "&C_Bconstant="+ Uri.EscapeDataString(ZeroCountEntry.Text ?? string.Empty) + "&C_Mconstant="+ Uri.EscapeDataString(CurrentCountsEntry.Text ?? string.Empty) + "&C_MInchLevel="+ Uri.EscapeDataString(CurrentInchesEntry.Text ?? string.Empty) + "&C_Status=" + Uri.EscapeDataString(CStatusEntry.Text ?? string.Empty) + "&GpsLat=" + Uri.EscapeDataString(TankLatitudeEntry.Text ?? string.Empty) + "&GpsLong=" + Uri.EscapeDataString(TankLongitudeEntry.Text ?? string.Empty);
+                var response = await client.GetAsync(uri);
+                var result = response.IsSuccessStatusCode;
+
+                if(result == true)
+                {
+                    await DisplayAlert("Notification", "Edit tank is successfully saved.", "OK");
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Edit tank failed. Please try again or contact Contoso.", "OK");
+                }
+
+                GetTankPicker_SelectedIndexChanged(sender, e);
             }
-            else
+            catch (Exception ex)
             {
                 await DisplayAlert("Warning", "Edit tank failed. Please try again or contact Contoso.", "OK");
             }
-
-            GetTankPicker_SelectedIndexChanged(sender, e);
         }
 
         public async void GetTankBatteryType()
         {
-            var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=GetTankBatteryType";
-            var client = new HttpClient();
-            var response = await client.GetStringAsync(uri);
-            tankBatteryTypeList = JsonConvert.DeserializeObject<List<TankBatteryTypeModel>>(response).ToList();
-            BatteryTypeIDPicker.ItemsSource = tankBatteryTypeList;
+            try
+            {
+                var uri = "http://api.tanklevels.example/MultipleAPIs.aspx?code=GetTankBatteryType";
+                var client = new HttpClient();
+                var response = await client.GetStringAsync(uri);
+                tankBatteryTypeList = JsonConvert.DeserializeObject<List<TankBatteryTypeModel>>(response).ToList();
+                BatteryTypeIDPicker.ItemsSource = tankBatteryTypeList;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Edit tank failed. Please try again or contact Contoso.", "OK");
+            }
         }
 
         private void BatteryIDPicker_SelectedIndexChanged(object sender, EventArgs e)

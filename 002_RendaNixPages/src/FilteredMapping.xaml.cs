@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -45,7 +46,7 @@ namespace RendaNix.Pages
             {
                 if(tank.GPSLat != "0")
                 {
-                    var pinPosition = new Position(Convert.ToDouble(tank.GPSLat), Convert.ToDouble(tank.GPSLong));
+                    var pinPosition = new Position(Convert.ToDouble(tank.GPSLat, CultureInfo.InvariantCulture), Convert.ToDouble(tank.GPSLong, CultureInfo.InvariantCulture));
 
                     var marker = new Pin
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -28,49 +29,56 @@ namespace RendaNix.Pages
 
         public async void GetSiteGPS()
         {
-            var client = new HttpClient();
-            var uri = "http://api.tanklevels.example/GetClientIDAPI.aspx?username=" + username;
-            var response = await client.GetStringAsync(uri);
-            var result = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response);
-            var cid = result.ToList();
-            clientID = cid[0].ClientID.ToString();
-
-            var uri2 = "http://api.tanklevels.example/MultipleAPIs.aspx?Code=GetTankGPS&ClientID=" + clientID;
-            var response2 = await client.GetStringAsync(uri2);
-            var gps = JsonConvert.DeserializeObject<List<SiteGPSModel>>(response2);
-            siteGPS = gps.ToList();
-
-            var currentMap = new Map(
-                MapSpan.FromCenterAndRadius(
-                    new Position(37.6569046292386, -97.3744025260552),Distance.FromMiles(500)))
+            try
             {
-                HasZoomEnabled = true,
-                IsShowingUser = true,
-                HeightRequest = 100,
-                WidthRequest = 960,
-                VerticalOptions = LayoutOptions.FillAndExpand
-            };
-            var mapPage = currentMap;
+                var client = new HttpClient();
+                var uri = "http://api.tanklevels.example/GetClientIDAPI.aspx?username=" + username;
+                var response = await client.GetStringAsync(uri);
+                var result = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response);
+                var cid = result.ToList();
+                clientID = cid[0].ClientID.ToString();
 
-            var stack = new StackLayout { Spacing = 0 };
-            stack.Children.Add(mapPage);
-            Content = stack;
+                var uri2 = "http://api.tanklevels.example/MultipleAPIs.aspx?Code=GetTankGPS&ClientID=" + clientID;
+                var response2 = await client.GetStringAsync(uri2);
+                var gps = JsonConvert.DeserializeObject<List<SiteGPSModel>>(response2);
+                siteGPS = gps.ToList();
 
-
-            foreach (var tank in siteGPS)
-            {
-                if(tank.GpsLat != "0")
+                var currentMap = new Map(
+                    MapSpan.FromCenterAndRadius(
+                        new Position(37.6569046292386, -97.3744025260552),Distance.FromMiles(500)))
                 {
-                    var pinPosition = new Position(Convert.ToDouble(tank.GpsLat), Convert.ToDouble(tank.GpsLong));
+                    HasZoomEnabled = true,
+                    IsShowingUser = true,
+                    HeightRequest = 100,
+                    WidthRequest = 960,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+                var mapPage = currentMap;
 
-                    var marker = new Pin
+                var stack = new StackLayout { Spacing = 0 };
+                stack.Children.Add(mapPage);
+                Content = stack;
+
+
+                foreach (var tank in siteGPS)
+                {
+                    if(tank.GpsLat != "0")
                     {
-                        Type = PinType.Place,
-                        Position = pinPosition,
-                        Label = "Tank ID: " + tank.TankID.ToString()
-                    };
-                    mapPage.Pins.Add(marker);
+                        var pinPosition = new Position(Convert.ToDouble(tank.GpsLat, CultureInfo.InvariantCulture), Convert.ToDouble(tank.GpsLong, CultureInfo.InvariantCulture));
+
+                        var marker = new Pin
+                        {
+                            Type = PinType.Place,
+                            Position = pinPosition,
+                            Label = "Tank ID: " + tank.TankID.ToString()
+                        };
+                        mapPage.Pins.Add(marker);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
             }
         }
 

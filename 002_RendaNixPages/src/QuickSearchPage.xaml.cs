@@ -96,6 +96,11 @@ namespace RendaNix.Pages
 						await DisplayAlert("OOPS", "No data found", "OK");
 					}
 				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+				}
 			}
 			catch (Exception err)
 			{

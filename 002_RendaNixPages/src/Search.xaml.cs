@@ -163,6 +163,11 @@ namespace RendaNix.Pages
 					}
 
 				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+				}
 			}
 			catch (Exception ex)
 			{
@@ -235,7 +240,7 @@ namespace RendaNix.Pages
 				password = Application.Current.Properties["password"].ToString();
 			}
 
-			Uri uri = new Uri("http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + userName + "&Password=" + password + "&RequestType=ProductList");
+			Uri uri = new Uri("http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&RequestType=ProductList");
 
 
 
@@ -273,6 +278,11 @@ namespace RendaNix.Pages
 						activityIndicatorLayout.IsVisible = false;
 						await DisplayAlert("OOPS", "Please Check Credentials", "OK");
 					}
+				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
 				}
 			}
 			catch (Exception ex)
@@ -329,7 +339,7 @@ namespace RendaNix.Pages
 				password = Application.Current.Properties["password"].ToString();
 			}
 
-			string baseUrl = "http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + userName + "&Password=" + password + "&RequestType=FilteredTanks";
+			string baseUrl = "http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&RequestType=FilteredTanks";
 
 			if (ProductPicker.SelectedItem != null)
 			{
@@ -503,6 +513,11 @@ namespace RendaNix.Pages
 
 					}
 				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+				}
 			}
 			catch (Exception ex)
 			{
@@ -526,7 +541,7 @@ namespace RendaNix.Pages
 					password = Application.Current.Properties["password"].ToString();
 				}
 
-				string baseUrl = "http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + userName + "&Password=" + password + "&RequestType=FilteredTanks";
+				string baseUrl = "http://pogo.tankmonitor.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&RequestType=FilteredTanks";
 
 				string productName = "";
 				if (ProductPicker.SelectedItem != null)

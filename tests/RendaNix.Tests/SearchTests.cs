@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using RendaNix.Pages;
@@ -223,6 +224,42 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void Search_ListsAndFinds_ForAPasswordWithAnAmpersand()
+        {
+            Server.Store.User("jsmith").Password = "Tank&2024";
+            OpenHome("jsmith", "Tank&2024", "Site Number");
+            Phone.Tap("Search");
+            SearchFor("Diesel");
+            Phone.Tap("searchCancelBtn");
+            Assert.Equal(new[] { "1001000101" }, ResultTanks());
+        }
+
+        [Fact]
+        public void SearchAndQuickSearch_ShowAFailure_WhenTheServerRefuses()
+        {
+            OpenHome("jsmith", "Tank2024", "Site Number");
+            Phone.Tap("Search");
+            SearchFor("Jet Fuel");
+            Phone.Type("searchTitleRef", "Jet");
+            Phone.Tap("searchSaveBtn");
+            Phone.Back();
+            // A day count that is not a whole number: the server answers 400.
+            Phone.Toggle("CommunicationsSwitch");
+            Phone.Type("NumberOfDaysAgoEntry", "1.5");
+            Phone.Tap("Search");
+            Phone.Tap("searchCancelBtn");
+            Ok("Something went wrong. Please try again.");
+            Server.FailStatus = 500;
+            Phone.Select("QuickListView", "Jet");
+            Ok("Something went wrong. Please try again.");
+            Assert.False(Phone.Look(() => Phone.Page.FindByName<StackLayout>("activityIndicatorLayout").IsVisible));
+            Phone.Menu("Quick Search");
+            Phone.Select("QuickListView", "Jet");
+            Ok("Something went wrong. Please try again.");
+            Assert.IsType<QuickSearchPage>(Phone.Page);
+        }
+
+        [Fact]
         public void Results_AsAList_OpenDetailsAndHistoryFromThePopup()
         {
             OpenHome("jsmith", "Tank2024", "Site Number");
@@ -282,6 +319,42 @@ namespace RendaNix.Tests
                 "Tank ID: 1001000101 39.8,-89.64", "Tank ID: 1001000102 39.8,-89.64",
                 "Tank ID: 1001000301 39.83,-88.87", "Tank ID: 1001000302 39.9,-88.87",
             }, Pins(MapOnScreen()));
+        }
+
+        [Fact]
+        public void Map_ShowsAFailure_WhenTheNetworkIsDown()
+        {
+            Phone.Gps(38.5, -90.2);
+            OpenHome("mjones", "Fuel55", "Site Number");
+            NetworkDown();
+            Phone.Tap("Map");
+
+            Ok("Something went wrong. Please try again.");
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void Maps_PinTheTanks_OnAPhoneThatWritesDecimalCommas()
+        {
+            Phone.Gps(38.5, -90.2);
+            OpenHome("jsmith", "Tank2024", "Site Number");
+            Map map, filtered;
+            Phone.Act(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            try
+            {
+                Phone.Tap("Map");
+                map = MapOnScreen();
+                Phone.Back();
+                Phone.Tap("Search");
+                SearchFor("All", "criticalLevelSwitchref");
+                Phone.Tap("searchCancelBtn");
+                Phone.Tap("Map");
+                filtered = MapOnScreen();
+            }
+            finally { Phone.Act(() => CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture); }
+
+            Assert.Contains("Tank ID: 1001000201 40.69,-89.59", Pins(map));
+            Assert.Equal(new[] { "Tank ID: 1001000201 40.69,-89.59" }, Pins(filtered));
         }
 
         [Theory]

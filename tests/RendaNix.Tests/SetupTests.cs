@@ -73,6 +73,17 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void AddNewSite_SuggestsTheFirstID_ForAClientWithoutSites()
+        {
+            Server.Store.Sites.RemoveAll(s => s.ClientID == 1001);
+            OpenAddNewSite();
+            Phone.Tap("CheckNewSiteIDButton");
+
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("0001", Phone.Text("EnterNewSiteIDEntry"));
+        }
+
+        [Fact]
         public void EditExistingSite_SavesTheChanges_AndTheHomeGridShowsThem()
         {
             OpenAddNewSite();
@@ -90,6 +101,19 @@ namespace RendaNix.Tests
             Assert.Equal(("North Depot East", 2, 39.81, -89.6), (site.Name, site.CommunicationModeID, site.Latitude, site.Longitude));
             Phone.Menu("Home Page");
             Assert.Contains("Site: 0001 North Depot East", Phone.Screen());
+        }
+
+        [Fact]
+        public void EditExistingSite_SavesANameWithAnAmpersand()
+        {
+            OpenAddNewSite();
+            Phone.Tap("Edit Existing Site");
+            Phone.Pick("getSitePicker", "0001 North Depot");
+            Phone.Type("SiteNameEntry", "North Depot & Annex");
+            Phone.Tap("Save");
+
+            Assert.Equal("Change is successfully saved.", Alert());
+            Assert.Equal("North Depot & Annex", Server.Store.Site("10010001").Name);
         }
 
         [Fact]
@@ -116,6 +140,46 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void TankNamesWithAnAmpersand_AreSavedWhole()
+        {
+            StartNewTank("0003 Airport Farm");
+            Phone.Type("EnterNewTankNameEntry", "Diesel & Oil");
+            Factors("5D1207", "Yes");
+            Phone.Type("GravityEntry", "0.84");
+            Phone.Tap("GravitySubmitButton");
+            Phone.Tap("CloseCalibrationButton");
+            Phone.Tap("SaveNewTankButton");
+            Assert.StartsWith("New tank is successfully created.", Alert());
+            Assert.Equal("Diesel & Oil", Server.Store.Tanks.Single(t => t.TankID == "1001000303").Name);
+
+            Phone.Tap("EditTankButton");
+            Phone.Pick("getTankPicker", "01 Jet A");
+            Phone.Type("TankNameEntry", "Jet A & B");
+            Phone.Tap("Save");
+            Assert.Equal("Edit tank is successfully saved.", Alert());
+            Assert.Equal("Jet A & B", Server.Store.Tanks.Single(t => t.TankID == "1001000301").Name);
+        }
+
+        [Fact]
+        public void AddNewTank_TakesAShortSerialAndZeroWithDecimals_WithoutCrashing()
+        {
+            StartNewTank("0001 North Depot");
+            Phone.Type("SerialNumber5AEntry", "5");
+            Phone.Tap("SerialNumber5AButton");
+            Assert.Equal("No serial number found. Please obtain Transmittal ID from device label", Alert());
+            Factors("751207", "Yes");
+            Phone.Type("GravityEntry", "0.0");
+            Phone.Tap("GravitySubmitButton");
+            Assert.Equal("Specific gravity is empty or has value of 0. Please try again before submit.", Alert());
+            Factors("751207", "No");
+            Phone.Type("CurrentInchesEntry", ".");
+            Phone.Type("CurrentInchesEntry", "0.0");
+
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("N/A", Phone.Text("CalculatedSpecificGravity"));
+        }
+
+        [Fact]
         public void EditExistingTank_SavesTheChanges()
         {
             LogIn("jsmith", "Tank2024");
@@ -135,6 +199,26 @@ namespace RendaNix.Tests
             var tank = Server.Store.Tanks.Single(t => t.TankID == "1001000101");
             Assert.Equal(("Diesel Main East", 3, 400.0, 3700.0, 115.0, 1), (tank.Name, tank.BatteryID, tank.ZeroCount, tank.SpanCount, tank.SpanInches, tank.CalibrationStatus));
             Assert.Equal("115", Phone.Text("CurrentInchesEntry"));
+        }
+
+        [Fact]
+        public void SetupPages_ShowAFailure_WhenTheServerFails()
+        {
+            OpenAddNewSite();
+            Server.FailStatus = 500;
+            Phone.Tap("CheckNewSiteIDButton");
+            Ok("Add new site failed. Please try again or contact Fabrikam.");
+            Phone.Tap("Edit Existing Site");
+            Ok("Edit site failed. Please try again or contact Contoso.");
+            Server.FailStatus = 0;
+            Phone.Menu("Add New Tank");
+            Phone.Pick("getSitePicker", "0001 North Depot");
+            Server.FailStatus = 500;
+            Phone.Tap("EditTankButton");
+            Ok("Edit tank failed. Please try again or contact Contoso.");
+            Ok("Edit tank failed. Please try again or contact Contoso.");
+
+            Assert.Empty(Phone.Crashes);
         }
 
         [Theory]
