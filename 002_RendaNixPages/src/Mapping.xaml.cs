@@ -32,7 +32,7 @@ namespace RendaNix.Pages
             try
             {
                 var client = new HttpClient();
-                var uri = "http://api.tanklevels.example/GetClientIDAPI.aspx?username=" + username;
+                var uri = "http://api.tanklevels.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(username);
                 var response = await client.GetStringAsync(uri);
                 var result = JsonConvert.DeserializeObject<List<ClientIDInfo>>(response);
                 var cid = result.ToList();
