@@ -136,7 +136,7 @@ namespace RendaNix.Pages
             var client = new HttpClient();
             client.MaxResponseContentBufferSize = 2147483647;
 
-            var uri = new Uri("http://api.tankportal.example/TanksApi.aspx?Username=" + userName + "&Password=" + password);
+            var uri = new Uri("http://api.tankportal.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password));
 
             try
             {
@@ -283,7 +283,7 @@ namespace RendaNix.Pages
                         }
                         else if (selectedSortOrder == "Volume")
                         {
-                            sortOrderListTemp = new ObservableCollection<Tanks>(responceData.Tanks.OrderBy(x => x.LastInchAndGallonVolume).ToList());
+                            sortOrderListTemp = new ObservableCollection<Tanks>(responceData.Tanks.OrderBy(x => double.Parse(x.GallonVolume, CultureInfo.InvariantCulture)).ToList());
                         }
                         else if (selectedSortOrder == "Product")
                         {
@@ -295,7 +295,7 @@ namespace RendaNix.Pages
                         }
                         else if (selectedSortOrder == "Product/Volume")
                         {
-                            sortOrderListTemp = new ObservableCollection<Tanks>(responceData.Tanks.OrderBy(x => x.ProductName).ThenBy(x => x.LastInchAndGallonVolume).ToList());
+                            sortOrderListTemp = new ObservableCollection<Tanks>(responceData.Tanks.OrderBy(x => x.ProductName).ThenBy(x => double.Parse(x.GallonVolume, CultureInfo.InvariantCulture)).ToList());
                         }
                         else if (selectedSortOrder == "Product/Status")
                         {
@@ -323,6 +323,11 @@ namespace RendaNix.Pages
                         IsLoadingVisible = false;
                         IsRefreshing = false;
                     }
+                }
+                else
+                {
+                    IsLoadingVisible = false;
+                    IsRefreshing = false;
                 }
 
             }
@@ -368,7 +373,7 @@ namespace RendaNix.Pages
         public void SearchClickEvent(string searchText)
         {
             List<Tanks> tempList;
-            tempList = ListeviewItemSource.Where(x => x.TankID.Contains(searchText) || x.ProductName.StartsWith(searchText, StringComparison.CurrentCultureIgnoreCase)).ToList();
+            tempList = (sortOrderListTemp ?? ListeviewItemSource).Where(x => x.TankID.Contains(searchText) || x.ProductName.StartsWith(searchText, StringComparison.CurrentCultureIgnoreCase)).ToList();
             ListeviewItemSource = new ObservableCollection<Tanks>(tempList);
         }
 

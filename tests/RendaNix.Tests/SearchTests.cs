@@ -60,6 +60,7 @@ namespace RendaNix.Tests
         [InlineData("Company Name", "1001000201 1001000101 1001000102 1001000202 1001000301 1001000302")]
         [InlineData("Alarms", "1001000201 1001000202 1001000102 1001000101 1001000301 1001000302")]
         [InlineData("Product/Status", "1001000101 1001000201 1001000202 1001000301 1001000302 1001000102")]
+        [InlineData("Volume", "1001000201 1001000302 1001000102 1001000101 1001000202 1001000301")]
         public void SortOrder_OrdersTheHome(string sort, string tanks)
         {
             OpenHome("jsmith", "Tank2024", sort);
@@ -90,6 +91,24 @@ namespace RendaNix.Tests
             Phone.Select("homeListView", "1");
             Phone.Tap("Create New");
             Assert.IsType<NewDisplaySet>(Phone.Page);
+        }
+
+        [Fact]
+        public void Home_LoadsForAPasswordWithAHash_SearchesAllTanksAgain_AndStopsLoadingOnAServerError()
+        {
+            Server.Store.User("jsmith").Password = "Tank#2024";
+            OpenHome("jsmith", "Tank#2024", "Site Number");
+            Assert.Equal(6, HomeTanks().Length);
+
+            Phone.Type("SearchTanks", "Di");
+            Phone.Enter("SearchTanks");
+            Phone.Type("SearchTanks", "Motor");
+            Phone.Enter("SearchTanks");
+            Assert.Equal(new[] { "1001000302" }, HomeTanks());
+
+            Server.FailStatus = 500;
+            Phone.Tap("OKLabel");
+            Assert.False(Phone.Look(() => ((NewHomePage)Phone.Page).userGroupPageViewModel.IsLoadingVisible));
         }
 
         [Fact]
@@ -125,6 +144,35 @@ namespace RendaNix.Tests
             Assert.IsType<TankDetailsPage>(Phone.Page);
             Phone.Menu("Home Page");
             Assert.StartsWith("[Low] | \"01\"", Phone.RowTexts("dataGrid")[0]);
+        }
+
+        [Fact]
+        public void TankDetails_OnAServerError_SaysSo()
+        {
+            OpenHome("jsmith", "Tank2024", "Site Number", list: true);
+            Phone.Select("homeListView", "1001000101");
+            Server.FailStatus = 500;
+            Phone.Tap("tankDetailsRef");
+
+            Assert.Equal("No data found", Alert());
+            Assert.DoesNotContain("activityIndicatorLayout", Phone.Screen());
+        }
+
+        [Fact]
+        public void ZoneLimits_ShowAMessage_OnAServerErrorOrALostNetwork()
+        {
+            OpenHome("jsmith", "Tank2024", "Site Number");
+            Phone.Select("DataGrid002", "1001000101");
+            Phone.Tab("Tank Status");
+            foreach (var entry in new[] { "MaxFill", "Full", "Low", "Critical", "Heel" }) Phone.Type("EnterNew" + entry + "Entry", "1");
+            Server.FailStatus = 500;
+            Phone.Tap("Save");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+
+            NetworkDown();
+            Phone.Tap("Save");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Assert.Empty(Phone.Crashes);
         }
 
         [Theory]
