@@ -152,6 +152,11 @@ namespace RendaNix.Pages
 						await DisplayAlert("OOPS", "Please Check Credentials", "OK");
 					}
 				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "No data found", "OK");
+				}
 			}
 			catch (Exception ex)
 			{

@@ -146,6 +146,11 @@ namespace RendaNix.Pages
                             }
 
                         }
+                        else
+                        {
+                            activityIndicatorLayout.IsVisible = false;
+                            await DisplayAlert("OOPS", "No data found", "OK");
+                        }
                     }
                     catch (Exception f)
                     {

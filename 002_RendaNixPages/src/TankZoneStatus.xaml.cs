@@ -25,36 +25,50 @@ namespace RendaNix.Pages
 
         public async void GetTankZoneStatus(string TankID)
         {
-            //API call to get Tank status using tank ID input
-            HttpClient client = new HttpClient();
-            string response = await client.GetStringAsync("http://tankapi.example/MultipleAPIs.aspx?Code=" + "GetTankZoneStatus&TankID=" + Uri.EscapeDataString(TankID ?? string.Empty));
+            try
+            {
+                //API call to get Tank status using tank ID input
+                HttpClient client = new HttpClient();
+                string response = await client.GetStringAsync("http://tankapi.example/MultipleAPIs.aspx?Code=" + "GetTankZoneStatus&TankID=" + Uri.EscapeDataString(TankID ?? string.Empty));
 
-            List<TankZoneStatusModel> UNT = JsonConvert.DeserializeObject<List<TankZoneStatusModel>>(response).ToList();
+                List<TankZoneStatusModel> UNT = JsonConvert.DeserializeObject<List<TankZoneStatusModel>>(response).ToList();
 
-            //line 1
-            MaxFillLabel.Text = "Current Max Fill value: " + UNT.Select(x => x.MaxFillGallons).First().ToString();
+                //line 1
+                MaxFillLabel.Text = "Current Max Fill value: " + UNT.Select(x => x.MaxFillGallons).First().ToString();
 
-            //line 2
-            FullLabel.Text = "Current Full value: " + UNT.Select(x => x.FullGallons).First().ToString();
+                //line 2
+                FullLabel.Text = "Current Full value: " + UNT.Select(x => x.FullGallons).First().ToString();
 
-            //line 3
-            LowLabel.Text = "Current Low value: " + UNT.Select(x => x.LowGallons).First().ToString();
+                //line 3
+                LowLabel.Text = "Current Low value: " + UNT.Select(x => x.LowGallons).First().ToString();
 
-            //line 4
-            CriticalLabel.Text = "Current Critical value: " + UNT.Select(x => x.CriticalGallons).First().ToString();
+                //line 4
+                CriticalLabel.Text = "Current Critical value: " + UNT.Select(x => x.CriticalGallons).First().ToString();
 
-            //line 5
-            HeelLabel.Text = "Current Heel value: " + UNT.Select(x => x.MinCapacityGallons).First().ToString();
+                //line 5
+                HeelLabel.Text = "Current Heel value: " + UNT.Select(x => x.MinCapacityGallons).First().ToString();
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         async void SaveNewTankZoneStatusButton_Clicked(object sender, System.EventArgs e)
         {
             if (!string.IsNullOrEmpty(EnterNewMaxFillEntry.Text) && !string.IsNullOrEmpty(EnterNewFullEntry.Text) && !string.IsNullOrEmpty(EnterNewLowEntry.Text) && !string.IsNullOrEmpty(EnterNewCriticalEntry.Text) && !string.IsNullOrEmpty(EnterNewHeelEntry.Text))
             {
-                //API call to update the tank zone status info
-                HttpClient client = new HttpClient();
-                await client.GetAsync("http://tankapi.example/MultipleAPIs.aspx?Code=" + "SaveTankZoneStatus&TankID=" + Uri.EscapeDataString(TankIDObj ?? string.Empty) + "&MaxFill=" + Uri.EscapeDataString(EnterNewMaxFillEntry.Text) + "&Full=" + Uri.EscapeDataString(EnterNewFullEntry.Text) + "&Low=" + Uri.EscapeDataString(EnterNewLowEntry.Text) + "&Critical=" + Uri.EscapeDataString(EnterNewCriticalEntry.Text) + "&Heel=" + Uri.EscapeDataString(EnterNewHeelEntry.Text));
-                GetTankZoneStatus(TankIDObj);
+                try
+                {
+                    //API call to update the tank zone status info
+                    HttpClient client = new HttpClient();
+                    await client.GetAsync("http://tankapi.example/MultipleAPIs.aspx?Code=" + "SaveTankZoneStatus&TankID=" + Uri.EscapeDataString(TankIDObj ?? string.Empty) + "&MaxFill=" + Uri.EscapeDataString(EnterNewMaxFillEntry.Text) + "&Full=" + Uri.EscapeDataString(EnterNewFullEntry.Text) + "&Low=" + Uri.EscapeDataString(EnterNewLowEntry.Text) + "&Critical=" + Uri.EscapeDataString(EnterNewCriticalEntry.Text) + "&Heel=" + Uri.EscapeDataString(EnterNewHeelEntry.Text));
+                    GetTankZoneStatus(TankIDObj);
+                }
+                catch (Exception)
+                {
+                    await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+                }
             }
             else
             {

@@ -49,6 +49,17 @@ namespace RendaNix.Tests
         }
 
         [Fact]
+        public void History_OnAServerError_SaysSo()
+        {
+            LogIn("mjones", "Fuel55");
+            Server.FailStatus = 500;
+            History("1", "2025-06-08", "2025-06-09");
+
+            Assert.Equal("No data found", Alert());
+            Assert.DoesNotContain("activityIndicatorLayout", Phone.Screen());
+        }
+
+        [Fact]
         public void Plot_ChartsEachGoodReadingOfTheTank()
         {
             LogIn("mjones", "Fuel55");
