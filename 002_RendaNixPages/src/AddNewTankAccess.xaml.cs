@@ -41,74 +41,90 @@ namespace RendaNix.Pages
             }
             var SiteID = this.clientID + getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
             siteIDToSave = getSitePicker.Items[getSitePicker.SelectedIndex].Substring(0, 4);
+            tankIDToSave = null;
             GetTank(SiteID);
         }
         private async void GetSite()
         {
-            HttpClient getsitelistclient = new HttpClient();
-            string userName = "";
-            string password = "";
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
-                userName = Application.Current.Properties["userName"].ToString();
-                password = Application.Current.Properties["password"].ToString();
-                var newIUriii = "http://portal.example/GetClientIDAPI.aspx?username=" + userName;
-                var responseeee = await new HttpClient().GetStringAsync(newIUriii);
-                List<ClientIDInfo> clientIDList = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responseeee).ToList();
-                this.clientID = clientIDList[0].ClientID.ToString();
+                HttpClient getsitelistclient = new HttpClient();
+                string userName = "";
+                string password = "";
+                if (Application.Current.Properties.ContainsKey("userName"))
+                {
+                    userName = Application.Current.Properties["userName"].ToString();
+                    password = Application.Current.Properties["password"].ToString();
+                    var newIUriii = "http://portal.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName);
+                    var responseeee = await new HttpClient().GetStringAsync(newIUriii);
+                    List<ClientIDInfo> clientIDList = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responseeee).ToList();
+                    this.clientID = clientIDList[0].ClientID.ToString();
+                }
+                var newIUri = "http://portal.example/SitesAPI.aspx?username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password);
+                var respon = await getsitelistclient.GetAsync(newIUri);
+                var responseString = await respon.Content.ReadAsStringAsync();
+                SiteListInfo getSiteListInfoResponce;
+                using (var stringReader = new System.IO.StringReader(responseString))
+                {
+                    XmlSerializer LocationListSerializer = new XmlSerializer(typeof(SiteListInfo));
+                    getSiteListInfoResponce = (SiteListInfo)LocationListSerializer.Deserialize(stringReader);
+                }
+
+                // custom all to lsit 
+                Sites ss = new Sites();
+                ss.Column1 = "All";
+                getSiteListInfoResponce.Column1.Insert(0, ss);
+
+                getSiteListInfoResponce.Column1.RemoveAll(x => x.Column1 == null);
+
+                getSitePicker.ItemsSource = getSiteListInfoResponce.Column1;
             }
-                        var newIUri = "http://portal.example/SitesAPI.aspx?username=" + userName + "&password=" + password;
-            var respon = await getsitelistclient.GetAsync(newIUri);
-            var responseString = await respon.Content.ReadAsStringAsync();
-            SiteListInfo getSiteListInfoResponce;
-            using (var stringReader = new System.IO.StringReader(responseString))
+            catch (Exception)
             {
-                XmlSerializer LocationListSerializer = new XmlSerializer(typeof(SiteListInfo));
-                getSiteListInfoResponce = (SiteListInfo)LocationListSerializer.Deserialize(stringReader);
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
             }
-
-            // custom all to lsit 
-            Sites ss = new Sites();
-            ss.Column1 = "All";
-            getSiteListInfoResponce.Column1.Insert(0, ss);
-
-            getSiteListInfoResponce.Column1.RemoveAll(x => x.Column1 == null);
-
-            getSitePicker.ItemsSource = getSiteListInfoResponce.Column1;
         }
 
         private async void GetTank(String SiteID)
         {
-            if (SiteID == "All") {
-                SiteModel All = new SiteModel();
-                All.TankID = "All";
-
-                var asd = new List<SiteModel>();
-
-                asd.Add(All);
-                getTankPicker.ItemsSource = asd;
-                tankIDToSave = "*";
-            }
-            else {
-
-                var iPickerData = new HttpClient();
-                var newIUri = "http://portal.example/gettankapi.aspx?SiteID=" + SiteID;
-                var response = await iPickerData.GetStringAsync(newIUri);
-                List<SiteModel> test = JsonConvert.DeserializeObject<List<SiteModel>>(response).ToList();
-                if (!test.Any())
-                {
-                    getTankPicker.Title = "No Tank For This Site";
-                }
-                else
-                {
-                    getTankPicker.Title = "Tank";
-
+            try
+            {
+                if (SiteID == "All") {
                     SiteModel All = new SiteModel();
                     All.TankID = "All";
 
-                    test.Insert(0, All);
-                    getTankPicker.ItemsSource = test;
+                    var asd = new List<SiteModel>();
+
+                    asd.Add(All);
+                    getTankPicker.ItemsSource = asd;
+                    tankIDToSave = "*";
                 }
+                else {
+
+                    var iPickerData = new HttpClient();
+                    var newIUri = "http://portal.example/gettankapi.aspx?SiteID=" + SiteID;
+                    var response = await iPickerData.GetStringAsync(newIUri);
+                    List<SiteModel> test = JsonConvert.DeserializeObject<List<SiteModel>>(response).ToList();
+                    if (!test.Any())
+                    {
+                        getTankPicker.Title = "No Tank For This Site";
+                        getTankPicker.ItemsSource = test;
+                    }
+                    else
+                    {
+                        getTankPicker.Title = "Tank";
+
+                        SiteModel All = new SiteModel();
+                        All.TankID = "All";
+
+                        test.Insert(0, All);
+                        getTankPicker.ItemsSource = test;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
             }
         }
          public void PickerTank_SelectedIndexChanged(object sender, EventArgs e) {
@@ -124,10 +140,18 @@ namespace RendaNix.Pages
 
         private async void Handle_Clicked(object sender, System.EventArgs e) 
         {
-            var TWCard = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
-            var us = Username;
-            await new HttpClient().GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + us + "&tankwildcard=" + TWCard);
-            await Navigation.PopAsync();
+            try
+            {
+                var TWCard = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
+                var us = Username;
+                var response = await new HttpClient().GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(us) + "&tankwildcard=" + Uri.EscapeDataString(TWCard));
+                if (response.IsSuccessStatusCode) await Navigation.PopAsync();
+                else await DisplayAlert("Warning", "Failed to add new permission. Please try again.", "OK");
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Failed to add new permission. Please try again.", "OK");
+            }
         }
     }
 }

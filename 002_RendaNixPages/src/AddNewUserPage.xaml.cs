@@ -64,6 +64,11 @@ namespace RendaNix.Pages
                         await DisplayAlert("OOPS", "Please Check Credentials", "OK");
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+                }
             }
             catch (Exception ex)
             {

@@ -24,20 +24,26 @@ namespace RendaNix.Pages
 
         public async void GetPermissions()
         {
-            var url = "http://users.api.example/MultipleAPIs.aspx?code=LDGetUserPermissions&username='" + Uri.EscapeDataString(usernameLabel.Text.TrimEnd().TrimStart()) + "'";
-            var responded = await client.GetStringAsync(url);
-            var message = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(responded).ToList();
+            try
+            {
+                var url = "http://users.api.example/MultipleAPIs.aspx?code=LDGetUserPermissions&username='" + Uri.EscapeDataString(usernameLabel.Text.TrimEnd().TrimStart()) + "'";
+                var responded = await client.GetStringAsync(url);
+                var message = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(responded).ToList();
 
-            if (message.Find(x => x.TaskNumber == 100) != null) { CB100.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 105) != null) { CB105.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 555) != null) { CB555.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 655) != null) { CB655.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 660) != null) { CB660.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 665) != null) { CB665.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 700) != null) { CB700.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 710) != null) { CB710.IsChecked = true; }
-            if (message.Find(x => x.TaskNumber == 720) != null) { CB720.IsChecked = true; }
-
+                if (message.Find(x => x.TaskNumber == 100) != null) { CB100.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 105) != null) { CB105.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 555) != null) { CB555.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 655) != null) { CB655.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 660) != null) { CB660.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 665) != null) { CB665.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 700) != null) { CB700.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 710) != null) { CB710.IsChecked = true; }
+                if (message.Find(x => x.TaskNumber == 720) != null) { CB720.IsChecked = true; }
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         async void cancelBtn_Clicked(object sender, System.EventArgs e)
@@ -61,16 +67,22 @@ namespace RendaNix.Pages
 
             var url = "http://users.api.example/MultipleAPIs.aspx?code=LDSaveUserPermissions&username=" + Uri.EscapeDataString(usernameLabel.Text.TrimStart()
                 .TrimEnd()) + "&tasklist=" + permissionresult;
-            var responded = await client.GetAsync(url);
-            if (responded.IsSuccessStatusCode)
+            try
             {
-                await DisplayAlert("", "Successfully!", "OK");
+                var responded = await client.GetAsync(url);
+                if (responded.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("", "Successfully!", "OK");
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                }
             }
-            else
+            catch (Exception)
             {
                 await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
             }
-            
         }
     }
 

@@ -31,101 +31,123 @@ namespace RendaNix.Pages
 
 		public async void GetPhoneCarrierList()
 		{
-			var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-			var carrierList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
+			try
+			{
+				var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+				var carrierList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
 
-			var fake1 = new GetSiteModel();
-			var fake2 = new GetSiteModel();
-			var fake3 = new GetSiteModel();
-			var fake4 = new GetSiteModel();
+				var fake1 = new GetSiteModel();
+				var fake2 = new GetSiteModel();
+				var fake3 = new GetSiteModel();
+				var fake4 = new GetSiteModel();
 
-			fake1.SiteID = "AT&T";
-			fake2.SiteID = "Sprint";
-			fake3.SiteID = "T-Mobile";
-			fake4.SiteID = "Verizon";
+				fake1.SiteID = "AT&T";
+				fake2.SiteID = "Sprint";
+				fake3.SiteID = "T-Mobile";
+				fake4.SiteID = "Verizon";
 
-			carrierList.Insert (0, fake1);
-			carrierList.Insert (1, fake2);
-			carrierList.Insert (2, fake3);
-			carrierList.Insert (3, fake4);
+				carrierList.Insert (0, fake1);
+				carrierList.Insert (1, fake2);
+				carrierList.Insert (2, fake3);
+				carrierList.Insert (3, fake4);
 
-			providerPicker.ItemsSource = carrierList;
+				providerPicker.ItemsSource = carrierList;
+			}
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
+			}
 		}
 
 		private async void providerPicker_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (providerPicker.Items [providerPicker.SelectedIndex] == "AT&T") 
+			try
 			{
-				var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
-				var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
+				if (providerPicker.Items [providerPicker.SelectedIndex] == "AT&T") 
+				{
+					var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
+					var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
 
-				extension = carrierAddressList.Select( x => x.SiteID ).First();
+					extension = carrierAddressList.Select( x => x.SiteID ).First();
 
-			} 
-			else if (providerPicker.Items [providerPicker.SelectedIndex] == "Rogers AT&T Wireless") 
+				} 
+				else if (providerPicker.Items [providerPicker.SelectedIndex] == "Rogers AT&T Wireless") 
+				{
+					var replacestr = "Rogers AT%26T Wireless";
+					var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + replacestr);
+					var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
+
+					extension = carrierAddressList.Select( x => x.SiteID ).First();
+
+				} 
+				else 
+				{
+					var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + providerPicker.Items[providerPicker.SelectedIndex]);
+					var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
+
+					extension = carrierAddressList.Select( x => x.SiteID ).First();
+				}
+			}
+			catch (Exception)
 			{
-				var replacestr = "Rogers AT%26T Wireless";
-				var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + replacestr);
-				var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
-
-				extension = carrierAddressList.Select( x => x.SiteID ).First();
-
-			} 
-			else 
-			{
-				var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + providerPicker.Items[providerPicker.SelectedIndex]);
-				var carrierAddressList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
-
-				extension = carrierAddressList.Select( x => x.SiteID ).First();
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
 			}
 		}
 
 		private async void saveBtn_Clicked(object sender, EventArgs e)
 		{
-			if (string.IsNullOrEmpty (usernameEntry.Text) || string.IsNullOrEmpty (passwordEntry.Text) || string.IsNullOrEmpty (confirmpassEntry.Text) || string.IsNullOrEmpty (firstEntry.Text) || string.IsNullOrEmpty (lastEntry.Text) || string.IsNullOrEmpty (emailEntry.Text) || string.IsNullOrEmpty (cellEntry.Text) || providerPicker.SelectedIndex == -1 || rolePicker.SelectedIndex == -1) 
+			try
 			{
-				await DisplayAlert ("Warning", "Please complete all fields before SAVE.", "OK");
-			} 
-			else 
-			{
-				if (passwordEntry.Text.TrimEnd() != confirmpassEntry.Text.TrimEnd ()) 
+				if (string.IsNullOrEmpty (usernameEntry.Text) || string.IsNullOrEmpty (passwordEntry.Text) || string.IsNullOrEmpty (confirmpassEntry.Text) || string.IsNullOrEmpty (firstEntry.Text) || string.IsNullOrEmpty (lastEntry.Text) || string.IsNullOrEmpty (emailEntry.Text) || string.IsNullOrEmpty (cellEntry.Text) || providerPicker.SelectedIndex == -1 || rolePicker.SelectedIndex == -1) 
 				{
-					await DisplayAlert ("Warning", "Passwords don't match.", "OK");
+					await DisplayAlert ("Warning", "Please complete all fields before SAVE.", "OK");
 				} 
 				else 
 				{
-					if (usernameEntry.Text.Contains (" "))
-						await DisplayAlert ("Warning", "Username cannot contain space.", "OK");
+					if (passwordEntry.Text.TrimEnd() != confirmpassEntry.Text.TrimEnd ()) 
+					{
+						await DisplayAlert ("Warning", "Passwords don't match.", "OK");
+					} 
 					else 
 					{
-						var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCUserNameListForAvailabilityCheck");
-						var usernameList = JsonConvert.DeserializeObject<List<RCUserNameListForAvaiCheckModel>>(jsonVar).ToList ();
-
-						var isExist = usernameList.FirstOrDefault(x => String.Equals(x.UserName, usernameEntry.Text, StringComparison.OrdinalIgnoreCase) );
-
-						if (isExist == null) 
-						{
-							var addaccessAPI = await client.GetAsync("http://portal.example/MultipleAPIs.aspx?code=LDAddNewUser&UserName=" + Uri.EscapeDataString(usernameEntry.Text.TrimEnd()) + "&Password=" + Uri.EscapeDataString(passwordEntry.Text.TrimEnd()) + "&Email=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd()) + "&UserRoll=" + Uri.EscapeDataString(rolePicker.Items[rolePicker.SelectedIndex]) + "&ClientID=" + clientid + "&Firstname=" + Uri.EscapeDataString(firstEntry.Text.TrimEnd()) + "&Lastname=" + Uri.EscapeDataString(lastEntry.Text.TrimEnd()) + "&CellCarrier=" + extension);
-
-							if (addaccessAPI.IsSuccessStatusCode) 
-							{
-								var answer1 = await DisplayAlert ("", "Successfully! Do you want to assign what tanks this user can see?", "Yes", "Maybe later!");
-
-								if (answer1 == true) 
-								{
-									await Navigation.PushAsync (new LDManageTankAccess(usernameEntry.Text));
-								}
-								else await Navigation.PopAsync();
-							}
-
-						} 
+						if (usernameEntry.Text.Contains (" "))
+							await DisplayAlert ("Warning", "Username cannot contain space.", "OK");
 						else 
 						{
-							await DisplayAlert ("Warning", "This username is already taken. Please pick another one.", "OK");
-						}
+							var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCUserNameListForAvailabilityCheck");
+							var usernameList = JsonConvert.DeserializeObject<List<RCUserNameListForAvaiCheckModel>>(jsonVar).ToList ();
 
+							var isExist = usernameList.FirstOrDefault(x => String.Equals(x.UserName, usernameEntry.Text, StringComparison.OrdinalIgnoreCase) );
+
+							if (isExist == null) 
+							{
+								var addaccessAPI = await client.GetAsync("http://portal.example/MultipleAPIs.aspx?code=LDAddNewUser&UserName=" + Uri.EscapeDataString(usernameEntry.Text.TrimEnd()) + "&Password=" + Uri.EscapeDataString(passwordEntry.Text.TrimEnd()) + "&Email=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd()) + "&UserRoll=" + Uri.EscapeDataString(rolePicker.Items[rolePicker.SelectedIndex]) + "&ClientID=" + clientid + "&Firstname=" + Uri.EscapeDataString(firstEntry.Text.TrimEnd()) + "&Lastname=" + Uri.EscapeDataString(lastEntry.Text.TrimEnd()) + "&CellCarrier=" + extension);
+
+								if (addaccessAPI.IsSuccessStatusCode) 
+								{
+									var answer1 = await DisplayAlert ("", "Successfully! Do you want to assign what tanks this user can see?", "Yes", "Maybe later!");
+
+									if (answer1 == true) 
+									{
+										await Navigation.PushAsync (new LDManageTankAccess(usernameEntry.Text));
+									}
+									else await Navigation.PopAsync();
+								}
+								else await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
+
+							} 
+							else 
+							{
+								await DisplayAlert ("Warning", "This username is already taken. Please pick another one.", "OK");
+							}
+
+						}
 					}
 				}
+			}
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
 			}
 		}
 

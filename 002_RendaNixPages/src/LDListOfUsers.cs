@@ -47,30 +47,41 @@ namespace RendaNix.Pages
 
         public async void GetUserInfo(string sortorder)
         {
-            var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
-            var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
-            var responded = await client.GetStringAsync(url);
-            var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
-            var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
+            try
+            {
+                var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
+                var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
+                var responded = await client.GetStringAsync(url);
+                var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
+                var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
 
-            var url1 = "http://users.api.example/MultipleAPIs.aspx?code=GetListOfUsers&clientid=" + myclientid + "&sort=" + sortorder;
-            var responded1 = await client.GetStringAsync(url1);
-            var message1 = JsonConvert.DeserializeObject<List<LDUserInfo>>(responded1).ToList();
+                var url1 = "http://users.api.example/MultipleAPIs.aspx?code=GetListOfUsers&clientid=" + myclientid + "&sort=" + sortorder;
+                var responded1 = await client.GetStringAsync(url1);
+                var message1 = JsonConvert.DeserializeObject<List<LDUserInfo>>(responded1).ToList();
 
-            manageUserLV.ItemsSource = message1;
-
+                manageUserLV.ItemsSource = message1;
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         async void Handle_Clicked5(object sender, System.EventArgs e)
         {
-            var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
-            var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
-            var responded = await client.GetStringAsync(url);
-            var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
-            var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
-            await Navigation.PushAsync(new LDAddNewUser(myclientid));
-
-            
+            try
+            {
+                var myusername = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
+                var url = "http://users.api.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString(myusername);
+                var responded = await client.GetStringAsync(url);
+                var message = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responded);
+                var myclientid = message.ToList().Select(x => x.ClientID).FirstOrDefault().ToString();
+                await Navigation.PushAsync(new LDAddNewUser(myclientid));
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         void SortRef_Clicked(object sender, System.EventArgs e)

@@ -42,28 +42,39 @@ namespace RendaNix.Pages
 
 		public async void GetTankWildCard(string UN)
 		{
-			var jsonVar = await client.GetStringAsync ("http://portal.example/GetTWCardAPI.aspx?username=" + UN);
+			try
+			{
+				var jsonVar = await client.GetStringAsync ("http://portal.example/GetTWCardAPI.aspx?username=" + Uri.EscapeDataString(UN));
 
-			var TWCardInfo = JsonConvert.DeserializeObject<List<TankWildCardModel>>(jsonVar).ToList ();
+				var TWCardInfo = JsonConvert.DeserializeObject<List<TankWildCardModel>>(jsonVar).ToList ();
 
-			if (!TWCardInfo.Any ()) await DisplayAlert ("", "This user has no tank access permission. Click Add to assign.", "OK");
-			else TWCardRef.ItemsSource = TWCardInfo;
-
+				TWCardRef.ItemsSource = TWCardInfo;
+				if (!TWCardInfo.Any ()) await DisplayAlert ("", "This user has no tank access permission. Click Add to assign.", "OK");
+			}
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
+			}
 		}
 
 		public async void DeleteNotiButton(string TankWildCardd)
 		{
-
-			var answer1 = await DisplayAlert ("Notification", "Do you want to delete this access permission " + TankWildCardd + "?", "Yes", "Cancel");
-
-			if (answer1 == true)
+			try
 			{
-				var spinsaccess = await client.GetAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + usernameLabel.Text + "&tankwildcard=" + TankWildCardd);
+				var answer1 = await DisplayAlert ("Notification", "Do you want to delete this access permission " + TankWildCardd + "?", "Yes", "Cancel");
 
-				if (spinsaccess.IsSuccessStatusCode) GetTankWildCard (usernameLabel.Text);
-				else await DisplayAlert ("Warning", "Failed to delete this permission. Please try again.", "OK");
+				if (answer1 == true)
+				{
+					var spinsaccess = await client.GetAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(TankWildCardd));
+
+					if (spinsaccess.IsSuccessStatusCode) GetTankWildCard (usernameLabel.Text);
+					else await DisplayAlert ("Warning", "Failed to delete this permission. Please try again.", "OK");
+				}
 			}
-
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Failed to delete this permission. Please try again.", "OK");
+			}
 		}
 
 		void AddNewAccess_Clicked_1 (object sender, EventArgs e)
@@ -75,35 +86,42 @@ namespace RendaNix.Pages
 
 		private async void GetSite()
 		{
-			var userName = "";
-			var password = "";
-
-			if (Application.Current.Properties.ContainsKey ("userName")) 
+			try
 			{
-				userName = Application.Current.Properties ["userName"].ToString();
-				password = Application.Current.Properties ["password"].ToString();
+				var userName = "";
+				var password = "";
 
-				var jsonVar = await new System.Net.Http.HttpClient().GetStringAsync("http://portal.example/GetClientIDAPI.aspx?username=" + userName);
-				var clientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(jsonVar).ToList ();
+				if (Application.Current.Properties.ContainsKey ("userName")) 
+				{
+					userName = Application.Current.Properties ["userName"].ToString();
+					password = Application.Current.Properties ["password"].ToString();
 
-				clientID = clientIDInfo [0].ClientID.ToString ();
+					var jsonVar = await new System.Net.Http.HttpClient().GetStringAsync("http://portal.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName));
+					var clientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(jsonVar).ToList ();
+
+					clientID = clientIDInfo [0].ClientID.ToString ();
+				}
+
+				string RestURL = "http://portal.example/SitesAPI.aspx?username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password);
+				var response = await client.GetAsync(RestURL);
+				var contents = await response.Content.ReadAsStringAsync();
+				XmlSerializer serializer = new XmlSerializer(typeof(SiteListInfo));
+				StringReader rdr = new StringReader(contents);
+
+				SiteListInfo resultingSiteList = (SiteListInfo)serializer.Deserialize(rdr);
+
+				var mockUpTank = new Sites();
+				mockUpTank.Column1 = "All";
+				resultingSiteList.Column1.Insert (0, mockUpTank);
+
+				resultingSiteList.Column1.RemoveAll (x => x.Column1 == null);
+
+				sitePicker.ItemsSource = resultingSiteList.Column1;
 			}
-
-			string RestURL = "http://portal.example/SitesAPI.aspx?username=" + userName + "&password=" + password;
-			var response = await client.GetAsync(RestURL);
-			var contents = await response.Content.ReadAsStringAsync();
-			XmlSerializer serializer = new XmlSerializer(typeof(SiteListInfo));
-			StringReader rdr = new StringReader(contents);
-
-			SiteListInfo resultingSiteList = (SiteListInfo)serializer.Deserialize(rdr);
-
-			var mockUpTank = new Sites();
-			mockUpTank.Column1 = "All";
-			resultingSiteList.Column1.Insert (0, mockUpTank);
-
-			resultingSiteList.Column1.RemoveAll (x => x.Column1 == null);
-
-			sitePicker.ItemsSource = resultingSiteList.Column1;
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
+			}
 		}
 
 		public void Pickerrr_SelectedIndexChanged(object sender, EventArgs e)
@@ -122,6 +140,7 @@ namespace RendaNix.Pages
 				{
 					var _siteID = clientID + sitePicker.Items [sitePicker.SelectedIndex].Substring(0,4);
 					siteIDToSave = sitePicker.Items [sitePicker.SelectedIndex].Substring(0,4);
+					tankIDToSave = "";
 					GetTank (_siteID);
 					tankPicker.IsEnabled = true;
 					tankPicker.BackgroundColor = Color.Transparent;
@@ -137,41 +156,48 @@ namespace RendaNix.Pages
 
 		private async void GetTank(string SiteID)
 		{
-			if (SiteID == "All") 
+			try
 			{
-				SiteModel site = new SiteModel();
-				site.TankID = "All";
-				List<SiteModel> siteCollection = new List<SiteModel>();
-				siteCollection.Add (site);
-
-				tankPicker.ItemsSource = siteCollection;
-
-				tankIDToSave = "*";
-			} 
-			else 
-			{
-				var fullname = "http://portal.example/gettankapi.aspx?SiteID=" + SiteID;
-
-				var jsonVar = await client.GetStringAsync(fullname);
-
-				var tankList = JsonConvert.DeserializeObject<List<SiteModel>>(jsonVar).ToList ();
-
-				if (!tankList.Any ()) 
+				if (SiteID == "All") 
 				{
-					tankPicker.Title = "No tank for this site";
-					tankPicker.IsEnabled = false;
-					tankPicker.BackgroundColor = Color.LightGray;
+					SiteModel site = new SiteModel();
+					site.TankID = "All";
+					List<SiteModel> siteCollection = new List<SiteModel>();
+					siteCollection.Add (site);
+
+					tankPicker.ItemsSource = siteCollection;
+
+					tankIDToSave = "*";
 				} 
 				else 
 				{
-					tankPicker.IsEnabled = true;
-					tankPicker.BackgroundColor = Color.Transparent;
-					tankPicker.Title = "Click to select tanks";
-					var site = new SiteModel();
-					site.TankID = "All";
-					tankList.Insert (0, site);
-					tankPicker.ItemsSource = tankList;
+					var fullname = "http://portal.example/gettankapi.aspx?SiteID=" + SiteID;
+
+					var jsonVar = await client.GetStringAsync(fullname);
+
+					var tankList = JsonConvert.DeserializeObject<List<SiteModel>>(jsonVar).ToList ();
+
+					if (!tankList.Any ()) 
+					{
+						tankPicker.Title = "No tank for this site";
+						tankPicker.IsEnabled = false;
+						tankPicker.BackgroundColor = Color.LightGray;
+					} 
+					else 
+					{
+						tankPicker.IsEnabled = true;
+						tankPicker.BackgroundColor = Color.Transparent;
+						tankPicker.Title = "Click to select tanks";
+						var site = new SiteModel();
+						site.TankID = "All";
+						tankList.Insert (0, site);
+						tankPicker.ItemsSource = tankList;
+					}
 				}
+			}
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Something went wrong. Please try again.", "OK");
 			}
 		}
 
@@ -194,23 +220,30 @@ namespace RendaNix.Pages
 
 		async void Handle_Clicked(object sender, EventArgs e)
 		{
-			var valueToSave = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
-
-			var spinsaccess = await client.GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + usernameLabel.Text + "&tankwildcard=" + valueToSave);
-
-			if (spinsaccess.IsSuccessStatusCode)
+			try
 			{
-				addnewaccessSL.IsVisible = false;
+				var valueToSave = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
 
-				GetTankWildCard (usernameLabel.Text);
+				var spinsaccess = await client.GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(valueToSave));
 
-				sitePicker.SelectedIndex = -1;
-				tankPicker.SelectedIndex = -1;
+				if (spinsaccess.IsSuccessStatusCode)
+				{
+					addnewaccessSL.IsVisible = false;
 
-				TWCardRef.IsVisible = true;
-				TWCardFrame.IsVisible = true;
+					GetTankWildCard (usernameLabel.Text);
+
+					sitePicker.SelectedIndex = -1;
+					tankPicker.SelectedIndex = -1;
+
+					TWCardRef.IsVisible = true;
+					TWCardFrame.IsVisible = true;
+				}
+				else await DisplayAlert ("Warning", "Failed to add new permission. Please try again.", "OK");
 			}
-			else await DisplayAlert ("Warning", "Failed to add new permission. Please try again.", "OK");
+			catch (Exception)
+			{
+				await DisplayAlert ("Warning", "Failed to add new permission. Please try again.", "OK");
+			}
 		}
 
 		void cancelAccessBtn_Clicked(object sender, EventArgs e)

@@ -128,7 +128,7 @@ namespace RendaNix.Pages
 			httpclient.MaxResponseContentBufferSize = int.MaxValue;
 			var userName = Application.Current.Properties["userName"].ToString();
 			var password = Application.Current.Properties["password"].ToString();
-			var URI = new Uri("http://pogo.example/LoginAPI.aspx?Requestcode=40&username=" + userName + "&Password=" + password);
+			var URI = new Uri("http://pogo.example/LoginAPI.aspx?Requestcode=40&username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password));
 
 
 			try
@@ -157,6 +157,11 @@ namespace RendaNix.Pages
                     }
 
 				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+				}
 			}
 			catch (Exception ex)
 			{
@@ -174,7 +179,7 @@ namespace RendaNix.Pages
 			httpclient.MaxResponseContentBufferSize = int.MaxValue;
 			var userName = Application.Current.Properties["userName"].ToString();
 			var password = Application.Current.Properties["password"].ToString();
-			var URI = new Uri("http://pogo.example/LoginAPI.aspx?Requestcode=46&username=" + userName + "&Password=" + password + "&LoginName=" + deleteUserData.UserName + "&UserRoll=" + deleteUserData.UserRoll);
+			var URI = new Uri("http://pogo.example/LoginAPI.aspx?Requestcode=46&username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&LoginName=" + Uri.EscapeDataString(deleteUserData.UserName ?? string.Empty) + "&UserRoll=" + Uri.EscapeDataString(deleteUserData.UserRoll ?? string.Empty));
 
 			try
 			{
@@ -203,6 +208,11 @@ namespace RendaNix.Pages
 						activityIndicatorLayout.IsVisible = false;
 						await DisplayAlert("OOPS", ex.ToString(), "OK");
                     }
+				}
+				else
+				{
+					activityIndicatorLayout.IsVisible = false;
+					await DisplayAlert("OOPS", "Please Check Credentials", "OK");
 				}
 			}
 			catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using System.Xml.Serialization;
@@ -51,15 +52,17 @@ namespace RendaNix.Pages
             userRollRef.Items.Add("Operator");
             userRollRef.Items.Add("Guest");
 
-            updateRef.Clicked += (sender, e) =>
+            updateRef.Clicked += async (sender, e) =>
             {
-                EditManageUserData();
-
-                DisplayAlert("Successful", "User Details Updated", "OK");
+                if (await EditManageUserData())
+                {
+                    await DisplayAlert("Successful", "User Details Updated", "OK");
+                    await Navigation.PopAsync();
+                }
             };
         }
 
-        public async void EditManageUserData()
+        public async Task<bool> EditManageUserData()
         {
             activityIndicatorLayout.IsVisible = true;
 
@@ -69,7 +72,7 @@ namespace RendaNix.Pages
             string userName = Application.Current.Properties["userName"].ToString();
             string password = Application.Current.Properties["password"].ToString();
 
-            var uri = new Uri("http://api.tankportal.example/LoginAPI.aspx?Requestcode=43&username=" + userName + "&Password=" + password + "&LoginName=" + userNameRef.Text + "&ContactCellPhoneNumber=" + cellRef.Text + "&ContactEMail=" + contactEmailRef.Text + "&ContactName=" + contactNameRef.Text + "&UserRoll=" + userRollRef.SelectedItem);
+            var uri = new Uri("http://api.tankportal.example/LoginAPI.aspx?Requestcode=43&username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password) + "&LoginName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty) + "&ContactCellPhoneNumber=" + Uri.EscapeDataString(cellRef.Text ?? string.Empty) + "&ContactEMail=" + Uri.EscapeDataString(contactEmailRef.Text ?? string.Empty) + "&ContactName=" + Uri.EscapeDataString(contactNameRef.Text ?? string.Empty) + "&UserRoll=" + Uri.EscapeDataString(userRollRef.SelectedItem?.ToString() ?? string.Empty));
 
             try
             {
@@ -83,7 +86,7 @@ namespace RendaNix.Pages
 
                     if (!string.IsNullOrWhiteSpace(content))
                     {
-                        await Navigation.PopAsync();
+                        return true;
                     }
                     else
                     {
@@ -92,6 +95,11 @@ namespace RendaNix.Pages
                         await DisplayAlert("OOPS", "Please Check Credentials", "OK");
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+                }
 
             }
             catch (Exception ex)
@@ -99,6 +107,7 @@ namespace RendaNix.Pages
                 activityIndicatorLayout.IsVisible = false;
                 await DisplayAlert("OOPS", ex.ToString(), "OK");
             }
+            return false;
         }
     }
 }

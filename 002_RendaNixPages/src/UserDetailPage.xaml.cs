@@ -71,7 +71,7 @@ namespace RendaNix.Pages
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
-            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=46&username="+userNamee+"&Password="+passwordd+"&LoginName="+deleteUserData.UserName+"&UserRoll="+deleteUserData.UserRoll);
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=46&username="+Uri.EscapeDataString(userNamee)+"&Password="+Uri.EscapeDataString(passwordd)+"&LoginName="+Uri.EscapeDataString(deleteUserData.UserName ?? string.Empty)+"&UserRoll="+Uri.EscapeDataString(deleteUserData.UserRoll ?? string.Empty));
             try
             {
                 HttpResponseMessage response = await userHttpClient.GetAsync(userInfoDataURL);
@@ -92,6 +92,11 @@ namespace RendaNix.Pages
                         await DisplayAlert("OOPS", "Please Check Credentials", "OK");
                     }
                 }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Please Check Credentials", "OK");
+                }
             }
             catch(Exception ex)
             {
@@ -110,7 +115,7 @@ namespace RendaNix.Pages
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
-            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=40&username="+userNamee+"&Password="+passwordd);
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=40&username="+Uri.EscapeDataString(userNamee)+"&Password="+Uri.EscapeDataString(passwordd));
             try
             {
 
@@ -134,6 +139,11 @@ namespace RendaNix.Pages
                         activityIndicatorLayout.IsVisible = false;
                         await DisplayAlert("OOPS", "Please Check Credentials", "OK");
                     }
+                }
+                else
+                {
+                    activityIndicatorLayout.IsVisible = false;
+                    await DisplayAlert("OOPS", "Please Check Credentials", "OK");
                 }
             }
             catch(Exception ex)

@@ -43,36 +43,51 @@ namespace RendaNix.Pages
 
         public async void DeleteNotiButton(string TankWildCardd)
         {
-            var Confirm = await DisplayAlert("Notification", "Do you want to delete this access permission?", "Yes", "Cancel");
-            if (Confirm)
+            try
             {
-                HttpClient DettachDeviceClient = new HttpClient();
+                var Confirm = await DisplayAlert("Notification", "Do you want to delete this access permission?", "Yes", "Cancel");
+                if (Confirm)
+                {
+                    HttpClient DettachDeviceClient = new HttpClient();
 
-                await DettachDeviceClient.GetStringAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + userNameGlobal + "&tankwildcard=" + TankWildCardd);
+                    await DettachDeviceClient.GetStringAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(userNameGlobal) + "&tankwildcard=" + Uri.EscapeDataString(TankWildCardd));
 
-                await DisplayAlert("Notification", "This permission is successfully deleted", "Ok");
-                await Navigation.PopAsync();
+                    await DisplayAlert("Notification", "This permission is successfully deleted", "Ok");
+                    await Navigation.PopAsync();
+                }
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Warning", "Failed to delete this permission. Please try again.", "OK");
             }
         }
 
         public async void GetTankWildCard(String UN)
         {
-            // activity indicator 
-            activityIndicatorLayout.IsVisible = true;
-
-            var iPickerData = new HttpClient();
-
-            var response = await iPickerData.GetStringAsync("http://portal.example/GetTWCardAPI.aspx?username="+UN);
-            List<TankWildCardModel> test = JsonConvert.DeserializeObject<List<TankWildCardModel>>(response).ToList();
-            if(!test.Any())
+            try
             {
-                await DisplayAlert("REMINDER", "This user has no access permission. Please assign.", "OK");
+                // activity indicator 
+                activityIndicatorLayout.IsVisible = true;
+
+                var iPickerData = new HttpClient();
+
+                var response = await iPickerData.GetStringAsync("http://portal.example/GetTWCardAPI.aspx?username="+Uri.EscapeDataString(UN));
+                List<TankWildCardModel> test = JsonConvert.DeserializeObject<List<TankWildCardModel>>(response).ToList();
+                if(!test.Any())
+                {
+                    await DisplayAlert("REMINDER", "This user has no access permission. Please assign.", "OK");
+                }
+                else
+                {
+                    TWCardRef.ItemsSource = test;
+                }
+                activityIndicatorLayout.IsVisible = false;
             }
-            else
+            catch (Exception)
             {
-                TWCardRef.ItemsSource = test;
+                activityIndicatorLayout.IsVisible = false;
+                await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
             }
-            activityIndicatorLayout.IsVisible = false;
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using RendaNix.Pages;
 using Xunit;
@@ -13,6 +14,13 @@ namespace RendaNix.Tests
             LogIn("jsmith", "Tank2024");
             Phone.Menu("Manage Users");
             Phone.Select("manageUserLV", user);
+        }
+
+        void OpenOlderUser(string user)
+        {
+            LogIn("jsmith", "Tank2024");
+            Phone.Menu("User Accounts");
+            Phone.Select("manageUserListView", user);
         }
 
         void SwitchUser(string user, string password)
@@ -119,6 +127,26 @@ namespace RendaNix.Tests
             Assert.Equal(new[] { "Unleaded Gasoline", "Motor Oil" }, Phone.RowTexts("dataGrid").Select(r => r.Split(" | ")[8].Trim('"')));
         }
 
+        [Fact]
+        public void TankAccess_AnotherSiteDropsTheTankPicked_AndTheLastDeleteEmptiesTheList()
+        {
+            OpenUser("guest");
+            Phone.Tap("tankaccessBtn");
+            Phone.Tap("ADD");
+            Phone.Pick("sitePicker", "0001 North Depot");
+            Phone.Pick("tankPicker", "02 Gasoline");
+            Phone.Pick("sitePicker", "0002 River Terminal");
+            Phone.Tap("SAVE");
+            Assert.Equal("Failed to add new permission. Please try again.", Alert());
+            Assert.Equal(new[] { "1001-0003-01", "1001-0003-02" }, Server.Store.User("guest").WildCards());
+            Phone.Select("TWCardRef", "1001-0003-01");
+            Phone.Answer("Yes");
+            Phone.Select("TWCardRef", "1001-0003-02");
+            Phone.Answer("Yes");
+            Assert.Equal("This user has no tank access permission. Click Add to assign.", Alert());
+            Assert.Empty(Rows("TWCardRef"));
+        }
+
         [Theory]
         [InlineData("All", null, "1001-*-*", 6)]
         [InlineData("0002 River Terminal", "All", "1001-0002-*", 4)]
@@ -203,6 +231,106 @@ namespace RendaNix.Tests
             Assert.Equal(new[] { "jsmith", "mjones", "retired" }, Rows("manageUserListView"));
             Phone.TapInRow("manageUserListView", "jsmith", "Delete");
             Assert.Equal("Admin cannot be deleted. Please Conatct Fabrikam Customer Support", Alert());
+        }
+
+        [Fact]
+        public void OlderPages_AddTankAccess_AnotherSiteDropsTheTankPicked_AndARefusedSaveStays()
+        {
+            Server.Store.Sites.Add(new RendaNix.Server.Site { SiteID = "10010004", ClientID = 1001, Name = "Empty Yard" });
+            OpenOlderUser("guest");
+            Phone.Tap("accessRef");
+            Phone.Tap("addAccessRef");
+            Phone.Pick("getSitePicker", "0001 North Depot");
+            Phone.Pick("getTankPicker", "02 Gasoline");
+            Phone.Pick("getSitePicker", "0004 Empty Yard");
+            Assert.DoesNotContain("Gasoline", Phone.Text("getTankPicker"));
+            Phone.Tap("SAVE");
+            Assert.Equal("Failed to add new permission. Please try again.", Alert());
+            Assert.IsType<AddNewTankAccess>(Phone.Page);
+            Assert.Equal(new[] { "1001-0003-01", "1001-0003-02" }, Server.Store.User("guest").WildCards());
+        }
+
+        [Fact]
+        public void OlderPages_TakeAnAmpersandInThePasswordAndTheNames()
+        {
+            Server.Store.User("jsmith").Password = "Tank&2024";
+            var bb = new RendaNix.Server.User { UserName = "b&b", Password = "Bb1234", ClientID = 1001, UserRoll = "Guest", ContactName = "Bed Breakfast", ContactEMail = "", ContactCellPhoneNumber = "" };
+            Server.Store.AddUser(bb);
+            Server.Store.SetWildCards(bb, new List<string> { "1001-0001-*", "1001-0002-*" });
+            LogIn("jsmith", "Tank&2024");
+            Phone.Menu("User Accounts");
+            Phone.TapInRow("manageUserListView", "mjones", "Edit");
+            Phone.Type("contactNameRef", "Mary & Co");
+            Phone.Tap("updateRef");
+            Assert.Equal("User Details Updated", Alert());
+            Assert.Equal("Mary & Co", Server.Store.User("mjones").ContactName);
+
+            Phone.Select("manageUserListView", "b&b");
+            Phone.Tap("accessRef");
+            Assert.Equal(new[] { "1001-0001-*", "1001-0002-*" }, Rows("TWCardRef"));
+            Phone.Tap("addAccessRef");
+            Phone.Pick("getSitePicker", "0003 Airport Farm");
+            Phone.Pick("getTankPicker", "All");
+            Phone.Tap("SAVE");
+            Phone.Select("TWCardRef", "1001-0001-*");
+            Phone.Answer("Yes");
+            Assert.Equal("This permission is successfully deleted", Alert());
+            Assert.Equal(new[] { "1001-0002-*", "1001-0003-*" }, Server.Store.User("b&b").WildCards());
+            Phone.Tap("deleteRef");
+            Phone.Answer("OK");
+            Assert.Null(Server.Store.User("b&b"));
+            Phone.TapInRow("manageUserListView", "guest", "Delete");
+            Phone.Answer("Ok");
+            Assert.Null(Server.Store.User("guest"));
+        }
+
+        [Fact]
+        public void OlderPages_AServerError_ShowsAFailure_AndNothingCrashes()
+        {
+            OpenOlderUser("guest");
+            Phone.Tap("editRef");
+            Server.FailStatus = 500;
+            Phone.Tap("updateRef");
+            Assert.Equal("Please Check Credentials", Alert());
+            Assert.IsType<EditManageUserPage>(Phone.Page);
+            Phone.Back();
+            Phone.Tap("deleteRef");
+            Phone.Answer("OK");
+            Assert.Equal("Please Check Credentials", Alert());
+            Phone.Tap("accessRef");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Phone.Tap("addAccessRef");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Phone.Back();
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Phone.Back();
+            Phone.Back();
+            Assert.Equal("Please Check Credentials", Alert());
+            Phone.Tap("ADD NEW USER");
+            Phone.Type("userNameRef", "plee");
+            Phone.Pick("UserRoleRef", "Operator");
+            Phone.Tap("SaveRef");
+            Assert.Equal("Please Check Credentials", Alert());
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void ManageUsers_ALostNetwork_ShowsAFailure_AndNothingCrashes()
+        {
+            OpenUser("mjones");
+            NetworkDown();
+            Phone.Tap("permissionBtn");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Phone.Tap("SAVE");
+            Assert.Equal("Failed to save change. Please try again.", Alert());
+            Phone.Back();
+            Phone.Tap("tankaccessBtn");
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Server.FailStatus = 500;
+            Phone.Back();
+            Phone.Back();
+            Assert.Equal("Something went wrong. Please try again.", Alert());
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
