@@ -51,55 +51,68 @@ namespace RendaNix.Pages
         }
         public async void GetActions(string AlarmIDD)
         {
-            var HttpClientRef = new HttpClient();
-            var RCactionQuery = "http://monitor-api.example/GetActionsAPI.aspx?AlarmID=" + AlarmIDD + "&AppType=RemoteContactor";
-            var RCactionUserList = await HttpClientRef.GetStringAsync(RCactionQuery);
-            List<ActionModel> ActionList = JsonConvert.DeserializeObject<List<ActionModel>>(RCactionUserList).ToList();
-            ActionListView.ItemsSource = ActionList;
-
-            if (ActionList.Count() >= 10)
+            try
             {
-                addnewactionbuttonTopofPage.IsEnabled = false;
-                addnewactionbuttonTopofPage.TextColor = Color.Gray;
-            }
-            else
-            {
-                addnewactionbuttonTopofPage.IsEnabled = true;
-            }
+                var HttpClientRef = new HttpClient();
+                var RCactionQuery = "http://monitor-api.example/GetActionsAPI.aspx?AlarmID=" + AlarmIDD + "&AppType=RemoteContactor";
+                var RCactionUserList = await HttpClientRef.GetStringAsync(RCactionQuery);
+                List<ActionModel> ActionList = JsonConvert.DeserializeObject<List<ActionModel>>(RCactionUserList).ToList();
+                ActionListView.ItemsSource = ActionList;
 
+                if (ActionList.Count() >= 10)
+                {
+                    addnewactionbuttonTopofPage.IsEnabled = false;
+                    addnewactionbuttonTopofPage.TextColor = Color.Gray;
+                }
+                else
+                {
+                    addnewactionbuttonTopofPage.IsEnabled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
         public async void Button_Clicked_EditAction(object sender, EventArgs e)
         {
-            ActionListView.IsVisible = false;
-            EditStackLayOut.IsVisible = true;
-            addnewactionbuttonTopofPage.IsVisible = false;
-            var button = (Button)sender;
-            ActionID = button.ClassId.ToString();
-            var actiontype = button.CommandParameter.ToString();
-
-            var GetActionInfo = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetActionInfo&ActionID=" + ActionID + "&actiontype=" + actiontype);
-            ActionListForEdit = JsonConvert.DeserializeObject<List<RCActionEditModel>>(GetActionInfo).ToList();
-
-            EnabledPickerEdit.SelectedItem = ActionListForEdit.Select(x => x.EnabledYesNo).First();
-            var userOnRecord = ActionListForEdit.Select(x => x.DisplayName).First();
-
-            if (actiontype=="Send an email")
+            try
             {
-                var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + ClientID);
-                userlist = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
+                ActionListView.IsVisible = false;
+                EditStackLayOut.IsVisible = true;
+                addnewactionbuttonTopofPage.IsVisible = false;
+                var button = (Button)sender;
+                ActionID = button.ClassId.ToString();
+                var actiontype = button.CommandParameter.ToString();
 
-                int UserListSelectedIndex = userlist.FindIndex(x => x.DisplayNamee == userOnRecord);
-                UserListPickerForEdit.ItemsSource = userlist;
-                UserListPickerForEdit.SelectedIndex = UserListSelectedIndex;
+                var GetActionInfo = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetActionInfo&ActionID=" + ActionID + "&actiontype=" + actiontype);
+                ActionListForEdit = JsonConvert.DeserializeObject<List<RCActionEditModel>>(GetActionInfo).ToList();
+
+                EnabledPickerEdit.SelectedItem = ActionListForEdit.Select(x => x.EnabledYesNo).First();
+                var userOnRecord = ActionListForEdit.Select(x => x.DisplayName).First();
+
+                if (actiontype=="Send an email")
+                {
+                    var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + ClientID);
+                    userlist = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
+
+                    int UserListSelectedIndex = userlist.FindIndex(x => x.DisplayNamee == userOnRecord);
+                    UserListPickerForEdit.ItemsSource = userlist;
+                    UserListPickerForEdit.SelectedIndex = UserListSelectedIndex;
+                }
+                else
+                {
+                    var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + ClientID);
+                    userlistvoice = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
+
+                    int UserListSelectedIndex = userlistvoice.FindIndex(x => x.DisplayNamee == userOnRecord);
+                    UserListPickerForEdit.ItemsSource = userlistvoice;
+                    UserListPickerForEdit.SelectedIndex = UserListSelectedIndex;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + ClientID);
-                userlistvoice = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
-
-                int UserListSelectedIndex = userlistvoice.FindIndex(x => x.DisplayNamee == userOnRecord);
-                UserListPickerForEdit.ItemsSource = userlistvoice;
-                UserListPickerForEdit.SelectedIndex = UserListSelectedIndex;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         private void CancelActionEditButton_Clicked(object sender, EventArgs e)
@@ -123,81 +136,106 @@ namespace RendaNix.Pages
         }
         private async void SubmitActionChangeButton_Clicked(object sender, EventArgs e)
         {
+            try
+            {
+                string Destination;
+                string Enabled="";
 
-            string Destination;
-            string Enabled="";
+                Destination = ((RCUserNameListModel)UserListPickerForEdit.SelectedItem).ActionEmailID.ToString();
+                if (EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex].ToString() == "Yes")
+                {
+                    Enabled = "True";
+                }
+                else if (EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex].ToString() == "No")
+                {
+                    Enabled = "False";
+                }
 
-            Destination = ((RCUserNameListModel)UserListPickerForEdit.SelectedItem).ActionEmailID.ToString();
-            if (EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex].ToString() == "Yes")
-            {
-                Enabled = "True";
+                var saveactionresult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCSaveActionEdit&ActionID=" + ActionID + "&Enabled=" + Enabled + "&OutputIdentifier=" + Destination);
+                if (saveactionresult.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "Action change is sucessfully saved.", "OK");
+                    OnAppearing();
+                    CancelActionEditButton_Clicked(sender, e);
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Action change failed. Please try again.", "OK");
+                }
             }
-            else if (EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex].ToString() == "No")
+            catch (Exception ex)
             {
-                Enabled = "False";
-            }
-
-            var saveactionresult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCSaveActionEdit&ActionID=" + ActionID + "&Enabled=" + Enabled + "&OutputIdentifier=" + Destination);
-            if (saveactionresult.IsSuccessStatusCode)
-            {
-                await DisplayAlert("Notification", "Action change is sucessfully saved.", "OK");
-                OnAppearing();
-                CancelActionEditButton_Clicked(sender, e);
-            }
-            else
-            {
-                await DisplayAlert("Warning", "Action change failed. Please try again.", "OK");
+                await DisplayAlert("OOPS", "Action change failed. Please try again.", "OK");
             }
         }
         private async void Button_Clicked_DeleteAction(object sender, EventArgs e)
         {
-
-            var button = (Button)sender;
-            var ActionID = button.ClassId.ToString();
-            var Destination = button.CommandParameter.ToString();
-            var answer = await DisplayAlert("Warning", "Are you sure to delete " + Destination + " from receiving alert?", "Yes", "Cancel");
-            if (answer == true)
+            try
             {
-                var Saveresult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" + ActionID);
-                if (Saveresult.IsSuccessStatusCode)
+                var button = (Button)sender;
+                var ActionID = button.ClassId.ToString();
+                var Destination = button.CommandParameter.ToString();
+                var answer = await DisplayAlert("Warning", "Are you sure to delete " + Destination + " from receiving alert?", "Yes", "Cancel");
+                if (answer == true)
                 {
-                    await DisplayAlert("Notification", "Action deletion is successful.", "OK");
-                    OnAppearing();
-                }
-                else
-                {
-                    await DisplayAlert("Warning", "Failed to delete action. Please try again.", "OK");
+                    var Saveresult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" + ActionID);
+                    if (Saveresult.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Action deletion is successful.", "OK");
+                        OnAppearing();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to delete action. Please try again.", "OK");
+                    }
                 }
             }
-
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to delete action. Please try again.", "OK");
+            }
         }
 
         public async void GetUserDestinationList()
         {
-            var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + ClientID);
-            userlist = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
-            if (!(userlist.Any()))
+            try
             {
-                await DisplayAlert("Warning", "No existing recipient for text/email alert. Please click 'Manage Text/Email Recipient Info' button to add new recipient info.", "OK");
+                var getuserlist = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + ClientID);
+                userlist = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlist).ToList();
+                if (!(userlist.Any()))
+                {
+                    await DisplayAlert("Warning", "No existing recipient for text/email alert. Please click 'Manage Text/Email Recipient Info' button to add new recipient info.", "OK");
 
+                }
+                else
+                {
+                    UserListPicker.ItemsSource = userlist;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                UserListPicker.ItemsSource = userlist;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
         public async void GetUserDestinationListVoice()
         {
-            var getuserlistvoice = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + ClientID);
-            userlistvoice = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlistvoice).ToList();
-            if (!(userlistvoice.Any()))
+            try
             {
-                await DisplayAlert("Warning", "No existing recipient for voice alert. Please click 'Manage Voice Recipient Info' button to add new recipient info.", "OK");
+                var getuserlistvoice = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + ClientID);
+                userlistvoice = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(getuserlistvoice).ToList();
+                if (!(userlistvoice.Any()))
+                {
+                    await DisplayAlert("Warning", "No existing recipient for voice alert. Please click 'Manage Voice Recipient Info' button to add new recipient info.", "OK");
 
+                }
+                else
+                {
+                    UserListPickerVoice.ItemsSource = userlistvoice;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                UserListPickerVoice.ItemsSource = userlistvoice;
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
@@ -284,26 +322,32 @@ namespace RendaNix.Pages
 
         public async void GetPhoneCarrierList()
         {
-            var GetSitesResult = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-            List<GetSiteModel> sitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(GetSitesResult).ToList();
+            try
+            {
+                var GetSitesResult = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+                List<GetSiteModel> sitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(GetSitesResult).ToList();
 
-            GetSiteModel att = new GetSiteModel();
-            GetSiteModel sprint = new GetSiteModel();
-            GetSiteModel tmobile = new GetSiteModel();
-            GetSiteModel verizon = new GetSiteModel();
+                GetSiteModel att = new GetSiteModel();
+                GetSiteModel sprint = new GetSiteModel();
+                GetSiteModel tmobile = new GetSiteModel();
+                GetSiteModel verizon = new GetSiteModel();
 
-            att.SiteID = "AT&T";
-            sprint.SiteID = "Sprint";
-            tmobile.SiteID = "T-Mobile";
-            verizon.SiteID = "Verizon";
+                att.SiteID = "AT&T";
+                sprint.SiteID = "Sprint";
+                tmobile.SiteID = "T-Mobile";
+                verizon.SiteID = "Verizon";
 
-            sitelist.Insert(0, att);
-            sitelist.Insert(1, sprint);
-            sitelist.Insert(2, tmobile);
-            sitelist.Insert(3, verizon);
+                sitelist.Insert(0, att);
+                sitelist.Insert(1, sprint);
+                sitelist.Insert(2, tmobile);
+                sitelist.Insert(3, verizon);
 
-            PhoneCarrierPicker.ItemsSource = sitelist;
-
+                PhoneCarrierPicker.ItemsSource = sitelist;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         private async void AddnewdestinationButton_Clicked(object sender, EventArgs e)

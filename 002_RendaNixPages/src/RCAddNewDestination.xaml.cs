@@ -14,7 +14,7 @@ namespace RendaNix.Pages
         HttpClient client = new HttpClient();
         string clientID = "";
         string actionType = "";
-        System.Text.RegularExpressions.Regex EmailRegex = new System.Text.RegularExpressions.Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$");
+        System.Text.RegularExpressions.Regex EmailRegex = new System.Text.RegularExpressions.Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$");
 
         public RCAddNewDestination(string clientIDRef, string actionTypeRef)
         {
@@ -66,160 +66,176 @@ namespace RendaNix.Pages
         private async void addnewdestinationButton_Clicked(object sender, EventArgs e)
         
     {
-
-            if (actionType == "text")
-            {
-                 if (!string.IsNullOrEmpty(PhoneNumberEntry.Text) && PhoneNumberEntry.Text.Length == 10 && !string.IsNullOrEmpty(DisplayNameEntry.Text) && PhoneCarrierPicker.SelectedIndex != -1)
+        try
+        {
+                if (actionType == "text")
                 {
-                    if (IsTextNumberDigits(PhoneNumberEntry.Text))
+                     if (!string.IsNullOrEmpty(PhoneNumberEntry.Text) && PhoneNumberEntry.Text.Length == 10 && !string.IsNullOrEmpty(DisplayNameEntry.Text) && PhoneCarrierPicker.SelectedIndex != -1)
                     {
-
-                        var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntry.Text) + "&PhoneNumber=" + Uri.EscapeDataString(PhoneNumberEntry.Text) + "&EmailDomain=" + Uri.EscapeDataString(emaildomainEntry.Text ?? "") + "&actionType=textemail");
-                        if (httpResponse.IsSuccessStatusCode)
+                        if (IsTextNumberDigits(PhoneNumberEntry.Text))
                         {
-                            await DisplayAlert("", "New destination is added.", "OK");
-                            await Navigation.PopAsync();
+
+                            var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntry.Text) + "&PhoneNumber=" + Uri.EscapeDataString(PhoneNumberEntry.Text) + "&EmailDomain=" + Uri.EscapeDataString(emaildomainEntry.Text ?? "") + "&actionType=textemail");
+                            if (httpResponse.IsSuccessStatusCode)
+                            {
+                                await DisplayAlert("", "New destination is added.", "OK");
+                                await Navigation.PopAsync();
+                            }
+                            else
+                            {
+                                await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            }
+
                         }
                         else
                         {
-                            await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            await DisplayAlert("Warning", "Invalid number (contains letters, dashes, or special characters)", "OK");
                         }
 
                     }
                     else
                     {
-                        await DisplayAlert("Warning", "Invalid number (contains letters, dashes, or special characters)", "OK");
+                        await DisplayAlert("Warning", "One of the fields is empty and/or invalid input (phone number needs 10 digits).", "OK");
                     }
-
                 }
-                else
+                else if (actionType == "email")
                 {
-                    await DisplayAlert("Warning", "One of the fields is empty and/or invalid input (phone number needs 10 digits).", "OK");
-                }
-            }
-            else if (actionType == "email")
-            {
-                if (!string.IsNullOrEmpty(DisplayNameEntryEmail.Text) && !string.IsNullOrEmpty(EmailEntry.Text))
-                {
-                    if (ValidateEmail(EmailEntry.Text))
-                    {                 
+                    if (!string.IsNullOrEmpty(DisplayNameEntryEmail.Text) && !string.IsNullOrEmpty(EmailEntry.Text))
+                    {
+                        if (ValidateEmail(EmailEntry.Text))
+                        {                 
 
-                        var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntryEmail.Text) + "&PhoneNumber=" + Uri.EscapeDataString(EmailEntry.Text) + "&EmailDomain="+Uri.EscapeDataString(EmailEntry.Text)+"&actionType=email");
-                        if (httpResponse.IsSuccessStatusCode) 
-                        {
-                            await DisplayAlert("", "New destination is added.", "OK");
-                            await Navigation.PopAsync();
+                            var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntryEmail.Text) + "&PhoneNumber=" + Uri.EscapeDataString(EmailEntry.Text) + "&EmailDomain="+Uri.EscapeDataString(EmailEntry.Text)+"&actionType=email");
+                            if (httpResponse.IsSuccessStatusCode) 
+                            {
+                                await DisplayAlert("", "New destination is added.", "OK");
+                                await Navigation.PopAsync();
+                            }
+                            else
+                            {
+                                await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            }
+
+
                         }
                         else
                         {
-                            await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            await DisplayAlert("Warning", "Invalid email address. Please try again.", "OK");
                         }
-
-
-                    }
-                    else
-                    {
-                        await DisplayAlert("Warning", "Invalid email address. Please try again.", "OK");
-                    }
                     
 
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "One of the fields is empty.", "OK");
+                    }
                 }
+
                 else
                 {
-                    await DisplayAlert("Warning", "One of the fields is empty.", "OK");
-                }
-            }
+                    if (!string.IsNullOrEmpty(PhoneNumberEntryVoice.Text) && PhoneNumberEntryVoice.Text.Length == 10 && !string.IsNullOrEmpty(DisplayNameEntryVoice.Text))
+                    {
 
-            else
-            {
-                if (!string.IsNullOrEmpty(PhoneNumberEntryVoice.Text) && PhoneNumberEntryVoice.Text.Length == 10 && !string.IsNullOrEmpty(DisplayNameEntryVoice.Text))
-                {
-
-                    if (IsVoiceNumberDigits(PhoneNumberEntryVoice.Text))
-                    {                   
+                        if (IsVoiceNumberDigits(PhoneNumberEntryVoice.Text))
+                        {                   
 
 
-                        var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntryVoice.Text) + "&PhoneNumber=" + Uri.EscapeDataString(PhoneNumberEntryVoice.Text) + "&EmailDomain=NoDomain&actionType=voice");
-                        if (httpResponse.IsSuccessStatusCode)
-                        {
-                            await DisplayAlert("", "New destination is added.", "OK");
-                            await Navigation.PopAsync();
+                            var httpResponse = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + Uri.EscapeDataString(clientID ?? "") + "&DisplayName=" + Uri.EscapeDataString(DisplayNameEntryVoice.Text) + "&PhoneNumber=" + Uri.EscapeDataString(PhoneNumberEntryVoice.Text) + "&EmailDomain=NoDomain&actionType=voice");
+                            if (httpResponse.IsSuccessStatusCode)
+                            {
+                                await DisplayAlert("", "New destination is added.", "OK");
+                                await Navigation.PopAsync();
+                            }
+                            else
+                            {
+                                await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            }
+
                         }
                         else
                         {
-                            await DisplayAlert("Warning", "Failed to add new destination.", "OK");
+                            await DisplayAlert("Warning", "Number entered is invalid (contains letters, dashes, or special characters)", "OK");
                         }
+
 
                     }
                     else
                     {
-                        await DisplayAlert("Warning", "Number entered is invalid (contains letters, dashes, or special characters)", "OK");
+                        await DisplayAlert("Warning", "One of the fields is empty and/or invalid input (phone number needs 10 digits).", "OK");
                     }
-
-
                 }
-                else
-                {
-                    await DisplayAlert("Warning", "One of the fields is empty and/or invalid input (phone number needs 10 digits).", "OK");
-                }
-            }
-
-            
-
-          
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("OOPS", "Failed to add new destination.", "OK");
+        }
         }
 
         private async void PhoneCarrierPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] == "AT&T")
+            try
             {
-                var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
-                var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
-                var list = cds.ToList();
+                if (PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] == "AT&T")
+                {
+                    var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
+                    var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
+                    var list = cds.ToList();
 
-                emaildomainEntry.Text = list.Select(x => x.SiteID).First();
+                    emaildomainEntry.Text = list.Select(x => x.SiteID).First();
+                }
+                else if (PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] == "Rogers AT&T Wireless")
+                {
+                    var final = "Rogers AT%26T Wireless";
+                    var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + final);
+                    var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
+                    var list = cds.ToList();
+
+                    emaildomainEntry.Text = list.Select(x => x.SiteID).First();
+                }
+
+                else
+                {
+                    var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + Uri.EscapeDataString(PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] ?? ""));
+                    var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
+                    var list = cds.ToList();
+
+                    emaildomainEntry.Text = list.Select(x => x.SiteID).First();
+                }
             }
-            else if (PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] == "Rogers AT&T Wireless")
+            catch (Exception ex)
             {
-                var final = "Rogers AT%26T Wireless";
-                var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + final);
-                var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
-                var list = cds.ToList();
-
-                emaildomainEntry.Text = list.Select(x => x.SiteID).First();
-            }
-
-            else
-            {
-                var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + Uri.EscapeDataString(PhoneCarrierPicker.Items[PhoneCarrierPicker.SelectedIndex] ?? ""));
-                var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
-                var list = cds.ToList();
-
-                emaildomainEntry.Text = list.Select(x => x.SiteID).First();
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
         public async void GetPhoneCarrierList()
         {
-            var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-            var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
-            var list = cds.ToList();
+            try
+            {
+                var resultHolder = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+                var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
+                var list = cds.ToList();
 
-            GetSiteModel het = new GetSiteModel();
-            GetSiteModel het2 = new GetSiteModel();
-            GetSiteModel het3 = new GetSiteModel();
-            GetSiteModel het4 = new GetSiteModel();
-            het.SiteID = "AT&T";
-            het2.SiteID = "Sprint";
-            het3.SiteID = "T-Mobile";
-            het4.SiteID = "Verizon";
-            list.Insert(0, het);
-            list.Insert(1, het2);
-            list.Insert(2, het3);
-            list.Insert(3, het4);
+                GetSiteModel het = new GetSiteModel();
+                GetSiteModel het2 = new GetSiteModel();
+                GetSiteModel het3 = new GetSiteModel();
+                GetSiteModel het4 = new GetSiteModel();
+                het.SiteID = "AT&T";
+                het2.SiteID = "Sprint";
+                het3.SiteID = "T-Mobile";
+                het4.SiteID = "Verizon";
+                list.Insert(0, het);
+                list.Insert(1, het2);
+                list.Insert(2, het3);
+                list.Insert(3, het4);
 
 
-            PhoneCarrierPicker.ItemsSource = list;
+                PhoneCarrierPicker.ItemsSource = list;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         private void addnewdestinationButtonEmail_Clicked(object sender, EventArgs e)

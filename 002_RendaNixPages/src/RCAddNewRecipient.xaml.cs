@@ -36,7 +36,7 @@ namespace RendaNix.Pages
         string emailID = "";
         string voiceID = "";
 
-        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
 
         public RCAddNewRecipient(string clientidref, string alarmidref, string tankidref)
         {
@@ -76,7 +76,7 @@ namespace RendaNix.Pages
             return EmailRegex.IsMatch(email);
         }
 
-        public async void GetRecipientInfo()
+        public async Task GetRecipientInfo()
         {
             string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd()) + "&ClientID=" + clientid;
             var result1 = await client.GetStringAsync(url1);
@@ -151,9 +151,7 @@ namespace RendaNix.Pages
 
                     if (success1 == true && success2 == true && success3 == true)
                     {
-                        GetRecipientInfo();
-
-                        await Task.Delay(600);
+                        await GetRecipientInfo();
 
                         if (textCB1.IsChecked == true)
                         {
@@ -209,7 +207,7 @@ namespace RendaNix.Pages
                             success6 = true;
                         }
 
-                        if (success4 == true && success5 == true)
+                        if (success4 == true && success5 == true && success6 == true)
                         {
                             await DisplayAlert("", "Setup is successfully saved.", "OK");
                             await Navigation.PopAsync();
@@ -254,161 +252,180 @@ namespace RendaNix.Pages
 
         public async void GetPhoneCarrierList()
         {
-            string url = "http://monitoring.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers";
-            var getPhoneCarrierListResult = await client.GetStringAsync(url);
-            var getPhoneCarrierListList = JsonConvert.DeserializeObject<List<GetSiteModel>>(getPhoneCarrierListResult);
+            try
+            {
+                string url = "http://monitoring.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers";
+                var getPhoneCarrierListResult = await client.GetStringAsync(url);
+                var getPhoneCarrierListList = JsonConvert.DeserializeObject<List<GetSiteModel>>(getPhoneCarrierListResult);
 
-            GetSiteModel a = new GetSiteModel();
-            a.SiteID = "AT&T";
-            GetSiteModel b = new GetSiteModel();
-            b.SiteID = "Sprint";
-            GetSiteModel c = new GetSiteModel();
-            c.SiteID = "T-Mobile";
-            GetSiteModel d = new GetSiteModel();
-            d.SiteID = "Verizon";
+                GetSiteModel a = new GetSiteModel();
+                a.SiteID = "AT&T";
+                GetSiteModel b = new GetSiteModel();
+                b.SiteID = "Sprint";
+                GetSiteModel c = new GetSiteModel();
+                c.SiteID = "T-Mobile";
+                GetSiteModel d = new GetSiteModel();
+                d.SiteID = "Verizon";
 
-            getPhoneCarrierListList.Insert(0, a);
-            getPhoneCarrierListList.Insert(1, b);
-            getPhoneCarrierListList.Insert(2, c);
-            getPhoneCarrierListList.Insert(3, d);
+                getPhoneCarrierListList.Insert(0, a);
+                getPhoneCarrierListList.Insert(1, b);
+                getPhoneCarrierListList.Insert(2, c);
+                getPhoneCarrierListList.Insert(3, d);
 
-            //Binding data in picker to show carriers
-            providerPicker.ItemsSource = getPhoneCarrierListList;
+                //Binding data in picker to show carriers
+                providerPicker.ItemsSource = getPhoneCarrierListList;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         private async void PhoneCarrierPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (providerPicker.Items[providerPicker.SelectedIndex] == "AT&T")
+            try
             {
-                //Send web request to retrieve email extension of carrier selected in above picker
-                string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T";
-                var result1 = await client.GetStringAsync(url1);
+                if (providerPicker.Items[providerPicker.SelectedIndex] == "AT&T")
+                {
+                    //Send web request to retrieve email extension of carrier selected in above picker
+                    string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T";
+                    var result1 = await client.GetStringAsync(url1);
 
-                //Store fetched result in a list.
-                var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
+                    //Store fetched result in a list.
+                    var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
 
-                extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
+                    extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
+                }
+                else if (providerPicker.Items[providerPicker.SelectedIndex] == "Rogers AT&T Wireless")
+                {
+                    string escape4 = "Rogers AT%26T Wireless";
+                    //Send web request to retrieve email extension of carrier selected in above picker
+                    string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + escape4;
+                    var result1 = await client.GetStringAsync(url1);
+
+                    //Store fetched result in a list.
+                    var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
+
+                    extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
+                }
+                else
+                {
+                    var phoneCarrierName = providerPicker.Items[providerPicker.SelectedIndex];
+
+                    //Send web request to retrieve email extension of carrier selected in above picker
+                    string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + Uri.EscapeDataString(phoneCarrierName);
+                    var result1 = await client.GetStringAsync(url1);
+
+                    //Store fetched result in a list.
+                    var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
+
+                    extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
+                }
             }
-            else if (providerPicker.Items[providerPicker.SelectedIndex] == "Rogers AT&T Wireless")
+            catch (Exception ex)
             {
-                string escape4 = "Rogers AT%26T Wireless";
-                //Send web request to retrieve email extension of carrier selected in above picker
-                string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + escape4;
-                var result1 = await client.GetStringAsync(url1);
-
-                //Store fetched result in a list.
-                var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
-
-                extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
-            }
-            else
-            {
-                var phoneCarrierName = providerPicker.Items[providerPicker.SelectedIndex];
-
-                //Send web request to retrieve email extension of carrier selected in above picker
-                string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + Uri.EscapeDataString(phoneCarrierName);
-                var result1 = await client.GetStringAsync(url1);
-
-                //Store fetched result in a list.
-                var getPhoneCarrierExtensionList = JsonConvert.DeserializeObject<List<GetSiteModel>>(result1);
-
-                extension = getPhoneCarrierExtensionList.Select(x => x.SiteID).First();
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
         async void saveBtnRC_Clicked(object sender, EventArgs e)
         {
-            if (!string.IsNullOrEmpty(nameEntry.Text) && !string.IsNullOrEmpty(textEntry.Text) && providerPicker.SelectedIndex != -1 && !string.IsNullOrEmpty(emailEntry.Text))
+            try
             {
-                if (ValidateEmail(emailEntry.Text))
+                if (!string.IsNullOrEmpty(nameEntry.Text) && !string.IsNullOrEmpty(textEntry.Text) && providerPicker.SelectedIndex != -1 && !string.IsNullOrEmpty(emailEntry.Text))
                 {
-                    string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + clientid + "&DisplayName=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(textEntry.Text.TrimEnd()) + "&EmailDomain=" + Uri.EscapeDataString(extension.TrimEnd()) + "&actionType=textemail";
-                    var response1 = await client.GetAsync(url1);
-                    if (response1.IsSuccessStatusCode)
+                    if (ValidateEmail(emailEntry.Text))
                     {
-                        success1 = true;
-                    }
-                    else
-                    {
-                        success1 = false;
-                    }
-
-                    string url2 = "http://monitoring.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + clientid + "&DisplayName=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&EmailDomain=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&actionType=email";
-                    var response2 = await client.GetAsync(url2);
-                    if (response2.IsSuccessStatusCode)
-                    {
-                        success2 = true;
-                    }
-                    else
-                    {
-                        success2 = false;
-                    }
-
-                    if (success1 == true && success2 == true)
-                    {
-                        GetRecipientInfo();
-
-                        await Task.Delay(600);
-
-                        if (textCB1.IsChecked == true)
+                        string url1 = "http://monitoring.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + clientid + "&DisplayName=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(textEntry.Text.TrimEnd()) + "&EmailDomain=" + Uri.EscapeDataString(extension.TrimEnd()) + "&actionType=textemail";
+                        var response1 = await client.GetAsync(url1);
+                        if (response1.IsSuccessStatusCode)
                         {
-                            string url4 = "http://monitoring.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + textID + "&ActionType=textemail";
-                            var response4 = await client.GetAsync(url4);
-                            if (response4.IsSuccessStatusCode)
+                            success1 = true;
+                        }
+                        else
+                        {
+                            success1 = false;
+                        }
+
+                        string url2 = "http://monitoring.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" + clientid + "&DisplayName=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&EmailDomain=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&actionType=email";
+                        var response2 = await client.GetAsync(url2);
+                        if (response2.IsSuccessStatusCode)
+                        {
+                            success2 = true;
+                        }
+                        else
+                        {
+                            success2 = false;
+                        }
+
+                        if (success1 == true && success2 == true)
+                        {
+                            await GetRecipientInfo();
+
+                            if (textCB1.IsChecked == true)
+                            {
+                                string url4 = "http://monitoring.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + textID + "&ActionType=textemail";
+                                var response4 = await client.GetAsync(url4);
+                                if (response4.IsSuccessStatusCode)
+                                {
+                                    success4 = true;
+                                }
+                                else
+                                {
+                                    success4 = false;
+                                }
+                            }
+                            else
                             {
                                 success4 = true;
                             }
-                            else
-                            {
-                                success4 = false;
-                            }
-                        }
-                        else
-                        {
-                            success4 = true;
-                        }
 
-                        if (emailCB1.IsChecked == true)
-                        {
-                            string url5 = "http://monitoring.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + emailID + "&ActionType=email";
-                            var response5 = await client.GetAsync(url5);
-                            if (response5.IsSuccessStatusCode)
+                            if (emailCB1.IsChecked == true)
+                            {
+                                string url5 = "http://monitoring.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + emailID + "&ActionType=email";
+                                var response5 = await client.GetAsync(url5);
+                                if (response5.IsSuccessStatusCode)
+                                {
+                                    success5 = true;
+                                }
+                                else
+                                {
+                                    success5 = false;
+                                }
+                            }
+                            else
                             {
                                 success5 = true;
                             }
+
+                            if (success4 == true && success5 == true)
+                            {
+                                await DisplayAlert("", "Setup is successfully saved.", "OK");
+                                await Navigation.PopAsync();
+                            }
                             else
                             {
-                                success5 = false;
+                                await DisplayAlert("Warning", "Failed to setup. Please try again or contact your administration.", "OK");
                             }
                         }
                         else
                         {
-                            success5 = true;
-                        }
-
-                        if (success4 == true && success5 == true)
-                        {
-                            await DisplayAlert("", "Setup is successfully saved.", "OK");
-                            await Navigation.PopAsync();
-                        }
-                        else
-                        {
-                            await DisplayAlert("Warning", "Failed to setup. Please try again or contact your administration.", "OK");
+                            await DisplayAlert("Warning", "Failed to add recipient's information. Please try again or contact your administration.", "OK");
                         }
                     }
                     else
                     {
-                        await DisplayAlert("Warning", "Failed to add recipient's information. Please try again or contact your administration.", "OK");
+                        await DisplayAlert("Warning", "Email address is invalid. Please try again.", "OK");
                     }
                 }
                 else
                 {
-                    await DisplayAlert("Warning", "Email address is invalid. Please try again.", "OK");
+                    await DisplayAlert("Warning", "One or more fields are empty. Please complete before SAVE.", "OK");
                 }
             }
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Warning", "One or more fields are empty. Please complete before SAVE.", "OK");
+                await DisplayAlert("OOPS", "Failed to setup. Please try again or contact your administration.", "OK");
             }
         }
 

@@ -40,62 +40,74 @@ namespace RendaNix.Pages
 
         public async void getDestinationInfoForEdit()
         {
+            try
+            {
+                var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=textemail");
+                List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
 
-            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=textemail");
-            List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
-
-            nameEntry.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
-            cellEntry.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
-            carrierEntry.Text = "@" + poItems.Select(x => x.Carrier).FirstOrDefault();
-
-
+                nameEntry.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+                cellEntry.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+                carrierEntry.Text = "@" + poItems.Select(x => x.Carrier).FirstOrDefault();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         public async void getDestinationInfoForEditVoice()
         {
+            try
+            {
+                var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=voice");
+                List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
 
-            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=voice");
-            List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
-
-            nameEntryVoice.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
-            cellEntryVoice.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
-            
-
-
+                nameEntryVoice.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+                cellEntryVoice.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
 
 
         async void saveBtn_Clicked(object sender, EventArgs e)
         {
-
-            if (actionType == "textemail")
+            try
             {
-                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd().TrimEnd() + carrierEntry.Text.TrimEnd().TrimEnd()) + "&actiontype=textemail"); 
-                if (result.IsSuccessStatusCode)
+                if (actionType == "textemail")
                 {
-                    await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
-                    await Navigation.PopAsync();
+                    var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntry.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd().TrimEnd() + carrierEntry.Text.TrimEnd().TrimEnd()) + "&actiontype=textemail"); 
+                    if (result.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                    }
                 }
                 else
                 {
-                    await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                    var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntryVoice.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntryVoice.Text.TrimEnd().TrimEnd()) + "&actiontype=voice");
+                    if (result.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
+                    }
                 }
             }
-            else
+            catch (Exception ex)
             {
-                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCSaveChangeDestination&ActionEmailID=" + ActionEmailID + "&Name=" + Uri.EscapeDataString(nameEntryVoice.Text.TrimEnd().TrimEnd()) + "&Address=" + Uri.EscapeDataString(cellEntryVoice.Text.TrimEnd().TrimEnd()) + "&actiontype=voice");
-                if (result.IsSuccessStatusCode)
-                {
-                    await DisplayAlert("Notification", "Change for this destination is sucessfully saved.", "OK");
-                    await Navigation.PopAsync();
-                }
-                else
-                {
-                    await DisplayAlert("Warning", "Failed to save change. Please try again.", "OK");
-                }
+                await DisplayAlert("OOPS", "Failed to save change. Please try again.", "OK");
             }
-
         }
 
 

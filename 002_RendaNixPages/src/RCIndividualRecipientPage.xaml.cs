@@ -42,7 +42,7 @@ namespace RendaNix.Pages
         int emailChangedFlag;
         int voiceChangedFlag;
 
-        readonly Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        readonly Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
         public bool ValidateEmail(string email)
         {
             if (string.IsNullOrWhiteSpace(email))
@@ -92,22 +92,29 @@ namespace RendaNix.Pages
         
         public async void GetPhoneCarrierList()
         {
-            var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-            List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
-            GetSiteModel item1 = new GetSiteModel { SiteID = "AT&T" };
-            GetSiteModel item2 = new GetSiteModel { SiteID = "Sprint" };
-            GetSiteModel item3 = new GetSiteModel { SiteID = "T-Mobile" };
-            GetSiteModel item4 = new GetSiteModel { SiteID = "Verizon" };
-            allitems.Insert(0, item1);
-            allitems.Insert(1,item2);
-            allitems.Insert(2,item3);
-            allitems.Insert(3,item4);
-            providerPicker.ItemsSource = allitems;
+            try
+            {
+                var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+                List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
+                GetSiteModel item1 = new GetSiteModel { SiteID = "AT&T" };
+                GetSiteModel item2 = new GetSiteModel { SiteID = "Sprint" };
+                GetSiteModel item3 = new GetSiteModel { SiteID = "T-Mobile" };
+                GetSiteModel item4 = new GetSiteModel { SiteID = "Verizon" };
+                allitems.Insert(0, item1);
+                allitems.Insert(1,item2);
+                allitems.Insert(2,item3);
+                allitems.Insert(3,item4);
+                providerPicker.ItemsSource = allitems;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
-        public async void GetRecipientInfoForRC()
+        public async Task GetRecipientInfoForRC()
         {
             var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" +
-                displayname+"&ClientID="+ clientid);
+                Uri.EscapeDataString(displayname)+"&ClientID="+ clientid);
             List<RCIndividualRecipientInfoModel> items = JsonConvert.DeserializeObject<List<RCIndividualRecipientInfoModel>>(contentString).ToList();
             foreach (RCIndividualRecipientInfoModel item in items)
             {
@@ -137,23 +144,33 @@ namespace RendaNix.Pages
         }
         public async void GetRecipientInfo()
         {
-            string actionType = "";
-            var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" +
-                displayname+"&ClientID="+ clientid);
-            List<RCIndividualRecipientInfoModel> items = JsonConvert.DeserializeObject<List<RCIndividualRecipientInfoModel>>(contentString).ToList();
-            foreach (RCIndividualRecipientInfoModel item in items)
+            try
             {
-
-                if (item.info.Contains("@"))
+                string actionType = "";
+                var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" +
+                    Uri.EscapeDataString(displayname)+"&ClientID="+ clientid);
+                List<RCIndividualRecipientInfoModel> items = JsonConvert.DeserializeObject<List<RCIndividualRecipientInfoModel>>(contentString).ToList();
+                foreach (RCIndividualRecipientInfoModel item in items)
                 {
-                    if (item.info.Length > 10) {
-                        if (IsNumeric(item.info.Substring(0, 10)))
-                        {
-                            actionType = "text";
-                            textID = item.id;
-                            textlabel.Text = item.info.Substring(0, 10).TrimStart().TrimEnd();
-                            providerEntry.Text = item.info.Substring(10).TrimStart().TrimEnd();
-                            textOriginal = item.info.TrimEnd();
+
+                    if (item.info.Contains("@"))
+                    {
+                        if (item.info.Length > 10) {
+                            if (IsNumeric(item.info.Substring(0, 10)))
+                            {
+                                actionType = "text";
+                                textID = item.id;
+                                textlabel.Text = item.info.Substring(0, 10).TrimStart().TrimEnd();
+                                providerEntry.Text = item.info.Substring(10).TrimStart().TrimEnd();
+                                textOriginal = item.info.TrimEnd();
+                            }
+                            else
+                            {
+                                actionType = "email";
+                                emailID = item.id;
+                                emaillabel.Text = item.info.TrimEnd().TrimStart();
+                                emailOriginal = item.info.TrimEnd().TrimStart();
+                            }
                         }
                         else
                         {
@@ -165,76 +182,72 @@ namespace RendaNix.Pages
                     }
                     else
                     {
-                        actionType = "email";
-                        emailID = item.id;
-                        emaillabel.Text = item.info.TrimEnd().TrimStart();
-                        emailOriginal = item.info.TrimEnd().TrimStart();
+                        actionType = "voice";
+                        voiceID = item.id;
+                        voicelabel.Text = item.info.TrimEnd().TrimStart();
                     }
-                }
-                else
-                {
-                    actionType = "voice";
-                    voiceID = item.id;
-                    voicelabel.Text = item.info.TrimEnd().TrimStart();
-                }
-                if (string.IsNullOrEmpty(textlabel.Text))
-                {
-                    providerEntry.IsVisible = false;
-                    providerPicker.IsVisible = true;
-                }
-                else
-                {
-                    providerEntry.IsVisible = true;
-                    providerPicker.IsVisible = false;
-                }
-                var check = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCCheckIfActionSetUp&id=" +
-                item.id+"&clientid="+clientid+"&alarmid="+alarmid+"&secondalarmid="+secondalarmid);
-                List<RCCheckIfActionSetupModel> item2 = JsonConvert.DeserializeObject<List<RCCheckIfActionSetupModel>>(check).ToList();
-                if (item2.Any())
-                {
-                    switch (actionType)
+                    if (string.IsNullOrEmpty(textlabel.Text))
                     {
-                        case "text":
-                            textCB.IsChecked = true;
-                            currenttextCB = true;
-                            actionidtext1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                            actionidtext2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
-
-                            break;
-                        case "email":
-                            emailCB.IsChecked = true;
-                            currentemailCB = true;
-                            actionidemail1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                            actionidemail2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
-
-                            break;
-                        case "voice":
-                            voiceCB.IsChecked = true;
-                            currentvoiceCB = true;
-                            actionidvoice1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                            actionidvoice2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
-                            break;
+                        providerEntry.IsVisible = false;
+                        providerPicker.IsVisible = true;
                     }
-                }
-                else
-                {
-                    switch (actionType)
+                    else
                     {
-                        case "text":
-                            textCB.IsChecked = false;
-                            break;
-                        case "email":
-                            emailCB.IsChecked = false;
-                            break;
-                        case "voice":
-                            voiceCB.IsChecked = false;
-                            break;
+                        providerEntry.IsVisible = true;
+                        providerPicker.IsVisible = false;
+                    }
+                    var check = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCCheckIfActionSetUp&id=" +
+                    item.id+"&clientid="+clientid+"&alarmid="+alarmid+"&secondalarmid="+secondalarmid);
+                    List<RCCheckIfActionSetupModel> item2 = JsonConvert.DeserializeObject<List<RCCheckIfActionSetupModel>>(check).ToList();
+                    if (item2.Any())
+                    {
+                        switch (actionType)
+                        {
+                            case "text":
+                                textCB.IsChecked = true;
+                                currenttextCB = true;
+                                actionidtext1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidtext2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+
+                                break;
+                            case "email":
+                                emailCB.IsChecked = true;
+                                currentemailCB = true;
+                                actionidemail1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidemail2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+
+                                break;
+                            case "voice":
+                                voiceCB.IsChecked = true;
+                                currentvoiceCB = true;
+                                actionidvoice1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidvoice2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+                                break;
+                        }
+                    }
+                    else
+                    {
+                        switch (actionType)
+                        {
+                            case "text":
+                                textCB.IsChecked = false;
+                                break;
+                            case "email":
+                                emailCB.IsChecked = false;
+                                break;
+                            case "voice":
+                                voiceCB.IsChecked = false;
+                                break;
+                        }
                     }
                 }
+
+                emailOriginal = emaillabel.Text;
             }
-
-            emailOriginal = emaillabel.Text;
-
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
         public async void ApplyRecipientToAllDevicesAlert()
         {
@@ -466,209 +479,235 @@ namespace RendaNix.Pages
 
         private async void savebtnRC_Clicked(object sender, EventArgs e)
         {
-            HttpResponseMessage response;
-            HttpResponseMessage delete1;
-            HttpResponseMessage delete2;
-            bool successapi1;
-            bool successapi2;
-            if(string.IsNullOrEmpty(emaillabel.Text) || (string.IsNullOrEmpty(textlabel.Text) && providerPicker.SelectedIndex == -1))
+            try
             {
-                await DisplayAlert("Warning", "Cell number and/or email address are empty. Please update before SAVE CHANGE.", "OK");
-            }
-            else
-            {
-
-                //test if textchange
-                if (textChangedFlag == 1)
+                HttpResponseMessage response;
+                HttpResponseMessage delete1;
+                HttpResponseMessage delete2;
+                bool successapi1;
+                bool successapi2;
+                if(string.IsNullOrEmpty(emaillabel.Text) || (string.IsNullOrEmpty(textlabel.Text) && providerPicker.SelectedIndex == -1))
                 {
-                    string emailextension = "";
-                    if (string.IsNullOrEmpty(providerEntry.Text))
-                    {
-                        if (!string.IsNullOrEmpty(extensionglobal))
-                        {
-                            emailextension = extensionglobal;
-                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" +
-                                          clientid +
-                                          "&DisplayName=" + Uri.EscapeDataString(displayname.TrimEnd().TrimStart()) +
-                                          "&PhoneNumber=" + Uri.EscapeDataString(textlabel.Text.TrimEnd()) +
-                                          "&EmailDomain=" + Uri.EscapeDataString(emailextension.TrimEnd()) +
-                                          "&actionType=textemail");
-
-                        }
-                    }
-                    else
-                    {
-                        emailextension = providerEntry.Text.TrimEnd();
-                        response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCUpdateRecipientInfo&id=" +
-                                          textID + "&ActionType=text&address=" + Uri.EscapeDataString(textlabel.Text.TrimEnd() + emailextension));
-                    }
-                  
-                }
-
-                ////test if email change
-                if (emailChangedFlag == 1)
-                {
-                    if (!string.IsNullOrEmpty(emailOriginal))
-                    {
-                        response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCUpdateRecipientInfo&id=" +
-                        emailID + "&ActionType=email&address=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()));
-
-                    }
-                    else
-                    {
-                        response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" +
-                                        clientid +
-                                        "&DisplayName=" + Uri.EscapeDataString(displayname.TrimEnd().TrimStart()) +
-                                        "&PhoneNumber=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()) +
-                                        "&EmailDomain=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()) +
-                                        "&actionType=email");
-                    }
-                }
-
-                //test check box change
-                if (currenttextCB != textCB.IsChecked)
-                {
-                    GetRecipientInfoForRC();
-                    await Task.Delay(200);
-                    if (textCB.IsChecked == true)
-                    {
-                        response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" +
-                        clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" +
-                        textID + "&ActionType=textemail");
-
-
-                        if (response.IsSuccessStatusCode)
-                        {
-                            apisuccesstext = true;
-                        }
-                        else
-                        {
-                            apisuccesstext = false;
-                        }
-                    }
-                    else
-                    {
-                        delete1 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
-                        actionidtext1); if (delete1.IsSuccessStatusCode)
-                        {
-                            successapi1 = true;
-                        }
-                        else
-                        {
-                            successapi1 = false;
-                        }
-
-                        delete2 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
-                        actionidtext2);
-                        if (delete2.IsSuccessStatusCode)
-                        {
-                            successapi2 = true;
-                        }
-                        else
-                        {
-                            successapi2 = false;
-                        }
-
-                        if (successapi1 && successapi2)
-                        {
-                            apisuccesstext = true;
-                        }
-                        else
-                        {
-                            apisuccesstext = false;
-                        }
-                    }
-
-                }
-
-                //test email check box change
-                if (currentemailCB != emailCB.IsChecked)
-                {
-                    GetRecipientInfoForRC();
-                    await Task.Delay(200);
-                    if (emailCB.IsChecked == true)
-                    {
-                        response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" +
-                        clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" +
-                        emailID + "&ActionType=textemail");
-
-                        if (response.IsSuccessStatusCode)
-                        {
-                            apisuccessemail = true;
-                        }
-                        else
-                        {
-                            apisuccessemail = false;
-                        }
-
-                    }
-                    else
-                    {
-                        delete1 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
-                        actionidemail1);
-                        if (delete1.IsSuccessStatusCode)
-                        {
-                            successapi1 = true;
-                        }
-                        else
-                        {
-                            successapi1 = false;
-                        }
-
-                        delete2 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
-                            actionidemail2);
-                        if (delete2.IsSuccessStatusCode)
-                        {
-                            successapi2 = true;
-                        }
-                        else
-                        {
-                            successapi2 = false;
-                        }
-
-                        if (successapi1 && successapi2)
-                        {
-                            apisuccessemail = true;
-                        }
-                        else
-                        {
-                            apisuccessemail = false;
-                        }
-                    }
-                }
-
-                if (apisuccesstext && apisuccessemail && apisuccessvoice)
-                {
-                    await DisplayAlert("", "Change is saved successfully.", "OK");
-                    await Navigation.PopAsync();
+                    await DisplayAlert("Warning", "Cell number and/or email address are empty. Please update before SAVE CHANGE.", "OK");
                 }
                 else
                 {
-                    await DisplayAlert("Warning", "Failed to save change. Please try again or contact your administration.", "OK");
+
+                    //test if textchange
+                    if (textChangedFlag == 1)
+                    {
+                        string emailextension = "";
+                        if (string.IsNullOrEmpty(providerEntry.Text))
+                        {
+                            if (!string.IsNullOrEmpty(extensionglobal))
+                            {
+                                emailextension = extensionglobal;
+                                response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" +
+                                              clientid +
+                                              "&DisplayName=" + Uri.EscapeDataString(displayname.TrimEnd().TrimStart()) +
+                                              "&PhoneNumber=" + Uri.EscapeDataString(textlabel.Text.TrimEnd()) +
+                                              "&EmailDomain=" + Uri.EscapeDataString(emailextension.TrimEnd()) +
+                                              "&actionType=textemail");
+
+                            }
+                            else
+                            {
+                                await DisplayAlert("Warning", "One or more fields are empty. Please complete before SAVE.", "OK");
+                                return;
+                            }
+                        }
+                        else
+                        {
+                            emailextension = providerEntry.Text.TrimEnd();
+                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCUpdateRecipientInfo&id=" +
+                                              textID + "&ActionType=text&address=" + Uri.EscapeDataString(textlabel.Text.TrimEnd() + emailextension));
+                        }
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            await DisplayAlert("Warning", "Failed to save change. Please try again or contact your administration.", "OK");
+                            return;
+                        }
+                    }
+
+                    ////test if email change
+                    if (emailChangedFlag == 1)
+                    {
+                        if (!string.IsNullOrEmpty(emailOriginal))
+                        {
+                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCUpdateRecipientInfo&id=" +
+                            emailID + "&ActionType=email&address=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()));
+
+                        }
+                        else
+                        {
+                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCSaveNewActionDestination&ClientID=" +
+                                            clientid +
+                                            "&DisplayName=" + Uri.EscapeDataString(displayname.TrimEnd().TrimStart()) +
+                                            "&PhoneNumber=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()) +
+                                            "&EmailDomain=" + Uri.EscapeDataString(emaillabel.Text.TrimEnd().TrimStart()) +
+                                            "&actionType=email");
+                        }
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            await DisplayAlert("Warning", "Failed to save change. Please try again or contact your administration.", "OK");
+                            return;
+                        }
+                    }
+
+                    //test check box change
+                    if (currenttextCB != textCB.IsChecked)
+                    {
+                        await GetRecipientInfoForRC();
+                        if (textCB.IsChecked == true)
+                        {
+                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" +
+                            clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" +
+                            textID + "&ActionType=textemail");
+
+
+                            if (response.IsSuccessStatusCode)
+                            {
+                                apisuccesstext = true;
+                            }
+                            else
+                            {
+                                apisuccesstext = false;
+                            }
+                        }
+                        else
+                        {
+                            delete1 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
+                            actionidtext1); if (delete1.IsSuccessStatusCode)
+                            {
+                                successapi1 = true;
+                            }
+                            else
+                            {
+                                successapi1 = false;
+                            }
+
+                            delete2 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
+                            actionidtext2);
+                            if (delete2.IsSuccessStatusCode)
+                            {
+                                successapi2 = true;
+                            }
+                            else
+                            {
+                                successapi2 = false;
+                            }
+
+                            if (successapi1 && successapi2)
+                            {
+                                apisuccesstext = true;
+                            }
+                            else
+                            {
+                                apisuccesstext = false;
+                            }
+                        }
+
+                    }
+
+                    //test email check box change
+                    if (currentemailCB != emailCB.IsChecked)
+                    {
+                        await GetRecipientInfoForRC();
+                        if (emailCB.IsChecked == true)
+                        {
+                            response = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" +
+                            clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" +
+                            emailID + "&ActionType=textemail");
+
+                            if (response.IsSuccessStatusCode)
+                            {
+                                apisuccessemail = true;
+                            }
+                            else
+                            {
+                                apisuccessemail = false;
+                            }
+
+                        }
+                        else
+                        {
+                            delete1 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
+                            actionidemail1);
+                            if (delete1.IsSuccessStatusCode)
+                            {
+                                successapi1 = true;
+                            }
+                            else
+                            {
+                                successapi1 = false;
+                            }
+
+                            delete2 = await client.GetAsync("http://alarms.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" +
+                                actionidemail2);
+                            if (delete2.IsSuccessStatusCode)
+                            {
+                                successapi2 = true;
+                            }
+                            else
+                            {
+                                successapi2 = false;
+                            }
+
+                            if (successapi1 && successapi2)
+                            {
+                                apisuccessemail = true;
+                            }
+                            else
+                            {
+                                apisuccessemail = false;
+                            }
+                        }
+                    }
+
+                    if (apisuccesstext && apisuccessemail && apisuccessvoice)
+                    {
+                        await DisplayAlert("", "Change is saved successfully.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to save change. Please try again or contact your administration.", "OK");
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to save change. Please try again or contact your administration.", "OK");
             }
         }
 
         private async void PhoneCarrierPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (providerPicker.Items[providerPicker.SelectedIndex] == "AT&T")
+            try
             {
-                var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
-                List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
-                extensionglobal = allitems.Select(x => x.SiteID).First();
+                if (providerPicker.Items[providerPicker.SelectedIndex] == "AT&T")
+                {
+                    var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
+                    List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
+                    extensionglobal = allitems.Select(x => x.SiteID).First();
+                }
+                else if (providerPicker.Items[providerPicker.SelectedIndex] == "Rogers AT&T Wireless")
+                {
+                    string at2 = "Rogers AT%26T Wireless";
+                    var contentString2 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + at2);
+                    List<GetSiteModel> allitems2 = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString2).ToList();
+                    extensionglobal = allitems2.Select(x => x.SiteID).First();
+                }
+                else
+                {
+                    var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + providerPicker.Items[providerPicker.SelectedIndex]);
+                    List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
+                    extensionglobal = allitems.Select(x => x.SiteID).First();
+                }
             }
-            else if (providerPicker.Items[providerPicker.SelectedIndex] == "Rogers AT&T Wireless")
+            catch (Exception ex)
             {
-                string at2 = "Rogers AT%26T Wireless";
-                var contentString2 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + at2);
-                List<GetSiteModel> allitems2 = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString2).ToList();
-                extensionglobal = allitems2.Select(x => x.SiteID).First();
-            }
-            else
-            {
-                var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + providerPicker.Items[providerPicker.SelectedIndex]);
-                List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
-                extensionglobal = allitems.Select(x => x.SiteID).First();
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 

@@ -43,8 +43,15 @@ namespace RendaNix.Pages
 
         public async void GetRecipientList()
         {
-            var MyData = JsonConvert.DeserializeObject<List<RCRecipientListModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetListOfRecipients&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
-            DestinationList.ItemsSource = MyData.ToList();
+            try
+            {
+                var MyData = JsonConvert.DeserializeObject<List<RCRecipientListModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetListOfRecipients&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
+                DestinationList.ItemsSource = MyData.ToList();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         async void selectBtn_Clicked(object sender, EventArgs e)
@@ -56,24 +63,31 @@ namespace RendaNix.Pages
 
         async void deleteBtn_Clicked(object sender, EventArgs e)
         {
-            var Tapped = sender as Button;
-            var displayname = Tapped.ClassId.ToString();
-            bool answer = await DisplayAlert("", "Are you sure to delete " + displayname.TrimEnd() + "?", "Yes", "Cancel");
-            if(answer)
+            try
             {
-                var MyData = JsonConvert.DeserializeObject<List<RCIndividualRecipientInfoModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" + Uri.EscapeDataString(displayname) + "&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
-                var textID = "";
-                var emailID = "";
-                var voiceID = "";
-                foreach (var item in MyData.ToList())
+                var Tapped = sender as Button;
+                var displayname = Tapped.ClassId.ToString();
+                bool answer = await DisplayAlert("", "Are you sure to delete " + displayname.TrimEnd() + "?", "Yes", "Cancel");
+                if(answer)
                 {
-                    if (item.info.Contains("@"))
+                    var MyData = JsonConvert.DeserializeObject<List<RCIndividualRecipientInfoModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetRecipientInfo&DisplayName=" + Uri.EscapeDataString(displayname) + "&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
+                    var textID = "";
+                    var emailID = "";
+                    var voiceID = "";
+                    foreach (var item in MyData.ToList())
                     {
-                        if (item.info.Length > 10)
+                        if (item.info.Contains("@"))
                         {
-                            if (IsDigitsOnly(item.info.Substring(0, 10)))
+                            if (item.info.Length > 10)
                             {
-                                textID = item.id;
+                                if (IsDigitsOnly(item.info.Substring(0, 10)))
+                                {
+                                    textID = item.id;
+                                }
+                                else
+                                {
+                                    emailID = item.id;
+                                }
                             }
                             else
                             {
@@ -82,28 +96,28 @@ namespace RendaNix.Pages
                         }
                         else
                         {
-                            emailID = item.id;
+                            voiceID = item.id;
                         }
+                    }
+
+                    var deleteResponse = await client.GetAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCDeleteAllActionsBasedOnRecipientName" +
+                                                                                                             "&textid=" + Uri.EscapeDataString(textID ?? "") +
+                                                                                                             "&emailid=" + Uri.EscapeDataString(emailID ?? "") + 
+                                                                                                             "&voiceid=" + Uri.EscapeDataString(voiceID ?? ""));
+                    if(deleteResponse.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("", displayname.TrimEnd() + " is deleted successfully.", "OK");
+                        OnAppearing();
                     }
                     else
                     {
-                        voiceID = item.id;
+                        await DisplayAlert("Warning", "Failed to delete action. Please try again.", "OK");
                     }
                 }
-
-                var deleteResponse = await client.GetAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCDeleteAllActionsBasedOnRecipientName" +
-                                                                                                         "&textid=" + Uri.EscapeDataString(textID ?? "") +
-                                                                                                         "&emailid=" + Uri.EscapeDataString(emailID ?? "") + 
-                                                                                                         "&voiceid=" + Uri.EscapeDataString(voiceID ?? ""));
-                if(deleteResponse.IsSuccessStatusCode)
-                {
-                    await DisplayAlert("", displayname.TrimEnd() + " is deleted successfully.", "OK");
-                    OnAppearing();
-                }
-                else
-                {
-                    await DisplayAlert("Warning", "Failed to delete action. Please try again.", "OK");
-                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to delete action. Please try again.", "OK");
             }
         }
     }

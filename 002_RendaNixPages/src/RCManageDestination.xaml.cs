@@ -47,12 +47,17 @@ namespace RendaNix.Pages
 
         public async void GetUserDestinationList()
         {
-
-            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + clientid);
-            List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
+            try
+            {
+                var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + clientid);
+                List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
             
-           DestinationList.ItemsSource = poItems;
-
+               DestinationList.ItemsSource = poItems;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         void addnewDestinationBtn_Clicked(object sender, EventArgs e)
@@ -83,61 +88,70 @@ namespace RendaNix.Pages
 
         async void deleteBtn_Clicked(object sender, EventArgs e)
         {
-
-
-            Button buttonInfo = (Button)sender;
-            string ActionEmailID = (buttonInfo as Button).ClassId.ToString();
-
-            bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
-
-            if (answer == true)
+            try
             {
+                Button buttonInfo = (Button)sender;
+                string ActionEmailID = (buttonInfo as Button).ClassId.ToString();
+
+                bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
+
+                if (answer == true)
+                {
               
-                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteDestination&ActionEmailID=" + ActionEmailID);
-                if (result.IsSuccessStatusCode)
-                {
-                    await DisplayAlert("Notification", "This recipient info is deleted.", "OK");
-                    OnAppearing();
-                }
-                else
-                {
-                    await DisplayAlert("Warning", "Failed to delete this recipient info. Please try again.", "OK");
-                }
+                    var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteDestination&ActionEmailID=" + ActionEmailID);
+                    if (result.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "This recipient info is deleted.", "OK");
+                        OnAppearing();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to delete this recipient info. Please try again.", "OK");
+                    }
 
+                }
             }
-
-
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to delete this recipient info. Please try again.", "OK");
+            }
         }
 
 
         async void selectBtn_Clicked(object sender, EventArgs e)
         {
-            Button buttonInfo = (Button)sender;
-            string getuseremailid = (buttonInfo as Button).ClassId.ToString();
-
-            var HttpClient = new System.Net.Http.HttpClient();
-            var contentAction = await HttpClient.GetStringAsync("http://api.example/GetActionsAPI.aspx?AlarmID=" + alarmid);
-            List<ActionModel> poItemsAction = JsonConvert.DeserializeObject<List<ActionModel>>(contentAction);
-
-            if (poItemsAction.FindIndex(item => item.ActionEmailID == (buttonInfo as Button).ClassId.ToString()) >= 0)
+            try
             {
-                await DisplayAlert("Warning", "This recipient is already set up to receive alert.", "OK");
-            }
-            else
-            {
+                Button buttonInfo = (Button)sender;
+                string getuseremailid = (buttonInfo as Button).ClassId.ToString();
 
-              var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + getuseremailid + "&ActionType=textemail");
-                if (result.IsSuccessStatusCode)
+                var HttpClient = new System.Net.Http.HttpClient();
+                var contentAction = await HttpClient.GetStringAsync("http://api.example/GetActionsAPI.aspx?AlarmID=" + alarmid);
+                List<ActionModel> poItemsAction = JsonConvert.DeserializeObject<List<ActionModel>>(contentAction);
+
+                if (poItemsAction.FindIndex(item => item.ActionEmailID == (buttonInfo as Button).ClassId.ToString()) >= 0)
                 {
-                    await DisplayAlert("Notification", "This recipient is added successfully to receive alert.", "OK");
-                    await Navigation.PopAsync();
+                    await DisplayAlert("Warning", "This recipient is already set up to receive alert.", "OK");
                 }
                 else
                 {
-                    await DisplayAlert("Warning", "Failed to add this recipient. Please try again.", "OK");
+
+                  var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + getuseremailid + "&ActionType=textemail");
+                    if (result.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "This recipient is added successfully to receive alert.", "OK");
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to add this recipient. Please try again.", "OK");
+                    }
                 }
             }
-
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to add this recipient. Please try again.", "OK");
+            }
         }
 
 

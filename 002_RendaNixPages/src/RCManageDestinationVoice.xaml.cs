@@ -38,14 +38,19 @@ namespace RendaNix.Pages
 
         public async void GetUserDestinationList()
         {
+            try
+            {
+                var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
+                List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
 
-            var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
-            List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
-
-            var filteredList = poItems.ToList();
+                var filteredList = poItems.ToList();
            
-            DestinationList.ItemsSource = filteredList;
-
+                DestinationList.ItemsSource = filteredList;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         void addnewDestinationBtn_Clicked(object sender, EventArgs e)
@@ -67,45 +72,55 @@ namespace RendaNix.Pages
 
         async void deleteBtn_Clicked(object sender, EventArgs e)
         {
-
-
-            Button buttonInfo = (Button)sender;
-            string destinationinfo = (buttonInfo as Button).ClassId.ToString();
-
-            bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
-
-            if (answer == true)
+            try
             {
+                Button buttonInfo = (Button)sender;
+                string destinationinfo = (buttonInfo as Button).ClassId.ToString();
+
+                bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
+
+                if (answer == true)
+                {
               
-                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteDestinationVoice&ActionVoiceID=" + destinationinfo);
-                if (result.IsSuccessStatusCode)
-                {
-                    await DisplayAlert("Notification", "This recipient info is deleted.", "OK");
-                    OnAppearing();
-                }
-                else
-                {
-                    await DisplayAlert("Warning", "Failed to delete this recipient info. Please try again.", "OK");
-                }
+                    var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCDeleteDestinationVoice&ActionVoiceID=" + destinationinfo);
+                    if (result.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Notification", "This recipient info is deleted.", "OK");
+                        OnAppearing();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "Failed to delete this recipient info. Please try again.", "OK");
+                    }
 
+                }
             }
-
-
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Failed to delete this recipient info. Please try again.", "OK");
+            }
         }
 
 
         async void selectBtn_Clicked(object sender, EventArgs e)
         {
-            string destinationinfo = (sender as Button).ClassId.ToString();
-            var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + destinationinfo + "&ActionType=voice");
-            if (result.IsSuccessStatusCode)
+            try
             {
-                await DisplayAlert("Notification", "This recipient is added successfully to receive alert.", "OK");
-                await Navigation.PopAsync();
+                string destinationinfo = (sender as Button).ClassId.ToString();
+                var result = await client.GetAsync("http://api.example/MultipleAPIs.aspx?code=RCAddNewAction&ClientID=" + clientid + "&AlarmID=" + alarmid + "&SecondAlarmID=" + secondalarmid + "&OutputIdentifier=" + destinationinfo + "&ActionType=voice");
+                if (result.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Notification", "This recipient is added successfully to receive alert.", "OK");
+                    await Navigation.PopAsync();
+                }
+                else
+                {
+                    await DisplayAlert("Warning", "Failed to add this recipient. Please try again.", "OK");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Warning", "Failed to add this recipient. Please try again.", "OK");
+                await DisplayAlert("OOPS", "Failed to add this recipient. Please try again.", "OK");
             }
         }
 

@@ -13,8 +13,9 @@ namespace RendaNix.Pages
     {
         HttpClient client = new HttpClient();
         string clientid = "";
-        public RCPeopleListPage()
+        public RCPeopleListPage(string clientidref)
         {
+            clientid = clientidref;
             InitializeComponent();
 
             GetRecipientList();
@@ -22,8 +23,15 @@ namespace RendaNix.Pages
 
         public async void GetRecipientList()
         {
-            var MyData = JsonConvert.DeserializeObject<List<RCRecipientListModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetListOfRecipients&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
-            DestinationList.ItemsSource = MyData.ToList();
+            try
+            {
+                var MyData = JsonConvert.DeserializeObject<List<RCRecipientListModel>>(await client.GetStringAsync("http://api.tankalerts.example/MultipleAPIs.aspx?code=RCGetListOfRecipients&ClientID=" + Uri.EscapeDataString(clientid ?? "")));
+                DestinationList.ItemsSource = MyData.ToList();
+            }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
     }
 }

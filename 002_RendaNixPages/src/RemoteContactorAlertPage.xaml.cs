@@ -61,28 +61,42 @@ namespace RendaNix.Pages
         // Get client id
         public async void GetClientID()
         {
-            if (Application.Current.Properties.ContainsKey("userName"))
+            try
             {
-                string userName = Application.Current.Properties["userName"].ToString();
-                var HttpClient = new HttpClient();
-                var HttpRequestURI = "http://api.tankwatch.example/GetClientIDAPI.aspx?username=" + userName;
-                var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
-                var GetClientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(HttpRequest);
+                if (Application.Current.Properties.ContainsKey("userName"))
+                {
+                    string userName = Application.Current.Properties["userName"].ToString();
+                    var HttpClient = new HttpClient();
+                    var HttpRequestURI = "http://api.tankwatch.example/GetClientIDAPI.aspx?username=" + userName;
+                    var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
+                    var GetClientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(HttpRequest);
 
-                var GCID = GetClientIDInfo.ToList();
-                ClientID = GCID[0].ClientID.ToString();
+                    var GCID = GetClientIDInfo.ToList();
+                    ClientID = GCID[0].ClientID.ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
             }
         }
 
         // Get alerts
         public async void GetAlerts(string localselectedTankID, string timeformatref)
         {
-            var HttpClient = new HttpClient();
-            var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCGetAlarmList&InputIdentifier=" + localselectedTankID + "&timeformat=" + timeformatref;
-            var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
-            var GetRCAlarmListInformation = JsonConvert.DeserializeObject<List<AlertModel>>(HttpRequest);
+            try
+            {
+                var HttpClient = new HttpClient();
+                var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCGetAlarmList&InputIdentifier=" + localselectedTankID + "&timeformat=" + timeformatref;
+                var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
+                var GetRCAlarmListInformation = JsonConvert.DeserializeObject<List<AlertModel>>(HttpRequest);
 
-            AlertListView.ItemsSource = GetRCAlarmListInformation;
+                AlertListView.ItemsSource = GetRCAlarmListInformation;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         // Edit alert button
@@ -96,18 +110,25 @@ namespace RendaNix.Pages
         // Get alert for edit
         public async void GetAlertForEdit(string InputIdentifier, string timeformatref)
         {
-            var HttpClient = new HttpClient();
-            var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCGetAlarmList&InputIdentifier=" + InputIdentifier + "&timeformat=" + timeformatref;
-            var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
-            var GetRCAlarmListInformation = JsonConvert.DeserializeObject<List<AlertModel>>(HttpRequest);
+            try
+            {
+                var HttpClient = new HttpClient();
+                var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCGetAlarmList&InputIdentifier=" + InputIdentifier + "&timeformat=" + timeformatref;
+                var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
+                var GetRCAlarmListInformation = JsonConvert.DeserializeObject<List<AlertModel>>(HttpRequest);
 
-            QuestionEditorEdit.Text = GetRCAlarmListInformation.Select(x => x.AlarmName).First();
-            EnabledPickerEdit.SelectedItem = GetRCAlarmListInformation.Select(x => x.Enabled).First().ToString();
-            StatusEntryEdit.Text = GetRCAlarmListInformation.Select(x => x.Status).First().ToString();
-            ReverseSensePickerEdit.SelectedItem = GetRCAlarmListInformation.Select(x => x.SetPoint).First().ToString();
-            LastDateEntry.Text = GetRCAlarmListInformation.Select(x => x.LastSetDate).First();
+                QuestionEditorEdit.Text = GetRCAlarmListInformation.Select(x => x.AlarmName).First();
+                EnabledPickerEdit.SelectedItem = GetRCAlarmListInformation.Select(x => x.Enabled).First().ToString();
+                StatusEntryEdit.Text = GetRCAlarmListInformation.Select(x => x.Status).First().ToString();
+                ReverseSensePickerEdit.SelectedItem = GetRCAlarmListInformation.Select(x => x.SetPoint).First().ToString();
+                LastDateEntry.Text = GetRCAlarmListInformation.Select(x => x.LastSetDate).First();
 
-            questionlabel.Text = "Current question: " + GetRCAlarmListInformation.Select(x => x.AlarmName).First();
+                questionlabel.Text = "Current question: " + GetRCAlarmListInformation.Select(x => x.AlarmName).First();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Something went wrong. Please try again.", "OK");
+            }
         }
 
         // Cancel button
@@ -120,37 +141,44 @@ namespace RendaNix.Pages
         // Submit button
         public async void SubmitChangeButton_Clicked(object sender, EventArgs e)
         {
-            var HttpClient = new HttpClient();
-
-            if (String.IsNullOrEmpty(QuestionEditorEdit.Text) || ReverseSensePickerEdit.SelectedIndex == -1)
+            try
             {
-                // Unable to submit change because these fields cannot be empty: Question, Reverse Sense.
-                await DisplayAlert("Warning", "Question field and/or reverse sense is empty.", "OK");
-            }
-            else
-            {
-                var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCEditAlert" +
-                    "&AlarmName=" + Uri.EscapeDataString(QuestionEditorEdit.Text) +
-                    "&SetPoint=" + ReverseSensePickerEdit.Items[ReverseSensePickerEdit.SelectedIndex].ToString() +
-                    "&InputIdentifier=" + GlobalselectedTankID +
-                    "&ReverseSense=" + ReverseSensePickerEdit.Items[ReverseSensePickerEdit.SelectedIndex] +
-                    "&Enabled=" + EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex];
+                var HttpClient = new HttpClient();
 
-                var HttpRequest = await HttpClient.GetAsync(HttpRequestURI);
-
-                if (HttpRequest.IsSuccessStatusCode == true)
+                if (String.IsNullOrEmpty(QuestionEditorEdit.Text) || ReverseSensePickerEdit.SelectedIndex == -1)
                 {
-                    // Change is successfully saved
-                    await DisplayAlert("Notification", "Alert change is successfully saved.", "OK");
-                    OnAppearing();
-                    CancelButton_Clicked(sender, e);
+                    // Unable to submit change because these fields cannot be empty: Question, Reverse Sense.
+                    await DisplayAlert("Warning", "Question field and/or reverse sense is empty.", "OK");
                 }
                 else
                 {
-                    // Change failed to save
-                    await DisplayAlert("Warning", "Alert change failed. Please try again or contact Northwind.", "OK");
-                }
-            }   
+                    var HttpRequestURI = "http://api.tankwatch.example/MultipleAPIs.aspx?code=RCEditAlert" +
+                        "&AlarmName=" + Uri.EscapeDataString(QuestionEditorEdit.Text) +
+                        "&SetPoint=" + ReverseSensePickerEdit.Items[ReverseSensePickerEdit.SelectedIndex].ToString() +
+                        "&InputIdentifier=" + GlobalselectedTankID +
+                        "&ReverseSense=" + ReverseSensePickerEdit.Items[ReverseSensePickerEdit.SelectedIndex] +
+                        "&Enabled=" + EnabledPickerEdit.Items[EnabledPickerEdit.SelectedIndex];
+
+                    var HttpRequest = await HttpClient.GetAsync(HttpRequestURI);
+
+                    if (HttpRequest.IsSuccessStatusCode == true)
+                    {
+                        // Change is successfully saved
+                        await DisplayAlert("Notification", "Alert change is successfully saved.", "OK");
+                        OnAppearing();
+                        CancelButton_Clicked(sender, e);
+                    }
+                    else
+                    {
+                        // Change failed to save
+                        await DisplayAlert("Warning", "Alert change failed. Please try again or contact Northwind.", "OK");
+                    }
+                }   
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("OOPS", "Alert change failed. Please try again or contact Northwind.", "OK");
+            }
         }
 
 

@@ -1,5 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
 using RendaNix.Pages;
+using RendaNix.Server;
+using Xamarin.Forms;
 using Xunit;
 
 namespace RendaNix.Tests
@@ -208,6 +215,150 @@ namespace RendaNix.Tests
             Phone.TapInRow("DestinationList", "Night Watch", "Select");
             Ok("Failed to add this recipient. Please try again.");
             Assert.Equal(new[] { 9003, 9004 }, AlarmsTo("Night Watch", "5155550190"));
+        }
+            /* A slow network for one request code: the server answers it a second late (it holds the store meanwhile). */
+        sealed class SlowProxy : IWebProxy
+        {
+            readonly BackendServer server;
+            readonly string code;
+            public SlowProxy(BackendServer server, string code) { this.server = server; this.code = code; }
+            public ICredentials Credentials { get; set; }
+            public bool IsBypassed(Uri host) => false;
+            public Uri GetProxy(Uri destination)
+            {
+                if (destination.Query.Contains("code=" + code + "&"))
+                {
+                    var held = new ManualResetEventSlim();
+                    new Thread(() => { lock (server.Store) { held.Set(); Thread.Sleep(1000); } }).Start();
+                    held.Wait();
+                }
+                return server.ProxyUri;
+            }
+        }
+
+        /* A mail address with a long top-level domain is taken; the looked-up destination ids are awaited on a slow
+           network; a number with no carrier and an address the server refuses are not reported saved. */
+        [Fact]
+        public void RecipientSaves_TakeLongDomains_WaitForSlowLookups_AndReportRefusals()
+        {
+            HttpClient.DefaultProxy = new SlowProxy(Server, "RCGetRecipientInfo");
+            Alarm("AC power on?");
+            Phone.TapInRow("AlertListView", "1", "Add Recipient");
+            Phone.Type("nameEntry", "Ann Bell");
+            Phone.Type("textEntry", "5155550103");
+            Phone.Pick("providerPicker", "Sprint");
+            Phone.Type("emailEntry", "ann@example.info");
+            Phone.Toggle("textCB1");
+            Phone.Toggle("emailCB1");
+            Phone.Tap("saveBtnRC");
+            Ok("Setup is successfully saved.");
+            Assert.Equal(new[] { 9001, 9002 }, AlarmsTo("Ann Bell", "5155550103@messaging.sprint.example"));
+            Assert.Equal(new[] { 9001, 9002 }, AlarmsTo("Ann Bell", "ann@example.info"));
+
+            Phone.TapInRow("AlertListView", "1", "Actions");
+            Phone.Tap("addnewactionbuttonTopofPage");
+            Phone.Pick("ActionTypeAddPicker", "Send email");
+            Phone.Tap("ADD NEW RECIPIENT");
+            Phone.Type("DisplayNameEntryEmail", "Cy Dee");
+            Phone.Type("EmailEntry", "cy@example.info");
+            Phone.Tap("addnewdestinationButtonEmail");
+            Ok("New destination is added.");
+            Phone.Back();
+            Phone.Back();
+
+            Phone.TapInRow("AlertListView", "1", "View Recipients");
+            Phone.TapInRow("DestinationList", "Cy Dee", "Select");
+            Phone.Type("textlabel", "5155550108");
+            Phone.Tap("savebtnRC");
+            Ok("One or more fields are empty. Please complete before SAVE.");
+            Phone.Pick("providerPicker", "Sprint");
+            Phone.Toggle("textCB");
+            Phone.Tap("savebtnRC");
+            Ok("Change is saved successfully.");
+            Assert.Equal(new[] { 9001, 9002 }, AlarmsTo("Cy Dee", "5155550108@messaging.sprint.example"));
+
+            Phone.TapInRow("DestinationList", "Kim Wong", "Select");
+            Phone.Type("textlabel", "515555014");
+            Phone.Tap("savebtnRC");
+            Ok("Failed to save change. Please try again or contact your administration.");
+            Assert.Contains(Server.Store.RCDestinations, d => d.DisplayName == "Kim Wong" && d.Address == "5155550142@vtext.example");
+        }
+
+        /* Every page of the job shows a server error (and a save after a failed load fails) instead of crashing. */
+        [Fact]
+        public void ServerErrors_AreShown_OnEveryPage_WithoutACrash()
+        {
+            void Oops()
+            {
+                do Ok("Something went wrong. Please try again."); while (Phone.Dialog != null);
+            }
+            LogIn("kwong", "Relay123");
+            Phone.Menu("Remote Contactor Manager");
+            Phone.Tap("Device Home Page");
+            Server.FailStatus = 500;
+            Phone.TapInRow("dataGrid", "AC power on?", "AC power on?");
+            Oops();
+            Server.FailStatus = 0;
+            Phone.Back();
+            Phone.TapInRow("dataGrid", "AC power on?", "AC power on?");
+            Server.FailStatus = 500;
+            foreach (var button in new[] { "View Recipients", "Add Recipient" })
+            {
+                Phone.TapInRow("AlertListView", "1", button);
+                Oops();
+                Phone.Back();
+                Oops();
+            }
+
+            Server.FailStatus = 0;
+            Phone.TapInRow("AlertListView", "1", "Actions");
+            Server.FailStatus = 500;
+            Phone.TapInRow("ActionListView", "1", "Edit/View Details");
+            Oops();
+            Phone.Tap("SubmitActionChangeButton");
+            Ok("Action change failed. Please try again.");
+            Phone.Tap("CancelActionEditButton");
+            Phone.Tap("addnewactionbuttonTopofPage");
+            Phone.Pick("ActionTypeAddPicker", "Send text");
+            Oops();
+            Phone.Tap("ADD NEW RECIPIENT");
+            Oops();
+            Phone.Back();
+            Oops();
+            Phone.Back();
+            Oops();
+
+            Server.FailStatus = 0;
+            Phone.Tap("addnewactionbuttonTopofPage");
+            Phone.Pick("ActionTypeAddPicker", "Send voice");
+            Server.FailStatus = 500;
+            Phone.TapInRow("DestinationList", "Night Watch", "Edit");
+            Oops();
+            Phone.Tap("SAVE");
+            Ok("Failed to save change. Please try again.");
+            Phone.Back();
+            Oops();
+            Phone.Back();
+            Oops();
+            Phone.Back();
+            Oops();
+
+            Server.FailStatus = 0;
+            Phone.TapInRow("AlertListView", "1", "View Recipients");
+            Server.FailStatus = 500;
+            Phone.TapInRow("DestinationList", "Kim Wong", "Select");
+            Oops();
+            Assert.Empty(Phone.Crashes);
+        }
+
+        /* The earlier form of the recipient list shows the client's recipients. */
+        [Fact]
+        public void PeopleList_ShowsTheClientsRecipients()
+        {
+            var view = Phone.Look(() => new RCPeopleListPage("1002"));
+            Phone.WaitIdle();
+            Assert.Equal(new[] { "Gate Crew", "Kim Wong", "Night Watch" },
+                Phone.Look(() => ((IEnumerable<RCRecipientListModel>)view.FindByName<ListView>("DestinationList").ItemsSource).Select(r => r.DisplayName)));
         }
     }
 }
