@@ -108,7 +108,7 @@ namespace RendaNix.Pages
         }
         public bool ValidateEmail(string emailText)
         {
-            Regex validateGuidRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            Regex validateGuidRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             if (validateGuidRegex.Match(emailText ?? "").Success)
             {
                 return true;

@@ -131,6 +131,7 @@ namespace RendaNix.Tests
 
             Phone.Tap("Edit");
             Phone.Type("phoneNumRef", "555-010-0199");
+            Phone.Type("contactEmailRef", "mjones@example.info");
             Phone.Type("PasswordRef", "Fuel66");
             Phone.Tap("Update");
             Assert.Equal("Contact Details Updated Successfuly", Phone.Dialog.Message);
@@ -139,7 +140,7 @@ namespace RendaNix.Tests
 
             // Opened again, the page reads the details with the new password.
             Phone.Tap("AccountInfoRef");
-            Assert.Equal("mjones@example.com", Phone.Text("contactEmailRef"));
+            Assert.Equal("mjones@example.info", Phone.Text("contactEmailRef"));
             Assert.Equal("555-010-0199", Phone.Text("phoneNumRef"));
             Phone.Menu("Logout");
             LogIn("mjones", "Fuel66");
