@@ -43,6 +43,7 @@ namespace RendaNix.Pages
             catch (Exception)
             {
                 await DisplayAlert("Warning", "Something went wrong. Please try again.", "OK");
+                await Navigation.PopAsync();
             }
         }
 

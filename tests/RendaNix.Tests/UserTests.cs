@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using RendaNix.Pages;
 using Xunit;
 
@@ -321,15 +323,23 @@ namespace RendaNix.Tests
             NetworkDown();
             Phone.Tap("permissionBtn");
             Assert.Equal("Something went wrong. Please try again.", Alert());
-            Phone.Tap("SAVE");
-            Assert.Equal("Failed to save change. Please try again.", Alert());
-            Phone.Back();
+            Assert.IsType<LDAddEditUsers>(Phone.Page);  // no unticked boxes left to save over the user's permissions
             Phone.Tap("tankaccessBtn");
             Assert.Equal("Something went wrong. Please try again.", Alert());
             Server.FailStatus = 500;
             Phone.Back();
             Phone.Back();
             Assert.Equal("Something went wrong. Please try again.", Alert());
+
+            // Permissions loaded, then the service gone before SAVE.
+            Server.FailStatus = 0;
+            HttpClient.DefaultProxy = new WebProxy(Server.ProxyUri);
+            Phone.Menu("Manage Users");
+            Phone.Select("manageUserLV", "mjones");
+            Phone.Tap("permissionBtn");
+            Server.Stop();
+            Phone.Tap("SAVE");
+            Assert.Equal("Failed to save change. Please try again.", Alert());
             Assert.Empty(Phone.Crashes);
         }
 
