@@ -1145,7 +1145,7 @@ namespace RendaNix.Pages
 			else
 			{
 				//Calculation is 10 / GS  * RM.
-				decimal CalculationResult = (Convert.ToDecimal(Factor4.Text) / Convert.ToDecimal(GravityEntry.Text)) * 10;
+				decimal CalculationResult = (Convert.ToDecimal(Factor4.Text) / gravity) * 10;
 				ZeroCountEntry.Text = Factor1.Text;
 				CurrentCountsEntry.Text = Factor3.Text;
 				CurrentInchesEntry.Text = Math.Round(CalculationResult).ToString();
