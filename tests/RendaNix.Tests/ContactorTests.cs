@@ -10,6 +10,8 @@ namespace RendaNix.Tests
        and 0102 North Gate (Eastern time, AC detection off); Relay Resale (reseller) holds the spare serial numbers. */
     public class ContactorTests : AppTest
     {
+        const string oops = "Something went wrong. Please try again.";
+
         void Open(string user, string password, string item)
         {
             LogIn(user, password);
@@ -174,7 +176,6 @@ namespace RendaNix.Tests
         [Fact]
         public void ContactorPages_OnAServerErrorOrALostNetwork_ShowAnAlert_InsteadOfCrashing()
         {
-            const string oops = "Something went wrong. Please try again.";
             DeviceGrid();
             Server.FailStatus = 500;
             Phone.TapInRow("dataGrid", "1", "06/12/2025 07:15:00 AM");
@@ -208,7 +209,6 @@ namespace RendaNix.Tests
         [Fact]
         public void HomeGrid_OfAUserWithNoRole_AndANoteAndTheManager_OnALostNetwork_ShowAnAlert_InsteadOfCrashing()
         {
-            const string oops = "Something went wrong. Please try again.";
             DeviceGrid();
             Server.Store.User("kwong").Permissions.Clear();
             Phone.Menu("Remote Contactors");

@@ -26,6 +26,19 @@ namespace RendaNix.Tests
             Phone.TapInRow("dataGrid", question, question);
         }
 
+        /* Add Recipient on the alarm page's first row: Ann Bell, 5155550103 at the carrier, the mail address, the boxes
+           ticked; saved. */
+        void AddRecipient(string carrier, string email, params string[] boxes)
+        {
+            Phone.TapInRow("AlertListView", "1", "Add Recipient");
+            Phone.Type("nameEntry", "Ann Bell");
+            Phone.Type("textEntry", "5155550103");
+            Phone.Pick("providerPicker", carrier);
+            Phone.Type("emailEntry", email);
+            foreach (string box in boxes) Phone.Toggle(box);
+            Phone.Tap("saveBtnRC");
+        }
+
         int[] AlarmsTo(string name, string address) => Server.Store.RCActions
             .Where(a => Server.Store.RCDestinations.Any(d => d.ActionEmailID == a.ActionEmailID && d.DisplayName == name && d.Address == address))
             .Select(a => a.AlarmID).OrderBy(a => a).ToArray();
@@ -55,14 +68,7 @@ namespace RendaNix.Tests
         public void Recipient_IsAdded_ForBothAlarmsOfTheDevice_Edited_AndDeletedWithItsActions()
         {
             Alarm("Pump running?");
-            Phone.TapInRow("AlertListView", "1", "Add Recipient");
-            Phone.Type("nameEntry", "Ann Bell");
-            Phone.Type("textEntry", "5155550103");
-            Phone.Pick("providerPicker", "Sprint");
-            Phone.Type("emailEntry", "ann@bolt");
-            Phone.Toggle("textCB1");
-            Phone.Toggle("emailCB1");
-            Phone.Tap("saveBtnRC");
+            AddRecipient("Sprint", "ann@bolt", "textCB1", "emailCB1");
             Ok("Email address is invalid. Please try again.");
             Phone.Type("emailEntry", "ann@example.com");
             Phone.Tap("saveBtnRC");
@@ -186,13 +192,7 @@ namespace RendaNix.Tests
         public void EmailAction_FromEitherPage_ReachesTheEmailDestination_AndAVoiceOneIsNotDoubled()
         {
             Alarm("Gate closed?");
-            Phone.TapInRow("AlertListView", "1", "Add Recipient");
-            Phone.Type("nameEntry", "Ann Bell");
-            Phone.Type("textEntry", "5155550103");
-            Phone.Pick("providerPicker", "Verizon");
-            Phone.Type("emailEntry", "ann@example.com");
-            Phone.Toggle("emailCB1");
-            Phone.Tap("saveBtnRC");
+            AddRecipient("Verizon", "ann@example.com", "emailCB1");
             Ok("Setup is successfully saved.");
             Assert.Equal(new[] { 9003, 9004 }, AlarmsTo("Ann Bell", "ann@example.com"));
             Assert.Empty(AlarmsTo("Ann Bell", "5155550103@vtext.example"));
@@ -243,14 +243,7 @@ namespace RendaNix.Tests
         {
             HttpClient.DefaultProxy = new SlowProxy(Server, "RCGetRecipientInfo");
             Alarm("AC power on?");
-            Phone.TapInRow("AlertListView", "1", "Add Recipient");
-            Phone.Type("nameEntry", "Ann Bell");
-            Phone.Type("textEntry", "5155550103");
-            Phone.Pick("providerPicker", "Sprint");
-            Phone.Type("emailEntry", "ann@example.info");
-            Phone.Toggle("textCB1");
-            Phone.Toggle("emailCB1");
-            Phone.Tap("saveBtnRC");
+            AddRecipient("Sprint", "ann@example.info", "textCB1", "emailCB1");
             Ok("Setup is successfully saved.");
             Assert.Equal(new[] { 9001, 9002 }, AlarmsTo("Ann Bell", "5155550103@messaging.sprint.example"));
             Assert.Equal(new[] { 9001, 9002 }, AlarmsTo("Ann Bell", "ann@example.info"));
