@@ -126,22 +126,18 @@ namespace Subsystems.CustomMapViewDroid.External
 
 		public async Task<Dictionary<string, object>> GetPlaceDetailsAsync(string placeIDString, Dictionary<string, string> additionalParametersDictionary)
 		{
-			// Awaited first, so reading Result afterwards does not block.
-			var placeDetailsTask = _googleMapView.GetPlaceDetailsAsync(placeIDString, additionalParametersDictionary);
-			await placeDetailsTask;
-
-			return placeDetailsTask.Result;
+			Dictionary<string, object> placeDetailsDictionary = await _googleMapView.GetPlaceDetailsAsync(placeIDString, additionalParametersDictionary);
+			return placeDetailsDictionary;
 		}
 
 
 		public async Task GetPlacePhotoAsync(string placeIdString, PlacePhotoCallback photoCallback)
 		{
 			// A null callback is allowed. Downloaded photos are then dropped.
-			var photoTask = _googleMapView.GetPlacePhotoAsync(placeIdString, (imageBytes) =>
+			await _googleMapView.GetPlacePhotoAsync(placeIdString, (imageBytes) =>
 			{
 				photoCallback?.Invoke(imageBytes);
 			});
-			await photoTask;
 		}
 
 

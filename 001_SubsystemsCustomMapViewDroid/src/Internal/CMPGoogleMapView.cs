@@ -106,7 +106,7 @@ namespace Subsystems.CustomMapViewDroid.Internal
 
             } // if
 
-            _apiProviderKeyString = string.Copy(apiProviderKeyString);
+            _apiProviderKeyString = apiProviderKeyString;
 
             // Async execution...
             _mapFragment.GetMapAsync(this);
@@ -152,10 +152,8 @@ namespace Subsystems.CustomMapViewDroid.Internal
         {
             // Returns the manager's live marker list, not a copy, so later additions and deletions
             // show up in it.
-            Task<List<Marker>> placesTask = _markerManager.AddMarkersForPlacesAsync(placesList);
-            await placesTask;
-
-            return placesTask.Result;
+            List<Marker> markersList = await _markerManager.AddMarkersForPlacesAsync(placesList);
+            return markersList;
 
         } // AddMarkersForPlaces
 
@@ -200,10 +198,8 @@ namespace Subsystems.CustomMapViewDroid.Internal
         public async Task<JArray> FindDistancesAsync(List<string> startLocationsList, List<string> endLocationsList, 
             Dictionary<string, string> additionalParametersDictionary)
         {
-            Task<JArray> distancesTask = _distanceManager.FindDistancesAsync(startLocationsList, endLocationsList, additionalParametersDictionary);
-            await distancesTask;
-
-            return distancesTask.Result;
+            JArray distancesArray = await _distanceManager.FindDistancesAsync(startLocationsList, endLocationsList, additionalParametersDictionary);
+            return distancesArray;
 
         } // FindDistances
 
@@ -213,10 +209,8 @@ namespace Subsystems.CustomMapViewDroid.Internal
         public async Task<JArray> FindRoutesInformationAsync(string startLocationString, string endLocationString, 
             Dictionary<string, string> additionalParametersDictionary)
         {
-            Task<JArray> directionsTask = _directionManager.FindRoutesInformationAsync(startLocationString, endLocationString, additionalParametersDictionary);
-            await directionsTask;
-
-            return directionsTask.Result;
+            JArray routesArray = await _directionManager.FindRoutesInformationAsync(startLocationString, endLocationString, additionalParametersDictionary);
+            return routesArray;
 
         } // FindRoutesInformation
 
@@ -225,10 +219,8 @@ namespace Subsystems.CustomMapViewDroid.Internal
         /// </summary>
         public async Task<Dictionary<string, object>> GetPlaceDetailsAsync(string placeIDString, Dictionary<string, string> additionalParametersDictionary)
         {
-            Task<Dictionary<string, object>> placeDetailsTask = _placeManager.GetPlaceDetailsAsync(placeIDString, additionalParametersDictionary);
-            await placeDetailsTask;
-
-            return placeDetailsTask.Result;
+            Dictionary<string, object> placeDetailsDictionary = await _placeManager.GetPlaceDetailsAsync(placeIDString, additionalParametersDictionary);
+            return placeDetailsDictionary;
 
         } // GetPlaceDetails
 

@@ -108,8 +108,7 @@ namespace Subsystems.CustomMapViewDroid.Internal
         public const string KNextPageTokenString = "next_page_token";
 
         /// <summary>
-        /// Photo width key; PhotoModel binds it by case-insensitive name matching rather than
-        /// through this constant.
+        /// Photo width key
         /// </summary>
         public const string KWidthString = "width";
 

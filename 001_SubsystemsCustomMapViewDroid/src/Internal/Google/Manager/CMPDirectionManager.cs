@@ -185,10 +185,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
             CMPHttpConnectionProxy httpClientProxy = new CMPHttpConnectionProxy(null);
             httpClientProxy.URL(routeURLString).Build();
 
-            Task<CMPHttpResponse> findTask = httpClientProxy.GetAsync();
-            await findTask;
-
-            CMPHttpResponse routeInformationResponse = findTask.Result;
+            CMPHttpResponse routeInformationResponse = await httpClientProxy.GetAsync();
 
             if (routeInformationResponse == null)
             {
@@ -223,10 +220,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
             startLocationString = PrepareMapURL(startLocationString);
             endLocationString = PrepareMapURL(endLocationString);
 
-            Task<JArray> findTask = FindRoutesInformationAsync(startLocationString, endLocationString, additionalParametersDictionary);
-            await findTask;
-
-            JArray routeInformationArray = findTask.Result;
+            JArray routeInformationArray = await FindRoutesInformationAsync(startLocationString, endLocationString, additionalParametersDictionary);
 
             if (routeInformationArray == null)
             {

@@ -65,12 +65,12 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 
                 } // if
 
-                string dummyString1 = PrepareMapURL(str1);
-                string dummyString2 = PrepareMapURL(str2);
+                string preparedString1 = PrepareMapURL(str1);
+                string preparedString2 = PrepareMapURL(str2);
 
                 // The pipe character separates several origins or destinations in one distance
                 // matrix parameter.
-                string finalString = dummyString1 + @"|" + dummyString2;
+                string finalString = preparedString1 + @"|" + preparedString2;
                 return finalString;
 
             });

@@ -62,7 +62,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 
             // Each pair is appended as "&key=value&", so two pairs give "&a=1&&b=2"; only the
             // single trailing & is trimmed. Keys and values are not encoded.
-            string urlString = string.Copy(originalURLString);
+            string urlString = originalURLString;
 
             foreach (string key in additionalParametersDictionary.Keys)
             {

@@ -246,12 +246,9 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
                 httpClientProxy.URL(placeGeocodeURLString).Build();
 
                 // Have a look...
-                Task homeTask = Task.Run(async () =>
+                Task geocodeTask = Task.Run(async () =>
                 {
-                    Task<CMPHttpResponse> placesTask = httpClientProxy.GetAsync();
-                    await placesTask;
-
-                    CMPHttpResponse placesResponse = placesTask.Result;
+                    CMPHttpResponse placesResponse = await httpClientProxy.GetAsync();
 
                     if (placesResponse == null)
                     {
@@ -266,14 +263,14 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
                         // Every result of a lookup becomes a marker titled with the raw place
                         // string. A result without geometry.location gives a null option, which
                         // AddMarkers skips.
-                        List<MarkerOptions> newMarkersList = ProcessPlaceResponse(placesTask.Result.ResponseString, placeString);
+                        List<MarkerOptions> newMarkersList = ProcessPlaceResponse(placesResponse.ResponseString, placeString);
                         AddMarkers(newMarkersList);
 
                     }, null);
 
                 });
 
-                taskList.Add(homeTask);
+                taskList.Add(geocodeTask);
 
             } // foreach
 

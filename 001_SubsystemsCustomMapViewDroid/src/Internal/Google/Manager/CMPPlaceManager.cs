@@ -39,7 +39,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Parsing result from complete JSON object
-			if (!(responseJson["result"] is JObject resultJson))
+			if (!(responseJson[CMPMapConstants.KPlaceResultString] is JObject resultJson))
 			{
 				return null;
 			}
@@ -67,9 +67,9 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 				//Model photo details from JSON properties
 				PhotoModel photoModel = new PhotoModel
 				{
-					Width = (double)photoToken.SelectToken("width"),
-					Height = (double)photoToken.SelectToken("height"),
-					PhotoReference = (string)photoToken.SelectToken("photo_reference")
+					Width = (double)photoToken.SelectToken(CMPMapConstants.KWidthString),
+					Height = (double)photoToken.SelectToken(CMPMapConstants.KHeightString),
+					PhotoReference = (string)photoToken.SelectToken(CMPMapConstants.KPhotoReferenceString)
 				};
 				return photoModel;
 			}).ToList();
@@ -89,7 +89,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Preparing bytes download url string from photo models properties
-			string downloadURLString = $"https://maps.googleapis.com/maps/api/place/photo?maxwidth={photoModel.Width}&maxheight={photoModel.Height}&photoreference={photoModel.PhotoReference}&key={_apiProviderKeyString}";
+			string downloadURLString = string.Format(CMPMapConstants.KPlacePhotosURLString, photoModel.Width, photoModel.Height, photoModel.PhotoReference, _apiProviderKeyString);
 
 			//Preparing endpoint fire request along with creating http connection instance
 			CMPHttpConnectionProxy connectionProxy = new CMPHttpConnectionProxy();
@@ -138,11 +138,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			connectionProxy.URL(locationSearchURLString).Build();
 
 			//Executing async GET method from http connection 
-			var searchTask = connectionProxy.GetAsync();
-			await searchTask;
-
-			//Checking if task finished with result
-			CMPHttpResponse connectionResponse = searchTask.Result;
+			CMPHttpResponse connectionResponse = await connectionProxy.GetAsync();
 			if (connectionResponse == null)
 			{
 				return;
@@ -163,13 +159,13 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Parsing results dictionary from JSON object
-			if (!(responseJson["results"] is JArray resultsJson))
+			if (!(responseJson[CMPMapConstants.KResultsString] is JArray resultsJson))
 			{
 				return;
 			}
 
 			//Extract page token value
-			string pageTokenString = (string)responseJson["next_page_token"];
+			string pageTokenString = (string)responseJson[CMPMapConstants.KNextPageTokenString];
 
 			//Selecting desired search result
 			List<Dictionary<string, object>> resultsDictionary = resultsJson.ToObject<List<Dictionary<string, object>>>();
@@ -191,13 +187,13 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Preparing next page request
-			if (additionalParametersDictionary.ContainsKey("pagetoken"))
+			if (additionalParametersDictionary.ContainsKey(CMPMapConstants.KPageTokenString))
 			{
-				additionalParametersDictionary["pagetoken"] = pageTokenString;
+				additionalParametersDictionary[CMPMapConstants.KPageTokenString] = pageTokenString;
 			}
 			else
 			{
-				additionalParametersDictionary.Add("pagetoken", pageTokenString);
+				additionalParametersDictionary.Add(CMPMapConstants.KPageTokenString, pageTokenString);
 			}
 
 			//Starting with next page request
@@ -230,7 +226,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Define place details request url string
-			string placeDetailsRequestURLString = $"https://maps.googleapis.com/maps/api/place/details/json?placeid={placeIDString}&key={_apiProviderKeyString}";
+			string placeDetailsRequestURLString = string.Format(CMPMapConstants.KPlaceDetailsURLString, placeIDString, _apiProviderKeyString);
 			placeDetailsRequestURLString = PrepareMapURLWithAdditionalParameters(placeDetailsRequestURLString, additionalParametersDictionary);
 
 			//Preparing endpoint fire request along with creating http connection instance
@@ -269,7 +265,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Extract the photos list from the main details dictionary
-			if (!placeDetailsDictionary.TryGetValue("photos", out object photosObject) || !(photosObject is JArray jsonPhotos))
+			if (!placeDetailsDictionary.TryGetValue(CMPMapConstants.KPlacePhotosString, out object photosObject) || !(photosObject is JArray jsonPhotos))
 			{
 				return;
 			}
@@ -288,12 +284,7 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 				return Task.Run(() =>
 				{
 					//Download photo bytes data with parent method
-					var photoDataTask = DownloadPlacePhotoAsync(photoModel);
-					if (photoDataTask == null)
-					{
-						return;
-					}
-					var photoBytes = photoDataTask.Result;
+					var photoBytes = DownloadPlacePhotoAsync(photoModel).Result;
 
 					//Post to captured context and fire callback with results from it
 					mainContext.Post(state =>
@@ -335,16 +326,15 @@ namespace Subsystems.CustomMapViewDroid.Internal.Google.Manager
 			}
 
 			//Preparing geo location as string from latLng value
-			string locationString = string.Empty;
 			// Invariant culture keeps a dot as the decimal separator whatever the device locale,
 			// e.g. 52.52,13.405 instead of 52,52,13,405.
-			locationString += location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
+			string locationString = location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
 
 			//Preparing radius as string
 			string radiusString = radius.ToString(CultureInfo.InvariantCulture);
 
 			//Preparing the complete nears search url endpoint string
-			string locationSearchURLString = $"https://maps.googleapis.com/maps/api/place/nearbysearch/json?location={locationString}&radius={radiusString}&type={typeString}&keyword={Uri.EscapeDataString(placeString)}&key={_apiProviderKeyString}";
+			string locationSearchURLString = string.Format(CMPMapConstants.KNearBySearchString, locationString, radiusString, typeString, Uri.EscapeDataString(placeString), _apiProviderKeyString);
 
 			//Start surching at the endpoint
 			await PerformSearchAsync(locationSearchURLString, additionalParametersDictionary, searchCallback);
