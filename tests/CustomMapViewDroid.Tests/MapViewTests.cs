@@ -33,7 +33,7 @@ namespace CustomMapViewDroid.Tests
         }
 
         [Fact]
-        public void L1_MapReadyCallbackOnTheMainThreadThenMarkerTapsReachTheCallback() => MainLoop.Run(async () =>
+        public void MapReadyCallbackOnTheMainThreadThenMarkerTapsReachTheCallback() => MainLoop.Run(async () =>
         {
             int mainThread = Environment.CurrentManagedThreadId, readyThread = 0;
             var ready = new TaskCompletionSource();
@@ -50,7 +50,7 @@ namespace CustomMapViewDroid.Tests
         });
 
         [Fact]
-        public void L2_MarkersForPlaceNamesAreGeocodedAndTheCameraFitsThem() => OnMap(async mapView =>
+        public void MarkersForPlaceNamesAreGeocodedAndTheCameraFitsThem() => OnMap(async mapView =>
         {
             List<Marker> markers = await mapView.AddMarkersForPlacesAsync(new List<string> { "Eiffel Tower", "Sydney Opera House, Australia", "Atlantis" });
 
@@ -62,7 +62,7 @@ namespace CustomMapViewDroid.Tests
         });
 
         [Fact]
-        public void L3_RouteInformationAndItsPolylineDrawnFromOriginToDestination() => OnMap(async mapView =>
+        public void RouteInformationAndItsPolylineDrawnFromOriginToDestination() => OnMap(async mapView =>
         {
             JArray routes = await mapView.FindRoutesInformationAsync("Eiffel Tower", "Christ the Redeemer", null);
             Assert.Equal("Eiffel Tower to Christ the Redeemer", (string)routes.Single()["summary"]);
@@ -76,7 +76,7 @@ namespace CustomMapViewDroid.Tests
         });
 
         [Fact]
-        public void L4_DistancesGiveARowPerOriginAndAnElementPerDestination() => OnMap(async mapView =>
+        public void DistancesGiveARowPerOriginAndAnElementPerDestination() => OnMap(async mapView =>
         {
             JArray rows = await mapView.FindDistancesAsync(new List<string> { "Eiffel Tower", "Louvre Museum" }, new List<string> { "Arc de Triomphe", "Atlantis" }, null);
 
@@ -90,7 +90,7 @@ namespace CustomMapViewDroid.Tests
         });
 
         [Fact]
-        public void L5_PlaceDetailsAndOneCallbackPerPhotoWithItsImageBytes() => OnMap(async mapView =>
+        public void PlaceDetailsAndOneCallbackPerPhotoWithItsImageBytes() => OnMap(async mapView =>
         {
             Dictionary<string, object> details = await mapView.GetPlaceDetailsAsync("place-eiffel-tower", null);
             Assert.Equal("Eiffel Tower", details["name"]);
@@ -108,7 +108,7 @@ namespace CustomMapViewDroid.Tests
         });
 
         [Fact]
-        public void L6_NearbySearchCallsBackOncePerResultsPage() => OnMap(async mapView =>
+        public void NearbySearchCallsBackOncePerResultsPage() => OnMap(async mapView =>
         {
             var pages = new List<List<string>>();
             await mapView.SearchForNearByPlaces(null, "point_of_interest", EiffelTower, 5000, null,
