@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 16-18: a tank's alerts, an alert's actions, the contacts actions are sent to.
+    /* A tank's alerts, an alert's actions, the contacts actions are sent to.
        Seed: tank 1001000101 has "Diesel low" (Low Level 25: an email to Dispatch Desk, a voice message to Night
        Supervisor) and "Diesel posting" (New Posting, no action); contacts Dispatch Desk, John Smith (mail),
        Night Supervisor (voice), Office Fax (fax). */

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 22-26: the remote-contactor manager and preferences, the device grids and history, a device, its notes and
+    /* The remote-contactor manager and preferences, the device grids and history, a device, its notes and
        its auto-send schedules. Bolt Farms (kwong, an Admin) has devices 0101 Pump House (Central time, AC detection on)
        and 0102 North Gate (Eastern time, AC detection off); Relay Resale (reseller) holds the spare serial numbers. */
     public class ContactorTests : AppTest

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Job 2: the four-step password reset; the PIN is read from what the service sent. */
+    /* The four-step password reset; the PIN is read from what the service sent. */
     public class ForgotPasswordTests : AppTest
     {
         string Pin => Regex.Match(Sent.Last(s => s.Contains("PIN")), @"PIN is (\d+)").Groups[1].Value;

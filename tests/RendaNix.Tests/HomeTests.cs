@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 3 and 4: the menu and logout; the home grid and a site's ping. */
+    /* The menu and logout; the home grid and a site's ping. */
     public class HomeTests : AppTest
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Job 1: log in. */
+    /* Log in. */
     public class LoginTests : AppTest
     {
         [Fact]

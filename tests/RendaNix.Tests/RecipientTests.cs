@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 27-28: a device's alarms, the client's recipients, an alarm's actions and their destinations.
+    /* A device's alarms, the client's recipients, an alarm's actions and their destinations.
        Bolt Farms (kwong): device 0101 Pump House has alarms 9001 "AC power on?" (input 01) and 9002 "Pump running?" (02),
        device 0102 North Gate 9003 and 9004 "Gate closed?". Recipients: Kim Wong (text via Verizon, email and voice; text
        and email on 9001 and 9002), Gate Crew (text via T-Mobile), Night Watch (voice, off, on 9003 and 9004). */

@@ -9,7 +9,7 @@ using Map = Xamarin.Forms.Maps.Map;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 10-13: the sort order and the list/grid home (from Settings), a tank's tabs, search with saved filters,
+    /* The sort order and the list/grid home (from Settings), a tank's tabs, search with saved filters,
        and the maps of tanks. */
     public class SearchTests : AppTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 14 and 15: add and edit a site (with the GPS), add and edit a tank (with its calibration). */
+    /* Add and edit a site (with the GPS), add and edit a tank (with its calibration). */
     public class SetupTests : AppTest
     {
         void OpenAddNewSite()

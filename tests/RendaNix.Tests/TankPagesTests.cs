@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 5-9: a tank's history and plot, a site's health (the home grid's row buttons); Settings (24-hour time,
+    /* A tank's history and plot, a site's health (the home grid's row buttons); Settings (24-hour time,
        the history range, sort order) and account info (from the menu's Preferences/Manager). */
     public class TankPagesTests : AppTest
     {

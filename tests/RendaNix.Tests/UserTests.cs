@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RendaNix.Tests
 {
-    /* Jobs 19-21: manage users (list, sort, edit, add); a user's tank access and permissions; the older user pages. */
+    /* Manage users (list, sort, edit, add); a user's tank access and permissions; the older user pages. */
     public class UserTests : AppTest
     {
         /* jsmith (who manages users) opens a user of "Manage Users". */
