@@ -59,8 +59,7 @@ namespace RendaNix.Pages
 				XmlSerializer serializerSite = new XmlSerializer(typeof(SiteListInfo));
 				TextReader readerSite = new StringReader(contentSite);
 
-				SiteListInfo siteInform = new SiteListInfo();
-				siteInform = (SiteListInfo)serializerSite.Deserialize(readerSite);
+				SiteListInfo siteInform = (SiteListInfo)serializerSite.Deserialize(readerSite);
 				siteInform.Column1.RemoveAll(x => x.Column1 == null);
 
 				getSitePicker.ItemsSource = siteInform.Column1;

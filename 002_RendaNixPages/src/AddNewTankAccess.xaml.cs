@@ -93,10 +93,10 @@ namespace RendaNix.Pages
                     SiteModel All = new SiteModel();
                     All.TankID = "All";
 
-                    var asd = new List<SiteModel>();
+                    var allTankList = new List<SiteModel>();
 
-                    asd.Add(All);
-                    getTankPicker.ItemsSource = asd;
+                    allTankList.Add(All);
+                    getTankPicker.ItemsSource = allTankList;
                     tankIDToSave = "*";
                 }
                 else {
@@ -143,8 +143,7 @@ namespace RendaNix.Pages
             try
             {
                 var TWCard = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
-                var us = Username;
-                var response = await new HttpClient().GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(us) + "&tankwildcard=" + Uri.EscapeDataString(TWCard));
+                var response = await new HttpClient().GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(Username) + "&tankwildcard=" + Uri.EscapeDataString(TWCard));
                 if (response.IsSuccessStatusCode) await Navigation.PopAsync();
                 else await DisplayAlert("Warning", "Failed to add new permission. Please try again.", "OK");
             }

@@ -25,7 +25,6 @@ namespace RendaNix.Pages
 
         public async void Handle_Clicked(object sender, System.EventArgs e)
         {
-            var tankIDToView = this.tankIDToView;
             // activity indicator 
             actIndicator.IsVisible = true;
             try
