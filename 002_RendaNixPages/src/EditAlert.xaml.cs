@@ -27,8 +27,8 @@ namespace RendaNix.Pages
             }
             else
             {
-                var actionEditAPI = new HttpClient();
-                HttpResponseMessage response = await actionEditAPI.GetAsync("http://devices.example/AlertEditAPI.aspx?AlarmID="
+                var alertEditAPI = new HttpClient();
+                HttpResponseMessage response = await alertEditAPI.GetAsync("http://devices.example/AlertEditAPI.aspx?AlarmID="
                     + Uri.EscapeDataString(alarmid ?? "") + "&AlarmName=" + Uri.EscapeDataString(alertname.Text)
                     +"&SetPoint=" + Uri.EscapeDataString(setpoint.Text)
                     );

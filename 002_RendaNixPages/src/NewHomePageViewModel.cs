@@ -160,8 +160,7 @@ namespace RendaNix.Pages
                        
                         for (int i = 0; i < responceData.Tanks.Count; i++)
                         {
-                            Tanks obj = new Tanks();
-                            obj = responceData.Tanks[i];
+                            Tanks obj = responceData.Tanks[i];
                             if(IsTankNameVisible)
                             {
                                 obj.TankNameVisible = true;

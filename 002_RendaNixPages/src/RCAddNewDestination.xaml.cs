@@ -216,18 +216,18 @@ namespace RendaNix.Pages
                 var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
                 var list = cds.ToList();
 
-                GetSiteModel het = new GetSiteModel();
-                GetSiteModel het2 = new GetSiteModel();
-                GetSiteModel het3 = new GetSiteModel();
-                GetSiteModel het4 = new GetSiteModel();
-                het.SiteID = "AT&T";
-                het2.SiteID = "Sprint";
-                het3.SiteID = "T-Mobile";
-                het4.SiteID = "Verizon";
-                list.Insert(0, het);
-                list.Insert(1, het2);
-                list.Insert(2, het3);
-                list.Insert(3, het4);
+                GetSiteModel atAndT = new GetSiteModel();
+                GetSiteModel sprint = new GetSiteModel();
+                GetSiteModel tMobile = new GetSiteModel();
+                GetSiteModel verizon = new GetSiteModel();
+                atAndT.SiteID = "AT&T";
+                sprint.SiteID = "Sprint";
+                tMobile.SiteID = "T-Mobile";
+                verizon.SiteID = "Verizon";
+                list.Insert(0, atAndT);
+                list.Insert(1, sprint);
+                list.Insert(2, tMobile);
+                list.Insert(3, verizon);
 
 
                 PhoneCarrierPicker.ItemsSource = list;

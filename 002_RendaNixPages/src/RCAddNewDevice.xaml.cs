@@ -28,8 +28,8 @@ namespace RendaNix.Pages
                 HttpClient client = new HttpClient();
                 var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID + "");
                 var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SerialNumberListModel>>(httpResponse);
-                List<SerialNumberListModel> sites = json.ToList<SerialNumberListModel>();
-                SerialNumberPicker.ItemsSource = sites;
+                List<SerialNumberListModel> serialNumbers = json.ToList<SerialNumberListModel>();
+                SerialNumberPicker.ItemsSource = serialNumbers;
                 if (SerialNumberPicker.Items.Count == 0)
                 {
                     await DisplayAlert("Warning", "There is no available serial number to create new device.", "OK");
@@ -48,12 +48,12 @@ namespace RendaNix.Pages
                 if (Application.Current.Properties.ContainsKey("userName"))
                 {
                     string username = Application.Current.Properties["userName"].ToString();
-                    string password1 = Application.Current.Properties["password"].ToString();
+                    string password = Application.Current.Properties["password"].ToString();
                     HttpClient client = new HttpClient();
                     var httpResponse = await client.GetStringAsync("http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(username) + "");
                     var json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(httpResponse);
-                    List<ClientIDInfo> ID = json.ToList<ClientIDInfo>();
-                    clientID = ID[0].ClientID.ToString();
+                    List<ClientIDInfo> clientIDs = json.ToList<ClientIDInfo>();
+                    clientID = clientIDs[0].ClientID.ToString();
                 }
                 GetListofSerialNumber();
             }
@@ -72,7 +72,7 @@ namespace RendaNix.Pages
             }
             else
             {
-                HttpClient clientt = new HttpClient();
+                HttpClient addDeviceClient = new HttpClient();
                 //Add Note
                 if ((AddANoteEntry.Text ?? string.Empty) == "")
                 {
@@ -103,8 +103,8 @@ namespace RendaNix.Pages
                 //Compare with Existing Device ID
                 try
                 {
-                    HttpClient client2 = new HttpClient();
-                    var httpResponse = await client2.GetStringAsync("http://pogo.rendanix.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
+                    HttpClient siteListClient = new HttpClient();
+                    var httpResponse = await siteListClient.GetStringAsync("http://pogo.rendanix.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
                     var json = JsonConvert.DeserializeObject<List<GetSiteModel>>(httpResponse); //Get Site by clientID
                     json.RemoveAll(x => x.SiteID == null);
                     List<GetSiteModel> sites = json.ToList(); //Convert to list
@@ -116,8 +116,8 @@ namespace RendaNix.Pages
                     }
                     else
                     {
-                        var httpResponse2 = await clientt.GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex].ToString() + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&timezone=" + timezonePicker.Items[timezonePicker.SelectedIndex].ToString() + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex].ToString() + "");
-                        if (httpResponse2.IsSuccessStatusCode)
+                        var addDeviceResponse = await addDeviceClient.GetAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex].ToString() + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&timezone=" + timezonePicker.Items[timezonePicker.SelectedIndex].ToString() + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex].ToString() + "");
+                        if (addDeviceResponse.IsSuccessStatusCode)
                         {
                             await DisplayAlert("Notification", "New device is successfully saved.", "OK");
                             Application.Current.MainPage = new MainPageCS();

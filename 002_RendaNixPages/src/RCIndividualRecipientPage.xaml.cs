@@ -94,8 +94,8 @@ namespace RendaNix.Pages
         {
             try
             {
-                var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-                List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
+                var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+                List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
                 GetSiteModel item1 = new GetSiteModel { SiteID = "AT&T" };
                 GetSiteModel item2 = new GetSiteModel { SiteID = "Sprint" };
                 GetSiteModel item3 = new GetSiteModel { SiteID = "T-Mobile" };
@@ -198,30 +198,30 @@ namespace RendaNix.Pages
                     }
                     var check = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCCheckIfActionSetUp&id=" +
                     item.id+"&clientid="+clientid+"&alarmid="+alarmid+"&secondalarmid="+secondalarmid);
-                    List<RCCheckIfActionSetupModel> item2 = JsonConvert.DeserializeObject<List<RCCheckIfActionSetupModel>>(check).ToList();
-                    if (item2.Any())
+                    List<RCCheckIfActionSetupModel> setUpActions = JsonConvert.DeserializeObject<List<RCCheckIfActionSetupModel>>(check).ToList();
+                    if (setUpActions.Any())
                     {
                         switch (actionType)
                         {
                             case "text":
                                 textCB.IsChecked = true;
                                 currenttextCB = true;
-                                actionidtext1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                                actionidtext2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+                                actionidtext1 = setUpActions.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidtext2 = setUpActions.Select(x => x.ActionID).LastOrDefault().ToString();
 
                                 break;
                             case "email":
                                 emailCB.IsChecked = true;
                                 currentemailCB = true;
-                                actionidemail1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                                actionidemail2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+                                actionidemail1 = setUpActions.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidemail2 = setUpActions.Select(x => x.ActionID).LastOrDefault().ToString();
 
                                 break;
                             case "voice":
                                 voiceCB.IsChecked = true;
                                 currentvoiceCB = true;
-                                actionidvoice1 = item2.Select(x => x.ActionID).FirstOrDefault().ToString();
-                                actionidvoice2 = item2.Select(x => x.ActionID).LastOrDefault().ToString();
+                                actionidvoice1 = setUpActions.Select(x => x.ActionID).FirstOrDefault().ToString();
+                                actionidvoice2 = setUpActions.Select(x => x.ActionID).LastOrDefault().ToString();
                                 break;
                         }
                     }
@@ -687,16 +687,16 @@ namespace RendaNix.Pages
             {
                 if (providerPicker.Items[providerPicker.SelectedIndex] == "AT&T")
                 {
-                    var contentString1 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
-                    List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString1).ToList();
+                    var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=AT%26T");
+                    List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
                     extensionglobal = allitems.Select(x => x.SiteID).First();
                 }
                 else if (providerPicker.Items[providerPicker.SelectedIndex] == "Rogers AT&T Wireless")
                 {
-                    string at2 = "Rogers AT%26T Wireless";
-                    var contentString2 = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + at2);
-                    List<GetSiteModel> allitems2 = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString2).ToList();
-                    extensionglobal = allitems2.Select(x => x.SiteID).First();
+                    string rogersProvider = "Rogers AT%26T Wireless";
+                    var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGateawayAddress&Provider=" + rogersProvider);
+                    List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
+                    extensionglobal = allitems.Select(x => x.SiteID).First();
                 }
                 else
                 {

@@ -57,8 +57,8 @@ namespace RendaNix.Pages
         async void selectBtn_Clicked(object sender, EventArgs e)
         {
             var Tapped = sender as Button;
-            var photoID = Tapped.ClassId.ToString();
-            await Navigation.PushAsync(new RCIndividualRecipientPage(photoID, clientid, alarmid, tankid, location));
+            var displayname = Tapped.ClassId.ToString();
+            await Navigation.PushAsync(new RCIndividualRecipientPage(displayname, clientid, alarmid, tankid, location));
         }
 
         async void deleteBtn_Clicked(object sender, EventArgs e)

@@ -91,7 +91,7 @@ namespace RendaNix.Pages
             try
             {
                 Button buttonInfo = (Button)sender;
-                string ActionEmailID = (buttonInfo as Button).ClassId.ToString();
+                string ActionEmailID = buttonInfo.ClassId.ToString();
 
                 bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
 
@@ -123,13 +123,13 @@ namespace RendaNix.Pages
             try
             {
                 Button buttonInfo = (Button)sender;
-                string getuseremailid = (buttonInfo as Button).ClassId.ToString();
+                string getuseremailid = buttonInfo.ClassId.ToString();
 
                 var HttpClient = new System.Net.Http.HttpClient();
                 var contentAction = await HttpClient.GetStringAsync("http://api.example/GetActionsAPI.aspx?AlarmID=" + alarmid);
                 List<ActionModel> poItemsAction = JsonConvert.DeserializeObject<List<ActionModel>>(contentAction);
 
-                if (poItemsAction.FindIndex(item => item.ActionEmailID == (buttonInfo as Button).ClassId.ToString()) >= 0)
+                if (poItemsAction.FindIndex(item => item.ActionEmailID == buttonInfo.ClassId.ToString()) >= 0)
                 {
                     await DisplayAlert("Warning", "This recipient is already set up to receive alert.", "OK");
                 }

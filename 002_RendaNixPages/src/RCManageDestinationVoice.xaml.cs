@@ -43,9 +43,9 @@ namespace RendaNix.Pages
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
                 List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
 
-                var filteredList = poItems.ToList();
+                var destinations = poItems.ToList();
            
-                DestinationList.ItemsSource = filteredList;
+                DestinationList.ItemsSource = destinations;
             }
             catch (Exception ex)
             {
@@ -75,7 +75,7 @@ namespace RendaNix.Pages
             try
             {
                 Button buttonInfo = (Button)sender;
-                string destinationinfo = (buttonInfo as Button).ClassId.ToString();
+                string destinationinfo = buttonInfo.ClassId.ToString();
 
                 bool answer = await DisplayAlert("Warning", "Are you sure to delete this recipient info?", "Yes", "Cancel");
 

@@ -12,16 +12,15 @@ namespace RendaNix.Pages
     public partial class UserTankAccess : ContentPage
     {   
         string userNameGlobal;
-        public UserTankAccess(UserList userID)
+        public UserTankAccess(UserList user)
         {
             InitializeComponent();
-            userNameGlobal = userID.UserName;
-            var usernameee = userID.UserName;
-            gridRef.BindingContext = userID;
+            userNameGlobal = user.UserName;
+            gridRef.BindingContext = user;
 
             addAccessRef.Clicked += (sender, e) =>
             {
-                Navigation.PushAsync(new Pages.AddNewTankAccess(userID));
+                Navigation.PushAsync(new Pages.AddNewTankAccess(user));
             };
 
             TWCardRef.ItemSelected += (sender, e) =>
@@ -41,16 +40,16 @@ namespace RendaNix.Pages
             GetTankWildCard(userNameGlobal);
         }
 
-        public async void DeleteNotiButton(string TankWildCardd)
+        public async void DeleteNotiButton(string tankWildCard)
         {
             try
             {
                 var Confirm = await DisplayAlert("Notification", "Do you want to delete this access permission?", "Yes", "Cancel");
                 if (Confirm)
                 {
-                    HttpClient DettachDeviceClient = new HttpClient();
+                    HttpClient deleteClient = new HttpClient();
 
-                    await DettachDeviceClient.GetStringAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(userNameGlobal) + "&tankwildcard=" + Uri.EscapeDataString(TankWildCardd));
+                    await deleteClient.GetStringAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(userNameGlobal) + "&tankwildcard=" + Uri.EscapeDataString(tankWildCard));
 
                     await DisplayAlert("Notification", "This permission is successfully deleted", "Ok");
                     await Navigation.PopAsync();
@@ -62,24 +61,24 @@ namespace RendaNix.Pages
             }
         }
 
-        public async void GetTankWildCard(String UN)
+        public async void GetTankWildCard(String userName)
         {
             try
             {
                 // activity indicator 
                 activityIndicatorLayout.IsVisible = true;
 
-                var iPickerData = new HttpClient();
+                var client = new HttpClient();
 
-                var response = await iPickerData.GetStringAsync("http://portal.example/GetTWCardAPI.aspx?username="+Uri.EscapeDataString(UN));
-                List<TankWildCardModel> test = JsonConvert.DeserializeObject<List<TankWildCardModel>>(response).ToList();
-                if(!test.Any())
+                var response = await client.GetStringAsync("http://portal.example/GetTWCardAPI.aspx?username="+Uri.EscapeDataString(userName));
+                List<TankWildCardModel> tankWildCards = JsonConvert.DeserializeObject<List<TankWildCardModel>>(response).ToList();
+                if(!tankWildCards.Any())
                 {
                     await DisplayAlert("REMINDER", "This user has no access permission. Please assign.", "OK");
                 }
                 else
                 {
-                    TWCardRef.ItemsSource = test;
+                    TWCardRef.ItemsSource = tankWildCards;
                 }
                 activityIndicatorLayout.IsVisible = false;
             }
