@@ -108,8 +108,8 @@ namespace RendaNix.Pages
         }
         public bool ValidateEmail(string emailText)
         {
-            Regex validateGuidRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
-            if (validateGuidRegex.Match(emailText ?? "").Success)
+            Regex emailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
+            if (emailRegex.Match(emailText ?? "").Success)
             {
                 return true;
             }

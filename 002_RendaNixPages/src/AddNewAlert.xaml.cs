@@ -36,8 +36,8 @@ namespace RendaNix.Pages
                     username = Application.Current.Properties["userName"].ToString();
                     string password = Application.Current.Properties["password"].ToString();
                     var json = await client.GetStringAsync("http://tankportal.example/GetClientIDAPI.aspx?username=" + QueryValue(username));
-                    var Profile = JsonConvert.DeserializeObject<List<ClientIDInfo>>(json).ToList();
-                    clientID = Profile[0].ClientID.ToString();
+                    var clientIDInfos = JsonConvert.DeserializeObject<List<ClientIDInfo>>(json).ToList();
+                    clientID = clientIDInfos[0].ClientID.ToString();
                 }
                 catch (Exception)
                 {

@@ -189,8 +189,8 @@ namespace RendaNix.Pages
                             Application.Current.Properties["password"] = passwordRef.Text;
 
                             /* UserName and Permission level */
-                            var OriginalPermissionLevelAsync = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
-                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(OriginalPermissionLevelAsync);
+                            var permissionLevelJson = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
+                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(permissionLevelJson);
 
                             var newRCTask = RCTask.ToList();
                             string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();
@@ -211,8 +211,8 @@ namespace RendaNix.Pages
                             Application.Current.Properties.Add("userName", userNameRef.Text);
                             Application.Current.Properties.Add("password", passwordRef.Text);
 
-                            var OriginalPermissionLevelAsync = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
-                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(OriginalPermissionLevelAsync);
+                            var permissionLevelJson = await client.GetStringAsync("http://api.company.example/MultipleAPIs.aspx?code=RCGetTaskNumber&UserName=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty));
+                            var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(permissionLevelJson);
 
                             var newRCTask = RCTask.ToList();
                             string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();

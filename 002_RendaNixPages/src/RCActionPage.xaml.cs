@@ -55,8 +55,8 @@ namespace RendaNix.Pages
             {
                 var HttpClientRef = new HttpClient();
                 var RCactionQuery = "http://monitor-api.example/GetActionsAPI.aspx?AlarmID=" + AlarmIDD + "&AppType=RemoteContactor";
-                var RCactionUserList = await HttpClientRef.GetStringAsync(RCactionQuery);
-                List<ActionModel> ActionList = JsonConvert.DeserializeObject<List<ActionModel>>(RCactionUserList).ToList();
+                var actionsJson = await HttpClientRef.GetStringAsync(RCactionQuery);
+                List<ActionModel> ActionList = JsonConvert.DeserializeObject<List<ActionModel>>(actionsJson).ToList();
                 ActionListView.ItemsSource = ActionList;
 
                 if (ActionList.Count() >= 10)
@@ -178,8 +178,8 @@ namespace RendaNix.Pages
                 var answer = await DisplayAlert("Warning", "Are you sure to delete " + Destination + " from receiving alert?", "Yes", "Cancel");
                 if (answer == true)
                 {
-                    var Saveresult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" + ActionID);
-                    if (Saveresult.IsSuccessStatusCode)
+                    var deleteResult = await new HttpClient().GetAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCDeleteAction&ActionID=" + ActionID);
+                    if (deleteResult.IsSuccessStatusCode)
                     {
                         await DisplayAlert("Notification", "Action deletion is successful.", "OK");
                         OnAppearing();

@@ -78,14 +78,14 @@ namespace RendaNix.Pages
             {
                 string userName = Application.Current.Properties["userName"].ToString();
            
-                var content1 = await client.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName));
-                var content11 = JsonConvert.DeserializeObject<System.Collections.Generic.List<ClientIDInfo>>(content1);
-                var clientID = content11.ToList()[0].ClientID.ToString();
+                var clientIDJson = await client.GetStringAsync("http://monitor.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName));
+                var clientIDInfos = JsonConvert.DeserializeObject<System.Collections.Generic.List<ClientIDInfo>>(clientIDJson);
+                var clientID = clientIDInfos.ToList()[0].ClientID.ToString();
 
                 var content = await client.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=RemoteContactorHomePage&ClientID=" + clientID + "&TimeFormat=" + timeformat);
-                var Content = JsonConvert.DeserializeObject<ObservableCollection<ContactorHomePageModel>>(content);
+                var homePageItems = JsonConvert.DeserializeObject<ObservableCollection<ContactorHomePageModel>>(content);
               
-                var final = Content.ToList();
+                var final = homePageItems.ToList();
                 if (alertStatusRef == "Active")
                 {
                     final = final.Where(x => x.Enabled == "true").ToList();

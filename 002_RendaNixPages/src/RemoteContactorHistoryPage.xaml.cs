@@ -52,9 +52,9 @@ namespace RendaNix.Pages
                 HttpClient client;
                 client = new HttpClient();
                 var responseString = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RemoteContactorHistoryPage&SiteID=" + deviceID + $"&timeformat={timeformat}");
-                var json = JsonConvert.DeserializeObject<List<ContactorHistoryPageModel>>(responseString);
+                var history = JsonConvert.DeserializeObject<List<ContactorHistoryPageModel>>(responseString);
                 List<ContactorHistoryPageModel> items;
-                items = json.ToList();
+                items = history.ToList();
                 HistoryDataGrid.ItemsSource = items;
             }
             catch (Exception ex)
