@@ -211,7 +211,7 @@ namespace RendaNix.Pages
 				} 
 				else 
 				{
-					int IndexFirstSpace = ((Object)tankPicker.Items [tankPicker.SelectedIndex]).ToString().IndexOf(' ');
+					int IndexFirstSpace = tankPicker.Items [tankPicker.SelectedIndex].ToString().IndexOf(' ');
 
 					tankIDToSave = tankPicker.Items [tankPicker.SelectedIndex].Substring (0, IndexFirstSpace);
 				}

@@ -25,8 +25,7 @@ namespace RendaNix.Pages
             {
                 string content = await client.GetStringAsync("http://monitor.example/MultipleAPIs.aspx?code=RCGetAutoSendForEditPage&SiteCommID=" + SiteCommID);
 
-                List<RCAutoSendModel> listAutoSend = null;
-                listAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(content);
+                List<RCAutoSendModel> listAutoSend = JsonConvert.DeserializeObject<List<RCAutoSendModel>>(content);
 
 
 

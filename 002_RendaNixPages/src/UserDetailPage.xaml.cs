@@ -77,12 +77,12 @@ namespace RendaNix.Pages
                 HttpResponseMessage response = await userHttpClient.GetAsync(userInfoDataURL);
                 if (response.IsSuccessStatusCode)
                 {
-                    var responeeeeee = await response.Content.ReadAsStringAsync();
+                    var responseText = await response.Content.ReadAsStringAsync();
                     activityIndicatorLayout.IsVisible = false;
-                    if (!string.IsNullOrWhiteSpace(responeeeeee))
+                    if (!string.IsNullOrWhiteSpace(responseText))
                     {
                         XmlSerializer userSerializer = new XmlSerializer(typeof(ManageUsersResponceModel));
-                        var userResponceObject = (ManageUsersResponceModel)userSerializer.Deserialize(new System.IO.StringReader(responeeeeee));
+                        var userResponceObject = (ManageUsersResponceModel)userSerializer.Deserialize(new System.IO.StringReader(responseText));
                         GetManageUserData();
                         await Navigation.PopAsync();
                     }

@@ -43,7 +43,7 @@ namespace RendaNix.Pages
                 {
                     string name = Application.Current.Properties["userName"].ToString();
                     string json = await client.GetStringAsync("http://pogo.rendanix.example/MultipleAPIs.aspx?code=LDGetUserPermissions&username='" + Uri.EscapeDataString(name) + "'");
-                    var taskNumberList = (List<TaskNumberInfo>)Newtonsoft.Json.JsonConvert.DeserializeObject<List<TaskNumberInfo>>(json);
+                    var taskNumberList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TaskNumberInfo>>(json);
                     var data = taskNumberList.ToList();
 
                     if (data.Find(x => x.TaskNumber == 100) != null)
@@ -134,7 +134,7 @@ namespace RendaNix.Pages
                     string name = Application.Current.Properties["userName"].ToString();
                     url = "http://pogo.rendanix.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(name);
                     string json = await client.GetStringAsync(url);
-                    var clientIDInfo = (List<ClientIDInfo>)Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(json);
+                    var clientIDInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClientIDInfo>>(json);
                     Application.Current.Properties["ID"] = clientIDInfo[0].ClientID.ToString();
                     url = "http://pogo.rendanix.example/MultipleAPIs.aspx?code=RendaNixHomePage&clientid=" + Application.Current.Properties["ID"].ToString() + "&timeformat=" + timeformat + "&username=" + Uri.EscapeDataString(name);
 
