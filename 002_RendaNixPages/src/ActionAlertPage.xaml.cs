@@ -90,9 +90,9 @@ namespace RendaNix.Pages
         public async void ActionEditButton_HandleClicked(object sender, EventArgs e)
         {
             Button button = (Button)sender;
-            string deleteButtonID = button.ClassId;
+            string actionID = button.ClassId;
             string buttonText = button.CommandParameter.ToString();
-            await Navigation.PushAsync(new EditAction(deleteButtonID, buttonText));
+            await Navigation.PushAsync(new EditAction(actionID, buttonText));
 
         }
 

@@ -87,8 +87,8 @@ namespace RendaNix.Pages
 
                     string clientIDContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetClientIDAPI.aspx?username={inputUsername}");
                     var getClientIDObject = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);
-                    var AuthenticateUserAPIObject = getClientIDObject.ToList();
-                    clientID = AuthenticateUserAPIObject[0].ClientID.ToString();
+                    var clientIDList = getClientIDObject.ToList();
+                    clientID = clientIDList[0].ClientID.ToString();
                 }
             }
             catch (Exception ex)
@@ -104,8 +104,8 @@ namespace RendaNix.Pages
         {
             try
             {
-                var authContent4 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetSiteAPI.aspx?ClientID={clientID}&Code=WithoutSiteName");
-                listofSiteToListToCompareWithNewSiteID = JsonConvert.DeserializeObject<List<GetSiteModel>>(authContent4).ToList();
+                var siteListContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/GetSiteAPI.aspx?ClientID={clientID}&Code=WithoutSiteName");
+                listofSiteToListToCompareWithNewSiteID = JsonConvert.DeserializeObject<List<GetSiteModel>>(siteListContent).ToList();
 
                 listofSiteToListToCompareWithNewSiteID.RemoveAll(x => x.SiteID == null);
                 var sortGetSiteObject = listofSiteToListToCompareWithNewSiteID.Select(x => x.SiteID).ToList();
@@ -280,8 +280,8 @@ namespace RendaNix.Pages
 
 
                     //API serialNumber get begin
-                    var authContent3 = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=GetSiteSerialNumber");
-                    var getSiteSerialNumberObject = JsonConvert.DeserializeObject<List<SiteSerialNumberModel>>(authContent3);
+                    var serialNumberContent = await new HttpClient().GetStringAsync($"http://api.sitemonitor.example/MultipleAPIs.aspx?Code=GetSiteSerialNumber");
+                    var getSiteSerialNumberObject = JsonConvert.DeserializeObject<List<SiteSerialNumberModel>>(serialNumberContent);
                     var sortSiteSerialNumberObject = getSiteSerialNumberObject.ToList();
                     var specificSiteSerialNumberObject = sortSiteSerialNumberObject.FirstOrDefault(x => x.SerialNumber.Trim() == EnterNewSerialNumberEntry.Text);
                 

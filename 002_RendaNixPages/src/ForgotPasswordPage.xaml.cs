@@ -349,12 +349,12 @@ namespace RendaNix.Pages
                         CarrierListResponse pickerItemsList = (CarrierListResponse)new XmlSerializer(typeof(CarrierListResponse)).Deserialize(new StringReader(content));
                         if (pickerItemsList != null)
                         {
-                            List<string> sampleList = new List<string>();
+                            List<string> providerNames = new List<string>();
                             for (int i = 0; i < pickerItemsList.ProviderList.Count; i++)
                             {
-                                sampleList.Add(pickerItemsList.ProviderList[i].Provider);
+                                providerNames.Add(pickerItemsList.ProviderList[i].Provider);
                             }
-                            CarrierList.ItemsSource = sampleList;
+                            CarrierList.ItemsSource = providerNames;
                         }
                     }
                 }

@@ -11,7 +11,7 @@ namespace RendaNix.Pages {
         LDUserInfo user = new LDUserInfo();
         HttpClient client = new HttpClient();
         string clientid = "";
-        List<LDUserInfo> result1 = new List<LDUserInfo>();
+        List<LDUserInfo> userList = new List<LDUserInfo>();
         public LDAddEditUsers (LDUserInfo userref) {
             user = userref;
             InitializeComponent ();
@@ -98,8 +98,8 @@ namespace RendaNix.Pages {
             string clientresult = await client.GetStringAsync ("http://api.tankportal.example/GetClientIDAPI.aspx?Username=" + Uri.EscapeDataString (currentusername));
             List<ClientIDInfo> results = JsonConvert.DeserializeObject<List<ClientIDInfo>> (clientresult).ToList ();
             clientid = results.Select (x => x.ClientID).FirstOrDefault ().ToString ();
-            string posts1 = await client.GetStringAsync ("http://api.tankportal.example/MultipleAPIs.aspx?code=GetListOfUsers&clientid=" + clientid);
-            result1 = JsonConvert.DeserializeObject<List<LDUserInfo>> (posts1).ToList ();
+            string usersContent = await client.GetStringAsync ("http://api.tankportal.example/MultipleAPIs.aspx?code=GetListOfUsers&clientid=" + clientid);
+            userList = JsonConvert.DeserializeObject<List<LDUserInfo>> (usersContent).ToList ();
         }
         private async void cancelBtn_Clicked (object sender, EventArgs e) {
             await Navigation.PopAsync ();
@@ -108,9 +108,9 @@ namespace RendaNix.Pages {
             if (string.IsNullOrEmpty(firstnameEntry.Text) || string.IsNullOrEmpty(lastnameEntry.Text) || activePicker.SelectedIndex == -1) {
                 await DisplayAlert ("Warning", "Please complete all fields before SAVE CHANGE", "OK");
 			}else {
-				HttpResponseMessage responsessss = await client.GetAsync ("http://api.tankportal.example/MultipleAPIs.aspx?code=EditUserInfo&username=" + Uri.EscapeDataString (usernameEntry.Text ?? "") + "&firstname=" + Uri.EscapeDataString (firstnameEntry.Text.TrimEnd ()) + "&lastname=" + Uri.EscapeDataString (lastnameEntry.Text.TrimEnd ()) +
+				HttpResponseMessage response = await client.GetAsync ("http://api.tankportal.example/MultipleAPIs.aspx?code=EditUserInfo&username=" + Uri.EscapeDataString (usernameEntry.Text ?? "") + "&firstname=" + Uri.EscapeDataString (firstnameEntry.Text.TrimEnd ()) + "&lastname=" + Uri.EscapeDataString (lastnameEntry.Text.TrimEnd ()) +
 				"&active=" + Uri.EscapeDataString (activePicker.Items[activePicker.SelectedIndex].ToString ()));
-	            if (responsessss.IsSuccessStatusCode) {
+	            if (response.IsSuccessStatusCode) {
 	                await DisplayAlert("", "Successfully!", "OK");
 	                userinfoSL.IsVisible = false;
 	                firstnameEntry.Text = "";

@@ -121,13 +121,13 @@ namespace RendaNix.Pages
 
 							if (isExist == null) 
 							{
-								var addaccessAPI = await client.GetAsync("http://portal.example/MultipleAPIs.aspx?code=LDAddNewUser&UserName=" + Uri.EscapeDataString(usernameEntry.Text.TrimEnd()) + "&Password=" + Uri.EscapeDataString(passwordEntry.Text.TrimEnd()) + "&Email=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd()) + "&UserRoll=" + Uri.EscapeDataString(rolePicker.Items[rolePicker.SelectedIndex]) + "&ClientID=" + clientid + "&Firstname=" + Uri.EscapeDataString(firstEntry.Text.TrimEnd()) + "&Lastname=" + Uri.EscapeDataString(lastEntry.Text.TrimEnd()) + "&CellCarrier=" + extension);
+								var addUserResponse = await client.GetAsync("http://portal.example/MultipleAPIs.aspx?code=LDAddNewUser&UserName=" + Uri.EscapeDataString(usernameEntry.Text.TrimEnd()) + "&Password=" + Uri.EscapeDataString(passwordEntry.Text.TrimEnd()) + "&Email=" + Uri.EscapeDataString(emailEntry.Text.TrimEnd()) + "&PhoneNumber=" + Uri.EscapeDataString(cellEntry.Text.TrimEnd()) + "&UserRoll=" + Uri.EscapeDataString(rolePicker.Items[rolePicker.SelectedIndex]) + "&ClientID=" + clientid + "&Firstname=" + Uri.EscapeDataString(firstEntry.Text.TrimEnd()) + "&Lastname=" + Uri.EscapeDataString(lastEntry.Text.TrimEnd()) + "&CellCarrier=" + extension);
 
-								if (addaccessAPI.IsSuccessStatusCode) 
+								if (addUserResponse.IsSuccessStatusCode) 
 								{
-									var answer1 = await DisplayAlert ("", "Successfully! Do you want to assign what tanks this user can see?", "Yes", "Maybe later!");
+									var answer = await DisplayAlert ("", "Successfully! Do you want to assign what tanks this user can see?", "Yes", "Maybe later!");
 
-									if (answer1 == true) 
+									if (answer == true) 
 									{
 										await Navigation.PushAsync (new LDManageTankAccess(usernameEntry.Text));
 									}
@@ -158,11 +158,11 @@ namespace RendaNix.Pages
 
 		private async void HelpBtn_Clicked(object sender, EventArgs e)
 		{
-			var description1 = "Guest: View data/View and edit personal info/View alerts/View list of alert recipients." +
+			var description = "Guest: View data/View and edit personal info/View alerts/View list of alert recipients." +
 				"\nManager: Same as guest/Modify alert recipients/Can assign or delete tank access to other users/Can assign or delete permissions to other users." +
 				"\nAdmin: Same as Guest and Manager/Can add or delete alert recipients/Can add or delete users.";
 
-			await DisplayAlert ("ROLE", description1, "OK");
+			await DisplayAlert ("ROLE", description, "OK");
 		}
 	}
 }

@@ -14,9 +14,9 @@ namespace RendaNix.Pages
         public string Time { get; set; }
         public double Amount { get; set; }
 
-        public NewTankHistory(string name, double heigght, string convertedTime, double amouunt)
+        public NewTankHistory(string serverTime, double heigght, string convertedTime, double amouunt)
         {
-            ServerTime = name;
+            ServerTime = serverTime;
             Amount = amouunt;
             InchLevel = heigght;
             Time = convertedTime;

@@ -45,8 +45,8 @@ namespace RendaNix.Pages
         {
 			System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
 			// The device ID is escaped so reserved characters cannot break the query string.
-			var responseString1 = await httpClient.GetStringAsync("http://notes-api.example/MultipleAPIs.aspx?code=RCGetNotes&SiteID=" + Uri.EscapeDataString(DeviceID ?? ""));
-			var getNotesList = JsonConvert.DeserializeObject<List<RCNotesModel>>(responseString1).ToList();
+			var responseString = await httpClient.GetStringAsync("http://notes-api.example/MultipleAPIs.aspx?code=RCGetNotes&SiteID=" + Uri.EscapeDataString(DeviceID ?? ""));
+			var getNotesList = JsonConvert.DeserializeObject<List<RCNotesModel>>(responseString).ToList();
 			// When the list is empty the ListView keeps its previous ItemsSource, so stale notes
 			// may remain shown.
 			if (getNotesList.Any() == false)

@@ -93,10 +93,9 @@ namespace RendaNix.Pages
 
                     var inputUserName = Application.Current.Properties["userName"].ToString();
                     var inputPasswordText = Application.Current.Properties["password"].ToString();
-                    string userName_password = inputUserName;
                     var httpClient1 = new HttpClient();
-                    string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName_password));
-                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
+                    string clientIDContent = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(inputUserName));
+                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);//result of ClientID
                     clientID = getClientIDQueryResult[0].ClientID.ToString();
 
                     var httpClient2 = new HttpClient();
@@ -154,8 +153,8 @@ namespace RendaNix.Pages
                 //check existing device id
                 try
                 {
-                    var s4 = await clientt.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
-                    List<GetSiteModel> getsitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(s4);
+                    var siteListContent = await clientt.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
+                    List<GetSiteModel> getsitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(siteListContent);
                     getsitelist.RemoveAll(x => x.SiteID == null);
                     string SiteIDDevice = getsitelist.Select(x => x.SiteID).ToList().FirstOrDefault(x => x.ToString() == DeviceIDEntry.Text);
 
@@ -203,14 +202,13 @@ namespace RendaNix.Pages
 
                     var inputUserName = Application.Current.Properties["userName"].ToString();
                     var inputPasswordText = Application.Current.Properties["password"].ToString();
-                    string userName_password = inputUserName;
                     var httpClient1 = new HttpClient();
-                    string clientID2 = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName_password));
-                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientID2);//result of ClientID
+                    string clientIDContent = await httpClient1.GetStringAsync("http://devices.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(inputUserName));
+                    List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);//result of ClientID
                     clientID = getClientIDQueryResult[0].ClientID.ToString();
 
-                    string s2 = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
-                    List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(s2);
+                    string serialNumberContent = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
+                    List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(serialNumberContent);
 
                     SerialNumberListModel SerialNumberCurrent = new SerialNumberListModel();
                     SerialNumberCurrent.SerialNumber = DeviceInfolist.Select(x => x.SerialNumber).First();

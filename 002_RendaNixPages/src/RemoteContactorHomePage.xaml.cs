@@ -171,7 +171,7 @@ namespace RendaNix.Pages
         void Button_Clicked_1(object sender, EventArgs e)
         {
             var button = (Button)sender;
-            var siteID = ((object)button.CommandParameter).ToString();
+            var siteID = button.CommandParameter.ToString();
             var TankName = ((Element)button).ClassId.ToString();
             var TankID = ((Element)button).AutomationId.ToString(); 
             Navigation.PushAsync(new RemoteContactorHistoryPage(siteID, TankName, TankID));
@@ -179,13 +179,13 @@ namespace RendaNix.Pages
 
         void Button_Clicked_2(object sender, EventArgs e)
         {
-            var SiteID = ((object)((Button)sender).CommandParameter).ToString();
+            var SiteID = ((Button)sender).CommandParameter.ToString();
         }
 
         void Button_Clicked_3(object sender, EventArgs e)
         {
             var button = (Button)sender;
-            var SiteID = ((object)button.CommandParameter).ToString();
+            var SiteID = button.CommandParameter.ToString();
             var Name = ((Element)button).ClassId.ToString();
         }
     }

@@ -55,8 +55,7 @@ namespace RendaNix.Pages
 							TankTypeIDRef.Text = dataSet.SelectedTank.TankTypeID;
 							TankNumberRef.Text = dataSet.SelectedTank.TankNumber;
 							TankNameRef.Text = dataSet.SelectedTank.TankName;
-							string dates = dataSet.SelectedTank.TankInstallDate;
-							DateTime Date = DateTime.Parse(dates);
+							DateTime Date = DateTime.Parse(dataSet.SelectedTank.TankInstallDate);
 							string[] strArr = Date.ToString().Split(' '); 
 							string customDateFormat = strArr[0];
 

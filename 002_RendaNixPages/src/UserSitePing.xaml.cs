@@ -44,9 +44,9 @@ namespace RendaNix.Pages
             string pingchoice = prefValueRef.SelectedItem.ToString();
             if (pingchoice == "True")
             {
-                HttpResponseMessage prefChoice = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=SaveSitePingRef&username="
+                HttpResponseMessage response = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=SaveSitePingRef&username="
                     + Uri.EscapeDataString(userNameRef.Text ?? "") + "&prefchoice=True");
-                if (prefChoice.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     await DisplayAlert("Notification", "Site ping preference for this user is successfully saved.", "OK");
                     await Navigation.PopAsync();
@@ -59,9 +59,9 @@ namespace RendaNix.Pages
 
             if (pingchoice == "False")
             {
-                HttpResponseMessage prefChoice = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=SaveSitePingRef&username="
+                HttpResponseMessage response = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=SaveSitePingRef&username="
                     + Uri.EscapeDataString(userNameRef.Text ?? "") + "&prefchoice=False");
-                if (prefChoice.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     await DisplayAlert("Notification", "Site ping preference for this user is successfully saved.", "OK");
                     await Navigation.PopAsync();
