@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Annotations;
-using OxyPlot.Forms;
 using OxyPlot.Series;
 
 using System.Collections.Generic;
