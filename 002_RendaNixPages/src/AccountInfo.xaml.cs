@@ -39,7 +39,7 @@ namespace RendaNix.Pages
                     this.ToolbarItems.Add(editUserInfo);
                     activityIndicatorLayout.IsVisible = true;
                     HttpClient client = new HttpClient();
-                    client.MaxResponseContentBufferSize = 2147483647;
+                    client.MaxResponseContentBufferSize = int.MaxValue;
                     string username = "";
                     string password = "";
                     if (Application.Current.Properties.ContainsKey("userName"))
@@ -146,7 +146,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
             
             HttpClient client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
             string username = "";
             string password = "";
             if (Application.Current.Properties.ContainsKey("userName"))

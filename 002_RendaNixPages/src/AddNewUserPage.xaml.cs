@@ -41,7 +41,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
             string requestcode = "48";
             HttpClient client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
 
             string username = Application.Current.Properties["userName"].ToString();
             string password = Application.Current.Properties["password"].ToString();

@@ -54,7 +54,7 @@ namespace RendaNix.Pages
                     activityIndicatorLayout.IsVisible = true;
 
                     HttpClient client = new HttpClient();
-                    client.MaxResponseContentBufferSize = 2147483647;
+                    client.MaxResponseContentBufferSize = int.MaxValue;
                     var uri = new Uri("http://pogo.rendanix.example/LoginAPI.aspx?RequestCode=20" + "&username=" + Uri.EscapeDataString(userNameRef1.Text));
                     try
                     {
@@ -113,7 +113,7 @@ namespace RendaNix.Pages
 
                         activityIndicatorLayout.IsVisible = true;
                         HttpClient client = new HttpClient();
-                        client.MaxResponseContentBufferSize = 2147483647;
+                        client.MaxResponseContentBufferSize = int.MaxValue;
                         HttpResponseMessage response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -152,7 +152,7 @@ namespace RendaNix.Pages
                         //show Activity Indicator
                         activityIndicatorLayout.IsVisible = true;
                         HttpClient client = new HttpClient();
-                        client.MaxResponseContentBufferSize = 2147483647;
+                        client.MaxResponseContentBufferSize = int.MaxValue;
                         HttpResponseMessage response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -200,7 +200,7 @@ namespace RendaNix.Pages
                     {
                         activityIndicatorLayout.IsVisible = true;
                         HttpClient client = new HttpClient();
-                        client.MaxResponseContentBufferSize = 2147483647;
+                        client.MaxResponseContentBufferSize = int.MaxValue;
                         HttpResponseMessage response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -271,7 +271,7 @@ namespace RendaNix.Pages
                     {
                         activityIndicatorLayout.IsVisible = true;
                         HttpClient client = new HttpClient();
-                        client.MaxResponseContentBufferSize = 2147483647;
+                        client.MaxResponseContentBufferSize = int.MaxValue;
                         HttpResponseMessage response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -337,7 +337,7 @@ namespace RendaNix.Pages
             {
                 activityIndicatorLayout.IsVisible = true;
                 HttpClient client = new HttpClient();
-                client.MaxResponseContentBufferSize = 2147483647;
+                client.MaxResponseContentBufferSize = int.MaxValue;
                 HttpResponseMessage response = await client.GetAsync(uri);
 
                 if (response.IsSuccessStatusCode)

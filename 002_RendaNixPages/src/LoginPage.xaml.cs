@@ -163,7 +163,7 @@ namespace RendaNix.Pages
 
             var serviceURI = "http://api.company.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userNameRef.Text ?? string.Empty) + "&Password=" + Uri.EscapeDataString(passwordRef.Text ?? string.Empty);
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
             var uri = new Uri(serviceURI);
             try
             {

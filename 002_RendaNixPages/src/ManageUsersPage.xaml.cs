@@ -67,7 +67,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
 
             string userName = Application.Current.Properties["userName"].ToString();
             string password = Application.Current.Properties["password"].ToString();

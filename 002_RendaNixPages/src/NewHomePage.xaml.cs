@@ -215,7 +215,7 @@ namespace RendaNix.Pages
 
 
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
 
             string UserName = "";
             string PassWord = "";

@@ -134,7 +134,7 @@ namespace RendaNix.Pages
 
             IsLoadingVisible = true;
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
 
             var uri = new Uri("http://api.tankportal.example/TanksApi.aspx?Username=" + Uri.EscapeDataString(userName) + "&Password=" + Uri.EscapeDataString(password));
 

@@ -62,7 +62,7 @@ namespace RendaNix.Pages
 		private async void NavigateToSearchResults(string baseUrl)
 		{
 			HttpClient httpclient = new HttpClient();
-			httpclient.MaxResponseContentBufferSize = 2147483647;
+			httpclient.MaxResponseContentBufferSize = int.MaxValue;
 
 			Uri uri = new Uri(baseUrl);
 

@@ -25,7 +25,7 @@ namespace RendaNix.Pages
 			base.OnAppearing();			
 			activityIndicatorLayout.IsVisible = true;
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483647;		
+			client.MaxResponseContentBufferSize = int.MaxValue;		
 			string username = "";
 			string password = "";
 			if (Application.Current.Properties.ContainsKey("userName"))

@@ -121,7 +121,7 @@ namespace RendaNix.Pages
 		async void NavigateToSearchResults(string baseUrl, string searchTitle)
 		{
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483647;
+			client.MaxResponseContentBufferSize = int.MaxValue;
 
 
 
@@ -231,7 +231,7 @@ namespace RendaNix.Pages
 				return;
 
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483647;
+			client.MaxResponseContentBufferSize = int.MaxValue;
 
 			string userName = "", password = "";
 			if (Application.Current.Properties.ContainsKey("userName"))
@@ -330,7 +330,7 @@ namespace RendaNix.Pages
 		async void NavigateToSearchResults(bool isSaveClicked)
 		{
 			HttpClient client = new HttpClient();
-			client.MaxResponseContentBufferSize = 2147483647;
+			client.MaxResponseContentBufferSize = int.MaxValue;
 
 			string userName = "", password = "";
 			if (Application.Current.Properties.ContainsKey("userName"))
@@ -532,7 +532,7 @@ namespace RendaNix.Pages
 			if (validations())
 			{
 				HttpClient client = new HttpClient();
-				client.MaxResponseContentBufferSize = 2147483647;
+				client.MaxResponseContentBufferSize = int.MaxValue;
 
 				string userName = "", password = "";
 				if (Application.Current.Properties.ContainsKey("userName"))

@@ -68,7 +68,7 @@ namespace RendaNix.Pages
                     activityIndicatorLayout.IsVisible = true;
 
                     HttpClient cli = new HttpClient();
-                    cli.MaxResponseContentBufferSize = 2147483647;
+                    cli.MaxResponseContentBufferSize = int.MaxValue;
 
                     var username = "";
                     var password = "";

@@ -91,7 +91,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient httpclient = new HttpClient();
-            httpclient.MaxResponseContentBufferSize = 2147483647;
+            httpclient.MaxResponseContentBufferSize = int.MaxValue;
 
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();

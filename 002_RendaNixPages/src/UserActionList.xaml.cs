@@ -57,7 +57,7 @@ namespace RendaNix.Pages
         {
             activityIndicatorLayout.IsVisible = true; 
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();
             string deleteConatct = " ";
@@ -109,7 +109,7 @@ namespace RendaNix.Pages
         {
             activityIndicatorLayout.IsVisible = true;
             var client = new HttpClient();
-            client.MaxResponseContentBufferSize = 2147483647;
+            client.MaxResponseContentBufferSize = int.MaxValue;
             string userName = Xamarin.Forms.Application.Current.Properties["userName"].ToString();
             string password = Xamarin.Forms.Application.Current.Properties["password"].ToString();
 

@@ -67,7 +67,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient userHttpClient = new HttpClient();
-            userHttpClient.MaxResponseContentBufferSize = 2147483647;
+            userHttpClient.MaxResponseContentBufferSize = int.MaxValue;
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
@@ -111,7 +111,7 @@ namespace RendaNix.Pages
             activityIndicatorLayout.IsVisible = true;
 
             HttpClient userHttpClient = new HttpClient();
-            userHttpClient.MaxResponseContentBufferSize = 2147483647;
+            userHttpClient.MaxResponseContentBufferSize = int.MaxValue;
 
             var userNamee = Application.Current.Properties["userName"].ToString();
             var passwordd = Application.Current.Properties["password"].ToString();
