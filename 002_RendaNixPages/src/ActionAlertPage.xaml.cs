@@ -57,7 +57,7 @@ namespace RendaNix.Pages
             GetAction(AlarmID);
 
         }
-        protected async void GetAction(string AlarmIDD)
+        protected async void GetAction(string alarmID)
 
         {
             actIndicator.IsVisible = true;
@@ -65,7 +65,7 @@ namespace RendaNix.Pages
             var client = new HttpClient();
             try
             {
-                var json = await client.GetStringAsync("http://tankportal.example/GetActionsAPI.aspx?AlarmID=" + QueryValue(AlarmIDD) + "");
+                var json = await client.GetStringAsync("http://tankportal.example/GetActionsAPI.aspx?AlarmID=" + QueryValue(alarmID) + "");
                 var actions = JsonConvert.DeserializeObject<List<ActionModel>>(json).ToList();
 
                 if (actions.Any() == false)

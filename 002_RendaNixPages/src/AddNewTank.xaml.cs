@@ -657,9 +657,9 @@ namespace RendaNix.Pages
 							case 1: //if length = 1, add 0 in front and auto-populate the box
 								EnterNewTankIDEntry.Text = "0" + EnterNewTankIDDEntry.Text;
 
-								object TransmittIDExist = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
+								object existingPaddedTankID = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
 
-								if (TransmittIDExist != null)
+								if (existingPaddedTankID != null)
 								{
 									await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
 								}
@@ -689,9 +689,9 @@ namespace RendaNix.Pages
 								return;
 							case 2: //if length = 2, no need to add 0
 								EnterNewTankIDEntry.Text = EnterNewTankIDDEntry.Text;
-								object TransmittIDExists = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
+								object existingTankID = TankListID.FirstOrDefault(x => x.ToString() == EnterNewTankIDEntry.Text);
 
-								if (TransmittIDExists != null)
+								if (existingTankID != null)
 								{
 									await DisplayAlert("Warning", "This tank ID number already exists. Please try a different number.", "OK");
 								}

@@ -17,15 +17,15 @@ namespace RendaNix.Pages
         private string siteIDToSave;
         private string tankIDToSave;
         private string Username { get; set; }
-        public AddNewTankAccess(UserList userID)
+        public AddNewTankAccess(UserList selectedUser)
         {
 
-            Username = userID.UserName;
+            Username = selectedUser.UserName;
             InitializeComponent();
             GetSite();
         }
 
-        public void Pickerrr_SelectedIndexChanged(object sender, EventArgs e) 
+        public void PickerSite_SelectedIndexChanged(object sender, EventArgs e) 
         {
             if (getSitePicker.SelectedIndex == -1)
             {
@@ -55,9 +55,9 @@ namespace RendaNix.Pages
                 {
                     userName = Application.Current.Properties["userName"].ToString();
                     password = Application.Current.Properties["password"].ToString();
-                    var newIUriii = "http://portal.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName);
-                    var responseeee = await new HttpClient().GetStringAsync(newIUriii);
-                    List<ClientIDInfo> clientIDList = JsonConvert.DeserializeObject<List<ClientIDInfo>>(responseeee).ToList();
+                    var clientIDUri = "http://portal.example/GetClientIDAPI.aspx?username=" + Uri.EscapeDataString(userName);
+                    var clientIDResponse = await new HttpClient().GetStringAsync(clientIDUri);
+                    List<ClientIDInfo> clientIDList = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDResponse).ToList();
                     this.clientID = clientIDList[0].ClientID.ToString();
                 }
                 var newIUri = "http://portal.example/SitesAPI.aspx?username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password);

@@ -66,8 +66,8 @@ namespace RendaNix.Pages
         public async void DeleteAlertButton_HandleClicked(object sender, System.EventArgs e)
         {
 
-            var buttonn = (Button)sender;
-            var buttonID = buttonn.ClassId;
+            var button = (Button)sender;
+            var buttonID = button.ClassId;
             var Confirm = await DisplayAlert("Notification", "Do you want to delete this alert?", "Yes", "Cancel");
 
             if (Confirm)
@@ -128,10 +128,10 @@ namespace RendaNix.Pages
             Button viewactionButton = (Button)sender;
             var viewactionButtonID = viewactionButton.ClassId;
 
-            var dataaa = getDataforEdit.Where(x => x.AlarmID == Convert.ToInt32(viewactionButtonID));
-            if (!string.IsNullOrEmpty(dataaa.Select(x => x.Description).First()))
+            var alertData = getDataforEdit.Where(x => x.AlarmID == Convert.ToInt32(viewactionButtonID));
+            if (!string.IsNullOrEmpty(alertData.Select(x => x.Description).First()))
             {
-                string actionType = dataaa.Select(x => x.Description).First();
+                string actionType = alertData.Select(x => x.Description).First();
 
                 await Navigation.PushAsync(new ActionAlertPage(viewactionButtonID, clientID, actionType ,siteIDToView, tankIDToView));
 

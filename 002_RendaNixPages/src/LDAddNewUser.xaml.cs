@@ -36,20 +36,20 @@ namespace RendaNix.Pages
 				var jsonVar = await client.GetStringAsync("http://portal.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
 				var carrierList = JsonConvert.DeserializeObject<List<GetSiteModel>>(jsonVar).ToList ();
 
-				var fake1 = new GetSiteModel();
-				var fake2 = new GetSiteModel();
-				var fake3 = new GetSiteModel();
-				var fake4 = new GetSiteModel();
+				var att = new GetSiteModel();
+				var sprint = new GetSiteModel();
+				var tmobile = new GetSiteModel();
+				var verizon = new GetSiteModel();
 
-				fake1.SiteID = "AT&T";
-				fake2.SiteID = "Sprint";
-				fake3.SiteID = "T-Mobile";
-				fake4.SiteID = "Verizon";
+				att.SiteID = "AT&T";
+				sprint.SiteID = "Sprint";
+				tmobile.SiteID = "T-Mobile";
+				verizon.SiteID = "Verizon";
 
-				carrierList.Insert (0, fake1);
-				carrierList.Insert (1, fake2);
-				carrierList.Insert (2, fake3);
-				carrierList.Insert (3, fake4);
+				carrierList.Insert (0, att);
+				carrierList.Insert (1, sprint);
+				carrierList.Insert (2, tmobile);
+				carrierList.Insert (3, verizon);
 
 				providerPicker.ItemsSource = carrierList;
 			}

@@ -42,7 +42,7 @@ namespace RendaNix.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (manageUserLV.IsVisible) GetUserInfo(s2.IsToggled ? "firstname" : s3.IsToggled ? "lastname" : "username");
+            if (manageUserLV.IsVisible) GetUserInfo(firstnameSwitch.IsToggled ? "firstname" : lastnameSwitch.IsToggled ? "lastname" : "username");
         }
 
         public async void GetUserInfo(string sortorder)
@@ -89,32 +89,32 @@ namespace RendaNix.Pages
             sortSL.IsVisible = true;
         }
 
-        void s1_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        void usernameSwitch_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
         {
-            if (s1.IsToggled)
+            if (usernameSwitch.IsToggled)
             {
-                s2.IsToggled = false;
-                s3.IsToggled = false;
+                firstnameSwitch.IsToggled = false;
+                lastnameSwitch.IsToggled = false;
                 GetUserInfo("username");
             }
         }
 
-        void s2_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        void firstnameSwitch_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
         {
-            if (s2.IsToggled)
+            if (firstnameSwitch.IsToggled)
             {
-                s1.IsToggled = false;
-                s3.IsToggled = false;
+                usernameSwitch.IsToggled = false;
+                lastnameSwitch.IsToggled = false;
                 GetUserInfo("firstname");
             }
         }
 
-        void s3_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
+        void lastnameSwitch_Toggled(object sender, Xamarin.Forms.ToggledEventArgs e)
         {
-            if (s3.IsToggled)
+            if (lastnameSwitch.IsToggled)
             {
-                s2.IsToggled = false;
-                s1.IsToggled = false;
+                firstnameSwitch.IsToggled = false;
+                usernameSwitch.IsToggled = false;
                 GetUserInfo("lastname");
             }
         }

@@ -57,17 +57,17 @@ namespace RendaNix.Pages
 			}
 		}
 
-		public async void DeleteNotiButton(string TankWildCardd)
+		public async void DeleteNotiButton(string tankWildCard)
 		{
 			try
 			{
-				var answer1 = await DisplayAlert ("Notification", "Do you want to delete this access permission " + TankWildCardd + "?", "Yes", "Cancel");
+				var answer1 = await DisplayAlert ("Notification", "Do you want to delete this access permission " + tankWildCard + "?", "Yes", "Cancel");
 
 				if (answer1 == true)
 				{
-					var spinsaccess = await client.GetAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(TankWildCardd));
+					var deleteResponse = await client.GetAsync("http://portal.example/DeleteTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(tankWildCard));
 
-					if (spinsaccess.IsSuccessStatusCode) GetTankWildCard (usernameLabel.Text);
+					if (deleteResponse.IsSuccessStatusCode) GetTankWildCard (usernameLabel.Text);
 					else await DisplayAlert ("Warning", "Failed to delete this permission. Please try again.", "OK");
 				}
 			}
@@ -110,9 +110,9 @@ namespace RendaNix.Pages
 
 				SiteListInfo resultingSiteList = (SiteListInfo)serializer.Deserialize(rdr);
 
-				var mockUpTank = new Sites();
-				mockUpTank.Column1 = "All";
-				resultingSiteList.Column1.Insert (0, mockUpTank);
+				var allSitesItem = new Sites();
+				allSitesItem.Column1 = "All";
+				resultingSiteList.Column1.Insert (0, allSitesItem);
 
 				resultingSiteList.Column1.RemoveAll (x => x.Column1 == null);
 
@@ -124,7 +124,7 @@ namespace RendaNix.Pages
 			}
 		}
 
-		public void Pickerrr_SelectedIndexChanged(object sender, EventArgs e)
+		public void PickerSite_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			if (sitePicker.SelectedIndex != -1) 
 			{
@@ -224,9 +224,9 @@ namespace RendaNix.Pages
 			{
 				var valueToSave = clientID + "-" + siteIDToSave + "-" + tankIDToSave;
 
-				var spinsaccess = await client.GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(valueToSave));
+				var saveResponse = await client.GetAsync("http://portal.example/SaveTWCardAPI.aspx?username=" + Uri.EscapeDataString(usernameLabel.Text) + "&tankwildcard=" + Uri.EscapeDataString(valueToSave));
 
-				if (spinsaccess.IsSuccessStatusCode)
+				if (saveResponse.IsSuccessStatusCode)
 				{
 					addnewaccessSL.IsVisible = false;
 

@@ -193,16 +193,16 @@ namespace RendaNix.Pages
                             var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(permissionLevelJson);
 
                             var newRCTask = RCTask.ToList();
-                            string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();
+                            string permissionLevel = newRCTask.Select(x => x.TaskNumber).First().ToString();
 
                             if (Application.Current.Properties.ContainsKey("PermissionLevel"))
                             {
-                                Application.Current.Properties["PermissionLevel"] = finalRCTaaskresult;
+                                Application.Current.Properties["PermissionLevel"] = permissionLevel;
                             }
                             else
                             {
 
-                                Application.Current.Properties.Add("PermissionLevel", finalRCTaaskresult);
+                                Application.Current.Properties.Add("PermissionLevel", permissionLevel);
                             }
                         }
                         else
@@ -215,15 +215,15 @@ namespace RendaNix.Pages
                             var RCTask = JsonConvert.DeserializeObject<List<TaskNumberInfo>>(permissionLevelJson);
 
                             var newRCTask = RCTask.ToList();
-                            string finalRCTaaskresult = newRCTask.Select(x => x.TaskNumber).First().ToString();
+                            string permissionLevel = newRCTask.Select(x => x.TaskNumber).First().ToString();
 
                             if (Application.Current.Properties.ContainsKey("PermissionLevel"))
                             {
-                                Application.Current.Properties["PermissionLevel"] = finalRCTaaskresult;
+                                Application.Current.Properties["PermissionLevel"] = permissionLevel;
                             }
                             else
                             {
-                                Application.Current.Properties.Add("PermissionLevel", finalRCTaaskresult);
+                                Application.Current.Properties.Add("PermissionLevel", permissionLevel);
                             }
                         }
                         if (rememberMe)

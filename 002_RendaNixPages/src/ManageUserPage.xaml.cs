@@ -22,7 +22,7 @@ namespace RendaNix.Pages
 	public partial class ManageUsers : ContentPage
 	{
 		List<UserList> UserList;
-        public UserList users;
+        public UserList selectedUser;
 
 		public ManageUsers()
 		{
@@ -45,7 +45,7 @@ namespace RendaNix.Pages
 			{
 				manageUserListView.SelectedItem = null;
 				ActionPopUpScreen.IsVisible = false;
-				Navigation.PushAsync(new EditManageUserPage(users));
+				Navigation.PushAsync(new EditManageUserPage(selectedUser));
 			};
 
 			EditActionRef.GestureRecognizers.Add(tapEditUser);
@@ -54,16 +54,16 @@ namespace RendaNix.Pages
 			Xamarin.Forms.TapGestureRecognizer tapDeleteUser = new Xamarin.Forms.TapGestureRecognizer();
 			tapDeleteUser.Tapped += async delegate (object s, EventArgs e)
 			{
-                if (users.UserRoll == "Admin")
+                if (selectedUser.UserRoll == "Admin")
                 {
 					await DisplayAlert("Nope", "Admin Cannot be deleted. Please Contact Fabrikam Customer Support", "OK");
                 }
                 else
                 {
 					ActionPopUpScreen.IsVisible = false;
-					if (await DisplayAlert("DO You want to Delete Selected User", users.ContactName, "OK", "Cancel"))
+					if (await DisplayAlert("DO You want to Delete Selected User", selectedUser.ContactName, "OK", "Cancel"))
 					{
-						DeleteManageUserData(users);
+						DeleteManageUserData(selectedUser);
 					}                    
                 }
 			};
@@ -75,8 +75,8 @@ namespace RendaNix.Pages
 			{
 				if (manageUserListView.SelectedItem == null)
 					return;
-                users = e.SelectedItem as UserList;
-                Navigation.PushAsync(new UserDetailPage(users));
+                selectedUser = e.SelectedItem as UserList;
+                Navigation.PushAsync(new UserDetailPage(selectedUser));
 			};
 		}
 

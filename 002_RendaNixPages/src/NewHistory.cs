@@ -14,11 +14,11 @@ namespace RendaNix.Pages
         public string Time { get; set; }
         public double Amount { get; set; }
 
-        public NewTankHistory(string serverTime, double heigght, string convertedTime, double amouunt)
+        public NewTankHistory(string serverTime, double inchLevel, string convertedTime, double amount)
         {
             ServerTime = serverTime;
-            Amount = amouunt;
-            InchLevel = heigght;
+            Amount = amount;
+            InchLevel = inchLevel;
             Time = convertedTime;
         }
     }

@@ -23,15 +23,15 @@ namespace RendaNix.Pages
 
         public delegate ContentPage GetEditorInstance(string InitialEditorText);
 
-            public NewHomePageViewModel userGroupPageViewModel;
+            public NewHomePageViewModel newHomePageViewModel;
         public NewHomePage()
         {
 
             InitializeComponent();
-            userGroupPageViewModel = new NewHomePageViewModel();
-            BindingContext = this.userGroupPageViewModel;
-            var cancelButtonTapGesture = new TapGestureRecognizer();
-            cancelButtonTapGesture.Tapped += (s, e) => {
+            newHomePageViewModel = new NewHomePageViewModel();
+            BindingContext = this.newHomePageViewModel;
+            var tankDetailsTapGesture = new TapGestureRecognizer();
+            tankDetailsTapGesture.Tapped += (s, e) => {
                 // hide the menu
                 popUpScrren.IsVisible = false;
 
@@ -40,8 +40,8 @@ namespace RendaNix.Pages
                     Navigation.PushAsync(new RendaNixTankDetails(selectedTankInfo.TankID));
                 }
             };
-            tankDetailsRef.GestureRecognizers.Add(cancelButtonTapGesture);
-            cancelButtonTapGesture.NumberOfTapsRequired = 1;
+            tankDetailsRef.GestureRecognizers.Add(tankDetailsTapGesture);
+            tankDetailsTapGesture.NumberOfTapsRequired = 1;
 
             var cancelMapInfoTapGesture = new TapGestureRecognizer();
             cancelMapInfoTapGesture.Tapped += (s, e) =>
@@ -59,7 +59,7 @@ namespace RendaNix.Pages
             popUpScrren.GestureRecognizers.Add(cancelMapInfoTapGesture);
             cancelMapInfoTapGesture.NumberOfTapsRequired = 1;
             SearchTanks.Unfocused += (object sender, FocusEventArgs e) => {
-                homeListView.ItemsSource = userGroupPageViewModel.ListeviewItemSource;
+                homeListView.ItemsSource = newHomePageViewModel.ListeviewItemSource;
             };
             SearchTanks.TextChanged += (object sender, Xamarin.Forms.TextChangedEventArgs e) =>
             {
@@ -67,13 +67,13 @@ namespace RendaNix.Pages
                 if (e.NewTextValue == null || e.NewTextValue == "")
                 {
                     SearchTanks.Unfocus();
-                    userGroupPageViewModel.loginFunctionAction();
+                    newHomePageViewModel.loginFunctionAction();
                 }
             };
 
             tankNameSwitch.Toggled += (object sender, ToggledEventArgs e) =>
             {
-                userGroupPageViewModel.TankNameVisibleSwitch(e.Value);
+                newHomePageViewModel.TankNameVisibleSwitch(e.Value);
                 
             };
 
@@ -81,33 +81,33 @@ namespace RendaNix.Pages
             filterTapButton.Tapped += (s, e) =>
             {
                 FilterLayout.IsVisible = false;
-                userGroupPageViewModel.loginFunctionAction();
+                newHomePageViewModel.loginFunctionAction();
             };
             OKLabel.GestureRecognizers.Add(filterTapButton);
             filterTapButton.NumberOfTapsRequired = 1;
 
             tankIDSwitch.Toggled += (object sender, ToggledEventArgs e) =>
             {
-                userGroupPageViewModel.TankIdVisibleSwitch(e.Value);
+                newHomePageViewModel.TankIdVisibleSwitch(e.Value);
                 
             };
     
             productNameSwitch.Toggled += (object sender, ToggledEventArgs e) =>
             {
-                userGroupPageViewModel.ProductNameVisibleSwitch(e.Value);
+                newHomePageViewModel.ProductNameVisibleSwitch(e.Value);
                 
             };
 
             gallonVolumeSwitch.Toggled += (object sender, ToggledEventArgs e) =>
             {
-                userGroupPageViewModel.VolumeVisibleSwitch(e.Value);
+                newHomePageViewModel.VolumeVisibleSwitch(e.Value);
                 
             };
 
             lastDateSwitch.Toggled += (object sender, ToggledEventArgs e) =>
             {
                 FilterLayout.IsVisible = false;
-                userGroupPageViewModel.LastDateVisibleSwitch(e.Value);
+                newHomePageViewModel.LastDateVisibleSwitch(e.Value);
             };
 
 
@@ -127,7 +127,7 @@ namespace RendaNix.Pages
             };
 
             Title = "Home";
-            SortedResponceData = userGroupPageViewModel.ListeviewItemSource;
+            SortedResponceData = newHomePageViewModel.ListeviewItemSource;
 
             DataGrid002.ItemSelected += (object sender, Xamarin.Forms.SelectedItemChangedEventArgs e) =>
             {
@@ -195,7 +195,7 @@ namespace RendaNix.Pages
         {
             var keyword = SearchTanks.Text;
 
-            userGroupPageViewModel.SearchClickEvent(keyword);
+            newHomePageViewModel.SearchClickEvent(keyword);
         }
 
 

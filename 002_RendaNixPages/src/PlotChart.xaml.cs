@@ -16,20 +16,20 @@ namespace RendaNix.Pages
         public List<LDPlotModel> Data { get; set; }
         public PlotChart(string tankidref)
         {
-            // Must run before getdataa, which needs the aaaq series that this call creates from
+            // Must run before GetPlotData, which needs the amountSeries that this call creates from
             // the XAML.
             InitializeComponent();
             Title = "Plot";
             // Not awaited, so the constructor returns before the request finishes and the chart
             // stays empty until the readings arrive.
-            getdataa(tankidref);
+            GetPlotData(tankidref);
         }
 
         #endregion
 
         #region Methods
 
-        public async void getdataa(string tankid)
+        public async void GetPlotData(string tankid)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace RendaNix.Pages
                 var response = await client.GetStringAsync("http://data.example/multipleAPIs.aspx?code=Plot&tankid=" + tankid);
 
                 Data = JsonConvert.DeserializeObject<List<LDPlotModel>>(response).ToList();
-                aaaq.ItemsSource = Data;
+                amountSeries.ItemsSource = Data;
             }
             catch (Exception ex)
             {

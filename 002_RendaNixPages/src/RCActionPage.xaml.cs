@@ -49,12 +49,12 @@ namespace RendaNix.Pages
             ActionTypeAddPicker.IsEnabled = true;
 
         }
-        public async void GetActions(string AlarmIDD)
+        public async void GetActions(string alarmID)
         {
             try
             {
                 var HttpClientRef = new HttpClient();
-                var RCactionQuery = "http://monitor-api.example/GetActionsAPI.aspx?AlarmID=" + AlarmIDD + "&AppType=RemoteContactor";
+                var RCactionQuery = "http://monitor-api.example/GetActionsAPI.aspx?AlarmID=" + alarmID + "&AppType=RemoteContactor";
                 var actionsJson = await HttpClientRef.GetStringAsync(RCactionQuery);
                 List<ActionModel> ActionList = JsonConvert.DeserializeObject<List<ActionModel>>(actionsJson).ToList();
                 ActionListView.ItemsSource = ActionList;
@@ -324,8 +324,8 @@ namespace RendaNix.Pages
         {
             try
             {
-                var GetSitesResult = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
-                List<GetSiteModel> sitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(GetSitesResult).ToList();
+                var carriersResult = await client.GetStringAsync("http://monitor-api.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
+                List<GetSiteModel> carrierList = JsonConvert.DeserializeObject<List<GetSiteModel>>(carriersResult).ToList();
 
                 GetSiteModel att = new GetSiteModel();
                 GetSiteModel sprint = new GetSiteModel();
@@ -337,12 +337,12 @@ namespace RendaNix.Pages
                 tmobile.SiteID = "T-Mobile";
                 verizon.SiteID = "Verizon";
 
-                sitelist.Insert(0, att);
-                sitelist.Insert(1, sprint);
-                sitelist.Insert(2, tmobile);
-                sitelist.Insert(3, verizon);
+                carrierList.Insert(0, att);
+                carrierList.Insert(1, sprint);
+                carrierList.Insert(2, tmobile);
+                carrierList.Insert(3, verizon);
 
-                PhoneCarrierPicker.ItemsSource = sitelist;
+                PhoneCarrierPicker.ItemsSource = carrierList;
             }
             catch (Exception ex)
             {

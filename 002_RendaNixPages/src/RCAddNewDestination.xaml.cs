@@ -216,17 +216,17 @@ namespace RendaNix.Pages
                 var cds = JsonConvert.DeserializeObject<List<GetSiteModel>>(resultHolder);
                 var list = cds.ToList();
 
-                GetSiteModel atAndT = new GetSiteModel();
+                GetSiteModel att = new GetSiteModel();
                 GetSiteModel sprint = new GetSiteModel();
-                GetSiteModel tMobile = new GetSiteModel();
+                GetSiteModel tmobile = new GetSiteModel();
                 GetSiteModel verizon = new GetSiteModel();
-                atAndT.SiteID = "AT&T";
+                att.SiteID = "AT&T";
                 sprint.SiteID = "Sprint";
-                tMobile.SiteID = "T-Mobile";
+                tmobile.SiteID = "T-Mobile";
                 verizon.SiteID = "Verizon";
-                list.Insert(0, atAndT);
+                list.Insert(0, att);
                 list.Insert(1, sprint);
-                list.Insert(2, tMobile);
+                list.Insert(2, tmobile);
                 list.Insert(3, verizon);
 
 

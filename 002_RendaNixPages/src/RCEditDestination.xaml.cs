@@ -43,11 +43,11 @@ namespace RendaNix.Pages
             try
             {
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=textemail");
-                List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
+                List<RCDestinationInfoModel> destinationInfo = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
 
-                nameEntry.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
-                cellEntry.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
-                carrierEntry.Text = "@" + poItems.Select(x => x.Carrier).FirstOrDefault();
+                nameEntry.Text = destinationInfo.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+                cellEntry.Text = destinationInfo.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+                carrierEntry.Text = "@" + destinationInfo.Select(x => x.Carrier).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -60,10 +60,10 @@ namespace RendaNix.Pages
             try
             {
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetDestinationInfoForEdit&ActionEmailID=" + ActionEmailID + "&actiontype=voice");
-                List<RCDestinationInfoModel> poItems = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
+                List<RCDestinationInfoModel> destinationInfo = JsonConvert.DeserializeObject<List<RCDestinationInfoModel>>(content);
 
-                nameEntryVoice.Text = poItems.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
-                cellEntryVoice.Text = poItems.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
+                nameEntryVoice.Text = destinationInfo.Select(x => x.DisplayName).FirstOrDefault().TrimEnd().TrimEnd();
+                cellEntryVoice.Text = destinationInfo.Select(x => x.Cell).FirstOrDefault().TrimEnd().TrimEnd();
             }
             catch (Exception ex)
             {

@@ -96,14 +96,14 @@ namespace RendaNix.Pages
             {
                 var contentString = await client.GetStringAsync("http://alarms.example/MultipleAPIs.aspx?code=RCGetPhoneCarriers");
                 List<GetSiteModel> allitems = JsonConvert.DeserializeObject<List<GetSiteModel>>(contentString).ToList();
-                GetSiteModel item1 = new GetSiteModel { SiteID = "AT&T" };
-                GetSiteModel item2 = new GetSiteModel { SiteID = "Sprint" };
-                GetSiteModel item3 = new GetSiteModel { SiteID = "T-Mobile" };
-                GetSiteModel item4 = new GetSiteModel { SiteID = "Verizon" };
-                allitems.Insert(0, item1);
-                allitems.Insert(1,item2);
-                allitems.Insert(2,item3);
-                allitems.Insert(3,item4);
+                GetSiteModel att = new GetSiteModel { SiteID = "AT&T" };
+                GetSiteModel sprint = new GetSiteModel { SiteID = "Sprint" };
+                GetSiteModel tmobile = new GetSiteModel { SiteID = "T-Mobile" };
+                GetSiteModel verizon = new GetSiteModel { SiteID = "Verizon" };
+                allitems.Insert(0, att);
+                allitems.Insert(1,sprint);
+                allitems.Insert(2,tmobile);
+                allitems.Insert(3,verizon);
                 providerPicker.ItemsSource = allitems;
             }
             catch (Exception ex)

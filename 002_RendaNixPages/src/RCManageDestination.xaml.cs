@@ -50,9 +50,9 @@ namespace RendaNix.Pages
             try
             {
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserList&ClientID=" + clientid);
-                List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
+                List<RCUserNameListModel> destinations = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
             
-               DestinationList.ItemsSource = poItems;
+               DestinationList.ItemsSource = destinations;
             }
             catch (Exception ex)
             {
@@ -127,9 +127,9 @@ namespace RendaNix.Pages
 
                 var HttpClient = new System.Net.Http.HttpClient();
                 var contentAction = await HttpClient.GetStringAsync("http://api.example/GetActionsAPI.aspx?AlarmID=" + alarmid);
-                List<ActionModel> poItemsAction = JsonConvert.DeserializeObject<List<ActionModel>>(contentAction);
+                List<ActionModel> actions = JsonConvert.DeserializeObject<List<ActionModel>>(contentAction);
 
-                if (poItemsAction.FindIndex(item => item.ActionEmailID == buttonInfo.ClassId.ToString()) >= 0)
+                if (actions.FindIndex(item => item.ActionEmailID == buttonInfo.ClassId.ToString()) >= 0)
                 {
                     await DisplayAlert("Warning", "This recipient is already set up to receive alert.", "OK");
                 }

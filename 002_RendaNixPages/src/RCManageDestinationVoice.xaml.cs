@@ -41,9 +41,9 @@ namespace RendaNix.Pages
             try
             {
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
-                List<RCUserNameListModel> poItems = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
+                List<RCUserNameListModel> destinationList = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
 
-                var destinations = poItems.ToList();
+                var destinations = destinationList.ToList();
            
                 DestinationList.ItemsSource = destinations;
             }

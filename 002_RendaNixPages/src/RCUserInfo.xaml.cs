@@ -51,11 +51,11 @@ namespace RendaNix.Pages
         }
 
         // - - Pull out saved User Info from Database - -
-        public async void GetUserInfo(string userNameee)
+        public async void GetUserInfo(string selectedUserName)
         {
             try
             {
-                var users = JsonConvert.DeserializeObject<List<RCUserInfoModel>>(await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserInfo&UserName=" + EscapeQuery(userNameee)));
+                var users = JsonConvert.DeserializeObject<List<RCUserInfoModel>>(await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserInfo&UserName=" + EscapeQuery(selectedUserName)));
                 var userList = users.ToList();
 
                 nameEntry.Text = userList.Select(x => (x.ContactName)).First();

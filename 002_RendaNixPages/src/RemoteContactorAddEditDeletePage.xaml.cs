@@ -124,7 +124,7 @@ namespace RendaNix.Pages
             }
             else
             {
-                var clientt = new HttpClient();
+                var client = new HttpClient();
                 //get all functions to be saved from UI......
                 if ((AddANoteEntry.Text == null ? string.Empty : AddANoteEntry.Text) == "")//addnote
                 {
@@ -153,7 +153,7 @@ namespace RendaNix.Pages
                 //check existing device id
                 try
                 {
-                    var siteListContent = await clientt.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
+                    var siteListContent = await client.GetStringAsync("http://devices.example/GetSiteAPI.aspx?ClientID=" + clientID + "&Code=WithoutSiteName");
                     List<GetSiteModel> getsitelist = JsonConvert.DeserializeObject<List<GetSiteModel>>(siteListContent);
                     getsitelist.RemoveAll(x => x.SiteID == null);
                     string SiteIDDevice = getsitelist.Select(x => x.SiteID).ToList().FirstOrDefault(x => x.ToString() == DeviceIDEntry.Text);
@@ -164,7 +164,7 @@ namespace RendaNix.Pages
                     }
                     else
                     {
-                        HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex] + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex]);
+                        HttpResponseMessage response = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCAddNewDevice&ClientID=" + clientID + "&DeviceID=" + DeviceIDEntry.Text + "&SerialNumber=" + SerialNumberPicker.Items[SerialNumberPicker.SelectedIndex] + "&Location=" + Uri.EscapeDataString(LocationEntry.Text) + "&City=" + Uri.EscapeDataString(CityEntry.Text) + "&State=" + Uri.EscapeDataString(StateEntry.Text) + "&AddANote=" + Uri.EscapeDataString(AddANoteEntry.Text) + "&GPSLat=" + GPSLatEntry.Text + "&GPSLong=" + GPSLongEntry.Text + "&ACDetection=" + acDetectionAddPicker.Items[acDetectionAddPicker.SelectedIndex]);
                         if (response.IsSuccessStatusCode)
                         {
                             await DisplayAlert("Notification", "New device is successfully saved.", "OK");
@@ -189,9 +189,9 @@ namespace RendaNix.Pages
             {
                 EditStackLayOut.IsVisible = true;
 
-                var clientt2 = new HttpClient();
+                var client = new HttpClient();
 
-                var s = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetDeviceInfoToEdit&SiteID=" + DeviceID);
+                var s = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetDeviceInfoToEdit&SiteID=" + DeviceID);
 
                 List<ContactorDeviceForEditModel> DeviceInfolist = JsonConvert.DeserializeObject<List<ContactorDeviceForEditModel>>(s);
 
@@ -207,7 +207,7 @@ namespace RendaNix.Pages
                     List<ClientIDInfo> getClientIDQueryResult = JsonConvert.DeserializeObject<List<ClientIDInfo>>(clientIDContent);//result of ClientID
                     clientID = getClientIDQueryResult[0].ClientID.ToString();
 
-                    string serialNumberContent = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
+                    string serialNumberContent = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetSerialNumberList&ClientID=" + clientID);
                     List<SerialNumberListModel> serialnumberlist = JsonConvert.DeserializeObject<List<SerialNumberListModel>>(serialNumberContent);
 
                     SerialNumberListModel SerialNumberCurrent = new SerialNumberListModel();
@@ -218,7 +218,7 @@ namespace RendaNix.Pages
                     SerialNumberPickerEdit.Title = "Available serial numbers";
 
                     //For AC detection, get bool value and set the picker
-                    string sAC = await clientt2.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAlertStatus&SiteID=" + DeviceID);
+                    string sAC = await client.GetStringAsync("http://devices.example/MultipleAPIs.aspx?code=RCGetAlertStatus&SiteID=" + DeviceID);
                     List<RCAlertStatusModel> ACDetection = JsonConvert.DeserializeObject<List<RCAlertStatusModel>>(sAC);
                     var StatusACDetection = ACDetection.Where(x => x.InputIdentifier == "01").Select(x => x.Enabled).FirstOrDefault();
                     if (StatusACDetection == false)
@@ -343,7 +343,7 @@ namespace RendaNix.Pages
 
         async private void Button_Clicked_SubmitChanged(object sender, EventArgs e)
         {
-            var clientt = new HttpClient();
+            var client = new HttpClient();
 
             string ActiveValue = "";
             if (ActivePicker.Items[ActivePicker.SelectedIndex].ToString() == "Yes")
@@ -357,17 +357,17 @@ namespace RendaNix.Pages
 
             try
             {
-                HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveEditDevice&SiteID=" + DeviceID + "&TimeZone=" + timeoffset.TrimEnd() + "&SerialNumber=" + SerialNumberPickerEdit.Items[SerialNumberPickerEdit.SelectedIndex] + "&Active=" + ActiveValue + "&Name=" + Uri.EscapeDataString(LocationEntryEdit.Text ?? string.Empty) + "&City=" + Uri.EscapeDataString(CityEntryEdit.Text ?? string.Empty) + "&State=" + Uri.EscapeDataString(StateEntryEdit.Text ?? string.Empty) + "&sLatitude=" + LatitudeEntryEdit.Text + "&sLongitude=" + LongitudeEntryEdit.Text);
+                HttpResponseMessage response = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveEditDevice&SiteID=" + DeviceID + "&TimeZone=" + timeoffset.TrimEnd() + "&SerialNumber=" + SerialNumberPickerEdit.Items[SerialNumberPickerEdit.SelectedIndex] + "&Active=" + ActiveValue + "&Name=" + Uri.EscapeDataString(LocationEntryEdit.Text ?? string.Empty) + "&City=" + Uri.EscapeDataString(CityEntryEdit.Text ?? string.Empty) + "&State=" + Uri.EscapeDataString(StateEntryEdit.Text ?? string.Empty) + "&sLatitude=" + LatitudeEntryEdit.Text + "&sLongitude=" + LongitudeEntryEdit.Text);
                 if (response.IsSuccessStatusCode)
                 {
                     if (ACDetectionEditPicker.SelectedIndex == 0)
                     {
-                        HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=True");
+                        HttpResponseMessage responseAC = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=True");
                         await DisplayAlert("Notification", "Change is successfully saved.", "OK");
                     }
                     else if (ACDetectionEditPicker.SelectedIndex == 1)
                     {
-                        HttpResponseMessage responseAC = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=False");
+                        HttpResponseMessage responseAC = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCSaveAlertStatusFromEdit&SiteID=" + DeviceID + "&ACDetection=False");
                         await DisplayAlert("Notification", "Change is successfully saved.", "OK");
                     }
                     await Navigation.PopAsync();
@@ -390,8 +390,8 @@ namespace RendaNix.Pages
             {
                 try
                 {
-                    var clientt = new HttpClient();
-                    HttpResponseMessage response = await clientt.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCDeleteDevice&SiteID=" + DeviceID);
+                    var client = new HttpClient();
+                    HttpResponseMessage response = await client.GetAsync("http://devices.example/MultipleAPIs.aspx?code=RCDeleteDevice&SiteID=" + DeviceID);
                     if (response.IsSuccessStatusCode)
                     {
                         await DisplayAlert("Notification", "This device is successfully deleted", "Ok");

@@ -71,8 +71,8 @@ namespace RendaNix.Pages
                     var HttpRequest = await HttpClient.GetStringAsync(HttpRequestURI);
                     var GetClientIDInfo = JsonConvert.DeserializeObject<List<ClientIDInfo>>(HttpRequest);
 
-                    var GCID = GetClientIDInfo.ToList();
-                    ClientID = GCID[0].ClientID.ToString();
+                    var clientIDList = GetClientIDInfo.ToList();
+                    ClientID = clientIDList[0].ClientID.ToString();
                 }
             }
             catch (Exception ex)

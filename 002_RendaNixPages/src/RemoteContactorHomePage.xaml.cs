@@ -113,7 +113,7 @@ namespace RendaNix.Pages
             }
         }
 
-        public async void GetHomePageInfo(string timeformat, string alertStatuss)
+        public async void GetHomePageInfo(string timeformat, string alertStatusRef)
         {
             try
             {
@@ -124,7 +124,7 @@ namespace RendaNix.Pages
                 var response = await httpClient.GetStringAsync(uri);
 
                 var contactorData = JsonConvert.DeserializeObject<ObservableCollection<ContactorHomePageModel>>(response).ToList();
-                if (alertStatuss == "Active")
+                if (alertStatusRef == "Active")
                 {
                     contactorData = contactorData.Where(x => x.Enabled == "true").ToList();
                 }
@@ -172,8 +172,8 @@ namespace RendaNix.Pages
         {
             var button = (Button)sender;
             var siteID = button.CommandParameter.ToString();
-            var TankName = ((Element)button).ClassId.ToString();
-            var TankID = ((Element)button).AutomationId.ToString(); 
+            var TankName = button.ClassId.ToString();
+            var TankID = button.AutomationId.ToString(); 
             Navigation.PushAsync(new RemoteContactorHistoryPage(siteID, TankName, TankID));
         }
 
@@ -186,7 +186,7 @@ namespace RendaNix.Pages
         {
             var button = (Button)sender;
             var SiteID = button.CommandParameter.ToString();
-            var Name = ((Element)button).ClassId.ToString();
+            var Name = button.ClassId.ToString();
         }
     }
 }

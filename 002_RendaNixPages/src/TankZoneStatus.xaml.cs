@@ -31,22 +31,22 @@ namespace RendaNix.Pages
                 HttpClient client = new HttpClient();
                 string response = await client.GetStringAsync("http://tankapi.example/MultipleAPIs.aspx?Code=" + "GetTankZoneStatus&TankID=" + Uri.EscapeDataString(TankID ?? string.Empty));
 
-                List<TankZoneStatusModel> UNT = JsonConvert.DeserializeObject<List<TankZoneStatusModel>>(response).ToList();
+                List<TankZoneStatusModel> zoneStatus = JsonConvert.DeserializeObject<List<TankZoneStatusModel>>(response).ToList();
 
                 //line 1
-                MaxFillLabel.Text = "Current Max Fill value: " + UNT.Select(x => x.MaxFillGallons).First().ToString();
+                MaxFillLabel.Text = "Current Max Fill value: " + zoneStatus.Select(x => x.MaxFillGallons).First().ToString();
 
                 //line 2
-                FullLabel.Text = "Current Full value: " + UNT.Select(x => x.FullGallons).First().ToString();
+                FullLabel.Text = "Current Full value: " + zoneStatus.Select(x => x.FullGallons).First().ToString();
 
                 //line 3
-                LowLabel.Text = "Current Low value: " + UNT.Select(x => x.LowGallons).First().ToString();
+                LowLabel.Text = "Current Low value: " + zoneStatus.Select(x => x.LowGallons).First().ToString();
 
                 //line 4
-                CriticalLabel.Text = "Current Critical value: " + UNT.Select(x => x.CriticalGallons).First().ToString();
+                CriticalLabel.Text = "Current Critical value: " + zoneStatus.Select(x => x.CriticalGallons).First().ToString();
 
                 //line 5
-                HeelLabel.Text = "Current Heel value: " + UNT.Select(x => x.MinCapacityGallons).First().ToString();
+                HeelLabel.Text = "Current Heel value: " + zoneStatus.Select(x => x.MinCapacityGallons).First().ToString();
             }
             catch (Exception)
             {

@@ -11,10 +11,10 @@ namespace RendaNix.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserDetailPage : ContentPage
     {
-        public UserDetailPage(UserList userID)
+        public UserDetailPage(UserList selectedUser)
         {
             InitializeComponent();
-            userDetailView.BindingContext = userID;
+            userDetailView.BindingContext = selectedUser;
             contactNameRef.IsEnabled = false;
             userNameRef.IsEnabled = false;
             cellRef.IsEnabled = false;
@@ -23,32 +23,32 @@ namespace RendaNix.Pages
 
             editRef.Clicked += (sender, e) =>
             {
-                Navigation.PushAsync(new Pages.EditManageUserPage(userID));
+                Navigation.PushAsync(new Pages.EditManageUserPage(selectedUser));
             };
 
             accessRef.Clicked += (sender, e) =>
             {
-                Navigation.PushAsync(new Pages.UserTankAccess(userID));
+                Navigation.PushAsync(new Pages.UserTankAccess(selectedUser));
             };
 
             userPingSiteRef.Clicked += (sender, e) =>
             {
-                Navigation.PushAsync(new Pages.UserSitePing(userID.UserName));
+                Navigation.PushAsync(new Pages.UserSitePing(selectedUser.UserName));
             };
 
             deleteRef.Clicked += async (sender, e) => 
             {
-                if (userID.UserRoll == "Admin")
+                if (selectedUser.UserRoll == "Admin")
                 {
                     await DisplayAlert("WARNING", "Admin cannot be deleted. Please contact RendaNix customer support at (555) 010-0100.", "OK");
                     return;
                 }
                 else
                 {
-                    var Confirm = await DisplayAlert("Do you want to delete this user?", userID.ContactName, "OK", "Cancel");
+                    var Confirm = await DisplayAlert("Do you want to delete this user?", selectedUser.ContactName, "OK", "Cancel");
                     if (Confirm)
                     {
-                        DeleteManageUserData(userID);
+                        DeleteManageUserData(selectedUser);
                     }
                 }
             };
@@ -69,9 +69,9 @@ namespace RendaNix.Pages
             HttpClient userHttpClient = new HttpClient();
             userHttpClient.MaxResponseContentBufferSize = int.MaxValue;
 
-            var userNamee = Application.Current.Properties["userName"].ToString();
-            var passwordd = Application.Current.Properties["password"].ToString();
-            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=46&username="+Uri.EscapeDataString(userNamee)+"&Password="+Uri.EscapeDataString(passwordd)+"&LoginName="+Uri.EscapeDataString(deleteUserData.UserName ?? string.Empty)+"&UserRoll="+Uri.EscapeDataString(deleteUserData.UserRoll ?? string.Empty));
+            var userName = Application.Current.Properties["userName"].ToString();
+            var password = Application.Current.Properties["password"].ToString();
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=46&username="+Uri.EscapeDataString(userName)+"&Password="+Uri.EscapeDataString(password)+"&LoginName="+Uri.EscapeDataString(deleteUserData.UserName ?? string.Empty)+"&UserRoll="+Uri.EscapeDataString(deleteUserData.UserRoll ?? string.Empty));
             try
             {
                 HttpResponseMessage response = await userHttpClient.GetAsync(userInfoDataURL);
@@ -113,9 +113,9 @@ namespace RendaNix.Pages
             HttpClient userHttpClient = new HttpClient();
             userHttpClient.MaxResponseContentBufferSize = int.MaxValue;
 
-            var userNamee = Application.Current.Properties["userName"].ToString();
-            var passwordd = Application.Current.Properties["password"].ToString();
-            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=40&username="+Uri.EscapeDataString(userNamee)+"&Password="+Uri.EscapeDataString(passwordd));
+            var userName = Application.Current.Properties["userName"].ToString();
+            var password = Application.Current.Properties["password"].ToString();
+            var userInfoDataURL = new Uri("http://portal.example/LoginAPI.aspx?Requestcode=40&username="+Uri.EscapeDataString(userName)+"&Password="+Uri.EscapeDataString(password));
             try
             {
 

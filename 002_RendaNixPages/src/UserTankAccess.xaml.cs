@@ -12,15 +12,15 @@ namespace RendaNix.Pages
     public partial class UserTankAccess : ContentPage
     {   
         string userNameGlobal;
-        public UserTankAccess(UserList user)
+        public UserTankAccess(UserList selectedUser)
         {
             InitializeComponent();
-            userNameGlobal = user.UserName;
-            gridRef.BindingContext = user;
+            userNameGlobal = selectedUser.UserName;
+            gridRef.BindingContext = selectedUser;
 
             addAccessRef.Clicked += (sender, e) =>
             {
-                Navigation.PushAsync(new Pages.AddNewTankAccess(user));
+                Navigation.PushAsync(new Pages.AddNewTankAccess(selectedUser));
             };
 
             TWCardRef.ItemSelected += (sender, e) =>

@@ -109,7 +109,7 @@ namespace RendaNix.Tests
 
             Server.FailStatus = 500;
             Phone.Tap("OKLabel");
-            Assert.False(Phone.Look(() => ((NewHomePage)Phone.Page).userGroupPageViewModel.IsLoadingVisible));
+            Assert.False(Phone.Look(() => ((NewHomePage)Phone.Page).newHomePageViewModel.IsLoadingVisible));
         }
 
         [Fact]

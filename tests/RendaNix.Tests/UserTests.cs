@@ -43,7 +43,7 @@ namespace RendaNix.Tests
             Assert.Matches(@"^""jsmith - John Smith"" \| ""\d\d/\d\d/\d{4} \d\d:\d\d [AP]M""$", Phone.RowTexts("manageUserLV")[1]);
             Assert.EndsWith("| \"\"", Phone.RowTexts("manageUserLV")[0]);
             Phone.Tap("SortRef");
-            Phone.Toggle("s3");
+            Phone.Toggle("lastnameSwitch");
             Assert.Equal(new[] { "guest - Site Guest", "mjones - Mary Jones", "jsmith - John Smith", "retired - Former Staff" }, Rows("manageUserLV"));
 
             Phone.Select("manageUserLV", "mjones");
