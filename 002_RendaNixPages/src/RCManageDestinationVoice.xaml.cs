@@ -41,10 +41,8 @@ namespace RendaNix.Pages
             try
             {
                 var content = await client.GetStringAsync("http://api.example/MultipleAPIs.aspx?code=RCGetUserListVoice&ClientID=" + clientid);
-                List<RCUserNameListModel> destinationList = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
+                List<RCUserNameListModel> destinations = JsonConvert.DeserializeObject<List<RCUserNameListModel>>(content);
 
-                var destinations = destinationList.ToList();
-           
                 DestinationList.ItemsSource = destinations;
             }
             catch (Exception ex)
